@@ -1,11 +1,9 @@
 using System;
 using Newtonsoft.Json;
 using System.Threading.Tasks;
-using RenneRia.Breakers;
 using RenneRia.Utilities;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
-using static RenneRia.Utilities.DataRefUpdater;
 
 namespace RenneRia
 {

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using static RenneRia.ClassSettings.ClassLocalDatabase;
 using Brushes = System.Windows.Media.Brushes;
 using Color = System.Windows.Media.Color;
 using ColorAnimation = System.Windows.Media.Animation.ColorAnimation;

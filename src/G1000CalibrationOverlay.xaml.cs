@@ -1,4 +1,3 @@
-using RenneRia.Hardware;
 using RenneRia.Properties;
 using System;
 using System.Threading;

@@ -5,26 +5,17 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
 using RenneRia.DeviceSettings;
-using SimConnectManager;
 using RenneRia.Properties;
 using System.Security.Policy;
 using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Drawing;
 using System.Windows.Media.Imaging;
-using static RenneRia.Pages.MIPPage;
-using static RenneRia.Pages.SettingsPage;
-using static RenneRia.Pages.CommandPage;
-using static RenneRia.RegistrationEngine;
-using static RenneRia.Pages.SendorPage;
 using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using Media = System.Windows.Media;
-using static RenneRia.Pages.AxisPage;
 using System.IO.Pipes;
-using RenneRia.Pages;
-using RenneRia.Scripts;
 
 namespace RenneRia
 {

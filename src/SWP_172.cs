@@ -1,6 +1,4 @@
 using RenneRia.DeviceSettings;
-using RenneRia.ExperimentalHub;
-using RenneRia.Services;
 using RenneRia.Utilities;
 using System;
 using System.Diagnostics;

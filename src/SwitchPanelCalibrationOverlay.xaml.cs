@@ -1,8 +1,6 @@
 using RenneRia.ClassSettings;
 using RenneRia.DeviceSettings;
-using RenneRia.DeviceSettings.Device_Utility;
 using RenneRia.Properties;
-using RenneRia.UI_Functions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
 using RenneRia.DeviceSettings;
-using RenneRia.Services;
 using RenneRia.Utilities;
 using System;
 using System.Windows.Forms;
@@ -8,7 +7,6 @@ using Newtonsoft.Json.Linq;
 using System.Windows;
 using System.Windows.Interop;
 using System.Text.Json;
-using RenneRia.ExperimentalHub;
 
 namespace RenneRia
 {

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Threading;
 using RenneRia.DeviceSettings;
 using System.IO.Ports;
-using static RenneRia.DeviceSettings.DeviceDef;
 using System.Windows.Controls;
 using XPlaneConnector;
 using System.Xml.Linq;

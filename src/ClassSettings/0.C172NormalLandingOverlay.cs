@@ -1,4 +1,3 @@
-using RenneRia.DataDownloader.FlightControlTypes;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -10,9 +10,6 @@ using System.Windows.Interop;
 using System.Windows.Shapes;
 using System.Windows.Threading;
 using RenneRia;
-using RenneRia.ClassSettings.Sim;
-using RenneRia.Preferences;
-using RenneRia.Services;
 using Forms = System.Windows.Forms;
 
 namespace RenneRia.ClassSettings

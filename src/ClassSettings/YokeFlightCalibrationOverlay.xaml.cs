@@ -12,7 +12,6 @@ using System.Windows.Shapes;
 using System.Windows.Interop;
 using System.Windows.Threading;
 using Newtonsoft.Json;
-using RenneRia.Basic_Aircraft.Cessna172;
 
 namespace RenneRia.ClassSettings
 {

@@ -1,9 +1,6 @@
-using ClassLibrary;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using Newtonsoft.Json.Linq;
-using RenneRia.DeviceUpdateOTA;
 using RenneRia.Properties;
-using RenneRia.Utils;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
