@@ -13,7 +13,7 @@ namespace RenneRia
         /// Rows pair a pitch in degrees with the hoop offset for this panel's artwork, ordered by
         /// rising pitch; the offsets fall as pitch rises.
         /// </summary>
-        protected override List<(float Pitch, float Offset)> HoopTable { get; } = new()
+        protected override List<(float x, float y)> HoopTable { get; } = new()
         {
             (-30, 330),
             (0, 215),

@@ -10,7 +10,7 @@ namespace RenneRia
         /// Same pitch breakpoints as the main attitude indicator, with a smaller offset range for
         /// this instrument's artwork.
         /// </summary>
-        protected override List<(float Pitch, float Offset)> HoopTable { get; } = new()
+        protected override List<(float x, float y)> HoopTable { get; } = new()
         {
             (-30, 215),
             (0, 141),

@@ -39,11 +39,11 @@ namespace RenneRia
 
         private void CompassLeft(object sender, RoutedEventArgs e)
         {
-            _ = CommandBridge.SendCommand("Left");
+            CommandBridge.SendCommand("Left");
         }
         private void CompassRight(object sender, RoutedEventArgs e)
         {
-            _ = CommandBridge.SendCommand("Right");
+            CommandBridge.SendCommand("Right");
         }
         #endregion
         #region (InstallPlugin/Remove Plugin)
@@ -402,11 +402,11 @@ namespace RenneRia
                         ShowFrame(RudderFrame);
                         // Sets the UI state on the device bridge as the page opens. Yoke and trim
                         // do the same; the other pages do not.
-                        DeviceSettings.CommandBridge.RudderUISet(1);
+                        CommandBridge.RudderUISet(1);
                         break;
                     case "YOK":
                         ShowFrame(YokeFrame);
-                        DeviceSettings.CommandBridge.YokeUISet(1);
+                        CommandBridge.YokeUISet(1);
                         break;
                     case "THR":
                         ShowFrame(ThrottleFrame);
@@ -418,7 +418,7 @@ namespace RenneRia
                         ShowFrame(CompassFrame);
                         break;
                     case "TRW":
-                        DeviceSettings.CommandBridge.TrimUISet(1);
+                        CommandBridge.TrimUISet(1);
                         ShowFrame(TrimFrame);
                         break;
                     case "MIP":
@@ -699,19 +699,19 @@ namespace RenneRia
         }
         private void MIPUp(object sender, RoutedEventArgs e)
         {
-            _ = CommandBridge.MoveGridSet("Up");
+            CommandBridge.MoveGridSet("Up");
         }
         private void MIPDown(object sender, RoutedEventArgs e)
         {
-            _ = CommandBridge.MoveGridSet("Down");
+            CommandBridge.MoveGridSet("Down");
         }
         private void MIPLeft(object sender, RoutedEventArgs e)
         {
-            _ = CommandBridge.MoveGridSet("Left");
+            CommandBridge.MoveGridSet("Left");
         }
         private void MIPRight(object sender, RoutedEventArgs e)
         {
-            _ = CommandBridge.MoveGridSet("Right");
+            CommandBridge.MoveGridSet("Right");
         }
         private void IdentifyButton(object sender, RoutedEventArgs e)
         {

@@ -741,6 +741,18 @@ namespace RenneRia
             System.Windows.MessageBox.Show("Trim Swapped.", "Swap", MessageBoxButton.OK, MessageBoxImage.Information);
         }
 
+        /// <summary>
+        /// Takes the brake and trim swap states read from the input client, as the swap buttons
+        /// set them, without saving them.
+        /// </summary>
+        private void CmpBrkArrowVisibility(bool invertBrakes, bool trimSwap)
+        {
+            _invertBrakes = invertBrakes;
+            DeviceData.Instance.InvertBrakes = invertBrakes ? 1 : 0;
+            _trimswap = trimSwap;
+            DeviceData.Instance.TrimSwapValue = trimSwap ? 1 : 0;
+        }
+
         private void RotateGrid_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             // The rotation wraps at 360. For example, with a step of 90 the sequence runs 0, 90,

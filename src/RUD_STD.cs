@@ -56,31 +56,31 @@ namespace RenneRia
 
         // Adaptive EMA filters: larger jumps between samples are followed faster
         private readonly AdaptiveEmaFilter RudderFilter = new AdaptiveEmaFilter("Rudder",
-            spikeVerySmall: 2f,      // < 2 units (ultra-slow approach)
-            spikeSmall: 10f,         // 2-10 units (slow approach)
-            spikeMedium: 50f,        // 10-50 units (medium approach)
-            alphaVerySlow: 0.03f,    // < 2 units
-            alphaSlow: 0.1f,         // 2-10 units
-            alphaMedium: 0.25f,      // 10-50 units
-            alphaFast: 0.6f);        // >= 50 units
+            threshold1: 2f,      // < 2 units (ultra-slow approach)
+            threshold2: 10f,         // 2-10 units (slow approach)
+            threshold3: 50f,        // 10-50 units (medium approach)
+            alpha1: 0.03f,    // < 2 units
+            alpha2: 0.1f,         // 2-10 units
+            alpha3: 0.25f,      // 10-50 units
+            alpha4: 0.6f);        // >= 50 units
 
         private readonly AdaptiveEmaFilter LeftBrakeFilter = new AdaptiveEmaFilter("Left Brake",
-            spikeVerySmall: 2f,
-            spikeSmall: 10f,
-            spikeMedium: 50f,
-            alphaVerySlow: 0.03f,
-            alphaSlow: 0.1f,
-            alphaMedium: 0.25f,
-            alphaFast: 0.6f);
+            threshold1: 2f,
+            threshold2: 10f,
+            threshold3: 50f,
+            alpha1: 0.03f,
+            alpha2: 0.1f,
+            alpha3: 0.25f,
+            alpha4: 0.6f);
 
         private readonly AdaptiveEmaFilter RightBrakeFilter = new AdaptiveEmaFilter("Right Brake",
-            spikeVerySmall: 2f,       // < 2 units (ultra-slow approach)
-            spikeSmall: 10f,          // 2-10 units (slow approach)
-            spikeMedium: 50f,         // 10-50 units (medium approach)
-            alphaVerySlow: 0.03f,     // 3% influence when < 2
-            alphaSlow: 0.1f,          // 10% influence for 2-10
-            alphaMedium: 0.25f,       // 25% influence for 10-50
-            alphaFast: 0.6f);         // 60% influence for >= 50
+            threshold1: 2f,       // < 2 units (ultra-slow approach)
+            threshold2: 10f,          // 2-10 units (slow approach)
+            threshold3: 50f,         // 10-50 units (medium approach)
+            alpha1: 0.03f,     // 3% influence when < 2
+            alpha2: 0.1f,          // 10% influence for 2-10
+            alpha3: 0.25f,       // 25% influence for 10-50
+            alpha4: 0.6f);         // 60% influence for >= 50
 
         public RUD_STD(Device device, MainWindow mainWindow) : base(device.COMPort)
         {
@@ -656,9 +656,9 @@ namespace RenneRia
 
             return AxisCurveSettings.ApplyCurveToRaw(
                 rawValue: rawValue,
-                center: center,
-                edge: edge,
-                curvature: curvature);
+                centerDZPct: center,
+                edgeDZPct: edge,
+                curvatureRaw: curvature);
         }
         /// <summary>
         /// Applies saved dead zone curve (center/edge/curvature) from user settings for the specified rudder axis.
@@ -696,8 +696,8 @@ namespace RenneRia
 
             return RudderAxisCurveSettings.ApplyCurveToRaw(
                 rawValue: rawValue,
-                center: center,
-                edge: edge,
+                centerDZ: center,
+                edgeDZ: edge,
                 curvature: curvature,
                 unipolar: unipolar);
         }

@@ -2,6 +2,9 @@ using RenneRia.ClassSettings;
 using RenneRia.Properties;
 using Xunit;
 
+// Tests share the settings store (and the simulator port), so they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace RenneRia.Tests;
 
 public class CalibrationProfileStateStoreTests
