@@ -10,6 +10,7 @@ using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using RenneRia.ClassSettings;
 using RenneRia.Properties;
+using static RenneRia.VisualTreeSearch;
 
 namespace RenneRia
 {

@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.Windows.Interop;
 using RenneRia;
 using RenneRia.Properties;
+using static RenneRia.VisualTreeSearch;
 
 namespace RenneRia.ClassSettings
 {

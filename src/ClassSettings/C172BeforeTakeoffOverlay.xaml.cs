@@ -11,6 +11,7 @@ using System.Windows.Shapes;
 using System.Windows.Threading;
 using RenneRia;
 using Forms = System.Windows.Forms;
+using static RenneRia.VisualTreeSearch;
 
 namespace RenneRia.ClassSettings
 {

@@ -15,6 +15,7 @@ using System.Windows.Threading;
 using WinFormsScreen = System.Windows.Forms.Screen;
 using Settings = RenneRia.Properties.Settings;
 using MessageBox = System.Windows.MessageBox;
+using static RenneRia.VisualTreeSearch;
 
 namespace RenneRia.ClassSettings
 {

@@ -23,6 +23,7 @@ using Path = System.IO.Path;
 using RoutedEventArgs = System.Windows.RoutedEventArgs;
 using TextBox = System.Windows.Controls.TextBox;
 using UserControl = System.Windows.Controls.UserControl;
+using static RenneRia.VisualTreeSearch;
 
 namespace RenneRia.ClassSettings;
 

@@ -14,6 +14,7 @@ using Color = System.Windows.Media.Color;
 using MessageBox = System.Windows.MessageBox;
 using Screen = System.Windows.Forms.Screen;
 using Shapes = System.Windows.Shapes;
+using static RenneRia.VisualTreeSearch;
 
 namespace RenneRia.ClassSettings
 {

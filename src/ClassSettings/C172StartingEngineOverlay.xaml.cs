@@ -10,6 +10,7 @@ using System.Windows.Shapes;
 using System.Windows.Interop;
 using WinForms = System.Windows.Forms;
 using Drawing = System.Drawing;
+using static RenneRia.VisualTreeSearch;
 
 namespace RenneRia.ClassSettings
 {
