@@ -1246,6 +1246,15 @@ namespace RenneRia.DeviceSettings
             }
         }
 
+        /// <summary>
+        /// Names passed to CommandBridge.SendCommand27; the main window lists "Error" entries in
+        /// its logs.
+        /// </summary>
+        public static class LogLevel
+        {
+            public const string Error = "Error";
+        }
+
 
 
 

@@ -54,4 +54,13 @@ namespace RenneRia.Utilities
             return states.Length == TotalDevices ? states[index] : 0;
         }
     }
+
+    /// <summary>
+    /// The values DeviceStateManager.Update stores for a device.
+    /// </summary>
+    public static class State
+    {
+        public const int Connected = 1;
+        public const int Disconnected = 0;
+    }
 }
