@@ -23,6 +23,17 @@ namespace RenneRia
         /// </summary>
         public static Action<double>[] DatarefEvents = new Action<double>[DatarefSubscribe.DatarefCount];
 
+        /// <summary>
+        /// Positions in DatarefSubscribe's list, for RegisterDatarefEvent.
+        /// </summary>
+        public static class DatarefType
+        {
+            public const int CrashValue = 37; // sim/flightmodel2/misc/has_crashed
+            public const int GamePaused = 44; // sim/time/paused
+            public const int GameTimer = 47;  // sim/time/total_flight_time_sec
+            public const int LED_BUTTON = 67; // sim/cockpit/warnings/annunciator_test_pressed
+        }
+
         // Define an event that carries a string payload
         public static event Action<string>? CommandReceived;
         public static event Action<float, string>? CommandReceived2;

@@ -1,10 +1,12 @@
 using System.Diagnostics;
 
-namespace XPlaneConnectorCore;
+namespace XPlaneConnector;
 
 public class DataRefElement(string dataref, string units, string description)
 {
     public delegate void NotifyChangeHandler(DataRefElement sender, float newValue);
+
+    public DataRefElement() : this("", "", "") { }
 
     private static int current_id;
     /// <summary>

@@ -1,4 +1,4 @@
-namespace XPlaneConnectorCore;
+namespace XPlaneConnector;
 
 public class XPDatagram
 {

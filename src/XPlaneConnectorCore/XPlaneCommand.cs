@@ -1,4 +1,4 @@
-namespace XPlaneConnectorCore;
+namespace XPlaneConnector;
 
 /// <summary>
 /// Read-only pair; both properties return the constructor arguments as given.

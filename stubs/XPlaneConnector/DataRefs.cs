@@ -1,0 +1,133 @@
+// Stand-in for the X-Plane client's dataref and command catalogue: the members this program names, with their X-Plane paths.
+namespace XPlaneConnector.DataRefs;
+
+/// <summary>
+/// Each access returns a new element, so a path listed twice gets two subscriptions.
+/// </summary>
+public static class DataRefs
+{
+    public static DataRefElement Cockpit2ControlsElevatorTrim => new() { DataRef = "sim/cockpit2/controls/elevator_trim" };
+    public static DataRefElement Cockpit2ControlsFlapHandleDeployRatio => new() { DataRef = "sim/cockpit2/controls/flap_handle_deploy_ratio" };
+    public static DataRefElement Cockpit2ControlsFlapRatio => new() { DataRef = "sim/cockpit2/controls/flap_ratio" };
+    public static DataRefElement Cockpit2ControlsLeftBrakeRatio => new() { DataRef = "sim/cockpit2/controls/left_brake_ratio" };
+    public static DataRefElement Cockpit2ControlsParkingBrakeRatio => new() { DataRef = "sim/cockpit2/controls/parking_brake_ratio" };
+    public static DataRefElement Cockpit2ControlsRightBrakeRatio => new() { DataRef = "sim/cockpit2/controls/right_brake_ratio" };
+    public static DataRefElement Cockpit2ControlsRudderYaw => new() { DataRef = "sim/cockpit2/controls/rudder_yaw" };
+    public static DataRefElement Cockpit2ControlsTotalPitchRatio => new() { DataRef = "sim/cockpit2/controls/total_pitch_ratio" };
+    public static DataRefElement Cockpit2ControlsTotalRollRatio => new() { DataRef = "sim/cockpit2/controls/total_roll_ratio" };
+    public static DataRefElement Cockpit2ControlsYokeHeadingRatio => new() { DataRef = "sim/cockpit2/controls/yoke_heading_ratio" };
+    public static DataRefElement Cockpit2ControlsYokePitchRatio => new() { DataRef = "sim/cockpit2/controls/yoke_pitch_ratio" };
+    public static DataRefElement Cockpit2ControlsYokeRollRatio => new() { DataRef = "sim/cockpit2/controls/yoke_roll_ratio" };
+    public static DataRefElement Cockpit2ElectricalInstrumentBrightnessRatioManual1 => new() { DataRef = "sim/cockpit2/electrical/instrument_brightness_ratio_manual[0]" };
+    public static DataRefElement Cockpit2ElectricalInstrumentBrightnessRatioManual2 => new() { DataRef = "sim/cockpit2/electrical/instrument_brightness_ratio_manual[1]" };
+    public static DataRefElement Cockpit2ElectricalInstrumentBrightnessRatioManual3 => new() { DataRef = "sim/cockpit2/electrical/instrument_brightness_ratio_manual[2]" };
+    public static DataRefElement Cockpit2ElectricalInstrumentBrightnessRatioManual4 => new() { DataRef = "sim/cockpit2/electrical/instrument_brightness_ratio_manual[3]" };
+    public static DataRefElement Cockpit2EngineActuatorsIgnitionKey1 => new() { DataRef = "sim/cockpit2/engine/actuators/ignition_key[0]" };
+    public static DataRefElement Cockpit2EngineActuatorsMixtureRatioAll => new() { DataRef = "sim/cockpit2/engine/actuators/mixture_ratio_all" };
+    public static DataRefElement Cockpit2EngineActuatorsThrottleRatioAll => new() { DataRef = "sim/cockpit2/engine/actuators/throttle_ratio_all" };
+    public static DataRefElement Cockpit2GaugesIndicatorsAirspeedKtsPilot => new() { DataRef = "sim/cockpit2/gauges/indicators/airspeed_kts_pilot" };
+    public static DataRefElement Cockpit2GaugesIndicatorsHeadingVacuumDegMagPilot => new() { DataRef = "sim/cockpit2/gauges/indicators/heading_vacuum_deg_mag_pilot" };
+    public static DataRefElement Cockpit2GaugesIndicatorsPitchVacuumDegPilot => new() { DataRef = "sim/cockpit2/gauges/indicators/pitch_vacuum_deg_pilot" };
+    public static DataRefElement Cockpit2GaugesIndicatorsRadioAltimeterHeightFtPilot => new() { DataRef = "sim/cockpit2/gauges/indicators/radio_altimeter_height_ft_pilot" };
+    public static DataRefElement Cockpit2GaugesIndicatorsRollVacuumDegPilot => new() { DataRef = "sim/cockpit2/gauges/indicators/roll_vacuum_deg_pilot" };
+    public static DataRefElement Cockpit2GaugesIndicatorsSlipDeg => new() { DataRef = "sim/cockpit2/gauges/indicators/slip_deg" };
+    public static DataRefElement Cockpit2GaugesIndicatorsTrueAirspeedKtsPilot => new() { DataRef = "sim/cockpit2/gauges/indicators/true_airspeed_kts_pilot" };
+    public static DataRefElement Cockpit2GaugesIndicatorsVviFpmPilot => new() { DataRef = "sim/cockpit2/gauges/indicators/vvi_fpm_pilot" };
+    public static DataRefElement Cockpit2RadiosActuatorsAudioComSelection => new() { DataRef = "sim/cockpit2/radios/actuators/audio_com_selection" };
+    public static DataRefElement Cockpit2RadiosActuatorsAudioComSelectionMan => new() { DataRef = "sim/cockpit2/radios/actuators/audio_com_selection_man" };
+    public static DataRefElement Cockpit2RadiosActuatorsAudioDmeEnabled => new() { DataRef = "sim/cockpit2/radios/actuators/audio_dme_enabled" };
+    public static DataRefElement Cockpit2RadiosActuatorsAudioMarkerEnabled => new() { DataRef = "sim/cockpit2/radios/actuators/audio_marker_enabled" };
+    public static DataRefElement Cockpit2RadiosActuatorsAudioSelectionAdf1 => new() { DataRef = "sim/cockpit2/radios/actuators/audio_selection_adf1" };
+    public static DataRefElement Cockpit2RadiosActuatorsAudioSelectionCom1 => new() { DataRef = "sim/cockpit2/radios/actuators/audio_selection_com1" };
+    public static DataRefElement Cockpit2RadiosActuatorsAudioSelectionCom2 => new() { DataRef = "sim/cockpit2/radios/actuators/audio_selection_com2" };
+    public static DataRefElement Cockpit2RadiosActuatorsAudioSelectionNav1 => new() { DataRef = "sim/cockpit2/radios/actuators/audio_selection_nav1" };
+    public static DataRefElement Cockpit2RadiosActuatorsAudioSelectionNav2 => new() { DataRef = "sim/cockpit2/radios/actuators/audio_selection_nav2" };
+    public static DataRefElement Cockpit2SwitchesAlternateStaticAirRatio => new() { DataRef = "sim/cockpit2/switches/alternate_static_air_ratio" };
+    public static DataRefElement Cockpit2SwitchesInstrumentBrightnessRatio1 => new() { DataRef = "sim/cockpit2/switches/instrument_brightness_ratio[0]" };
+    public static DataRefElement Cockpit2SwitchesInstrumentBrightnessRatio2 => new() { DataRef = "sim/cockpit2/switches/instrument_brightness_ratio[1]" };
+    public static DataRefElement Cockpit2SwitchesInstrumentBrightnessRatio3 => new() { DataRef = "sim/cockpit2/switches/instrument_brightness_ratio[2]" };
+    public static DataRefElement Cockpit2SwitchesInstrumentBrightnessRatio4 => new() { DataRef = "sim/cockpit2/switches/instrument_brightness_ratio[3]" };
+    public static DataRefElement Cockpit2TcasTargetsPositionVx => new() { DataRef = "sim/cockpit2/tcas/targets/position/vx" };
+    public static DataRefElement Cockpit2TcasTargetsPositionVy => new() { DataRef = "sim/cockpit2/tcas/targets/position/vy" };
+    public static DataRefElement Cockpit2TcasTargetsPositionVz => new() { DataRef = "sim/cockpit2/tcas/targets/position/vz" };
+    public static DataRefElement CockpitAutopilotHeadingMag => new() { DataRef = "sim/cockpit/autopilot/heading_mag" };
+    public static DataRefElement CockpitElectricalBatteryArrayOn0 => new() { DataRef = "sim/cockpit/electrical/battery_array_on[0]" };
+    public static DataRefElement CockpitElectricalBatteryArrayOn1 => new() { DataRef = "sim/cockpit/electrical/battery_array_on[1]" };
+    public static DataRefElement CockpitElectricalBatteryOn => new() { DataRef = "sim/cockpit/electrical/battery_on" };
+    public static DataRefElement CockpitEngineFuelTankSelector => new() { DataRef = "sim/cockpit/engine/fuel_tank_selector" };
+    public static DataRefElement CockpitEngineOn => new() { DataRef = "sim/cockpit/engine/on" };
+    public static DataRefElement CockpitMiscAhAdjust => new() { DataRef = "sim/cockpit/misc/ah_adjust" };
+    public static DataRefElement CockpitMiscBarometerSetting => new() { DataRef = "sim/cockpit/misc/barometer_setting" };
+    public static DataRefElement CockpitMiscBarometerSetting2 => new() { DataRef = "sim/cockpit/misc/barometer_setting2" };
+    public static DataRefElement CockpitMiscCompassIndicated => new() { DataRef = "sim/cockpit/misc/compass_indicated" };
+    public static DataRefElement CockpitPressureCabinAltitudeActualMMsl => new() { DataRef = "sim/cockpit/pressure/cabin_altitude_actual_m_msl" };
+    public static DataRefElement CockpitRadiosCom1FreqHz => new() { DataRef = "sim/cockpit/radios/com1_freq_hz" };
+    public static DataRefElement CockpitRadiosCom1StdbyFreqHz => new() { DataRef = "sim/cockpit/radios/com1_stdby_freq_hz" };
+    public static DataRefElement CockpitRadiosCom2FreqHz => new() { DataRef = "sim/cockpit/radios/com2_freq_hz" };
+    public static DataRefElement CockpitRadiosCom2StdbyFreqHz => new() { DataRef = "sim/cockpit/radios/com2_stdby_freq_hz" };
+    public static DataRefElement CockpitWarningsAnnunciatorTestPressed => new() { DataRef = "sim/cockpit/warnings/annunciator_test_pressed" };
+    public static DataRefElement Flightmodel2MiscHasCrashed => new() { DataRef = "sim/flightmodel2/misc/has_crashed" };
+    public static DataRefElement FlightmodelMiscHInd => new() { DataRef = "sim/flightmodel/misc/h_ind" };
+    public static DataRefElement FlightmodelMiscHIndCopilot => new() { DataRef = "sim/flightmodel/misc/h_ind_copilot" };
+    public static DataRefElement FlightmodelMiscTurnrateRoll => new() { DataRef = "sim/flightmodel/misc/turnrate_roll" };
+    public static DataRefElement FlightmodelPositionLatitude => new() { DataRef = "sim/flightmodel/position/latitude" };
+    public static DataRefElement FlightmodelPositionLocalVx => new() { DataRef = "sim/flightmodel/position/local_vx" };
+    public static DataRefElement FlightmodelPositionLocalVy => new() { DataRef = "sim/flightmodel/position/local_vy" };
+    public static DataRefElement FlightmodelPositionLocalVz => new() { DataRef = "sim/flightmodel/position/local_vz" };
+    public static DataRefElement FlightmodelPositionLocalX => new() { DataRef = "sim/flightmodel/position/local_x" };
+    public static DataRefElement FlightmodelPositionLocalY => new() { DataRef = "sim/flightmodel/position/local_y" };
+    public static DataRefElement FlightmodelPositionLocalZ => new() { DataRef = "sim/flightmodel/position/local_z" };
+    public static DataRefElement FlightmodelPositionLongitude => new() { DataRef = "sim/flightmodel/position/longitude" };
+    public static DataRefElement FlightmodelPositionPhi => new() { DataRef = "sim/flightmodel/position/phi" };
+    public static DataRefElement FlightmodelPositionPsi => new() { DataRef = "sim/flightmodel/position/psi" };
+    public static DataRefElement FlightmodelPositionTheta => new() { DataRef = "sim/flightmodel/position/theta" };
+    public static DataRefElement FuelCutoff => new() { DataRef = "laminar/c172/fuel/fuel_cutoff_selector" };
+    public static DataRefElement MIPKnotTas => new() { DataRef = "laminar/c172/knob_TAS" };
+    public static DataRefElement OperationFailuresRelAdcComp => new() { DataRef = "sim/operation/failures/rel_adc_comp" };
+    public static DataRefElement OperationFailuresRelAdcComp2 => new() { DataRef = "sim/operation/failures/rel_adc_comp_2" };
+    public static DataRefElement OperationFailuresRelAdf1 => new() { DataRef = "sim/operation/failures/rel_adf1" };
+    public static DataRefElement OperationFailuresRelAutoPilot => new() { DataRef = "sim/operation/failures/rel_autopilot" };
+    public static DataRefElement OperationFailuresRelBatter0 => new() { DataRef = "sim/operation/failures/rel_batter0" };
+    public static DataRefElement OperationFailuresRelClights => new() { DataRef = "sim/operation/failures/rel_clights" };
+    public static DataRefElement OperationFailuresRelCom1 => new() { DataRef = "sim/operation/failures/rel_com1" };
+    public static DataRefElement OperationFailuresRelCom2 => new() { DataRef = "sim/operation/failures/rel_com2" };
+    public static DataRefElement OperationFailuresRelEfis1 => new() { DataRef = "sim/operation/failures/rel_efis_1" };
+    public static DataRefElement OperationFailuresRelEleFuepmp0 => new() { DataRef = "sim/operation/failures/rel_ele_fuepmp0" };
+    public static DataRefElement OperationFailuresRelEsys => new() { DataRef = "sim/operation/failures/rel_esys" };
+    public static DataRefElement OperationFailuresRelEsys2 => new() { DataRef = "sim/operation/failures/rel_esys2" };
+    public static DataRefElement OperationFailuresRelFlapAct => new() { DataRef = "sim/operation/failures/rel_flap_act" };
+    public static DataRefElement OperationFailuresRelGArthorz => new() { DataRef = "sim/operation/failures/rel_g_arthorz" };
+    public static DataRefElement OperationFailuresRelGArthorz2 => new() { DataRef = "sim/operation/failures/rel_g_arthorz_2" };
+    public static DataRefElement OperationFailuresRelGMfd => new() { DataRef = "sim/operation/failures/rel_g_mfd" };
+    public static DataRefElement OperationFailuresRelGPfd => new() { DataRef = "sim/operation/failures/rel_g_pfd" };
+    public static DataRefElement OperationFailuresRelGPfd2 => new() { DataRef = "sim/operation/failures/rel_g_pfd2" };
+    public static DataRefElement OperationFailuresRelGenera0 => new() { DataRef = "sim/operation/failures/rel_genera0" };
+    public static DataRefElement OperationFailuresRelIcePitotHeat1 => new() { DataRef = "sim/operation/failures/rel_ice_pitot_heat1" };
+    public static DataRefElement OperationFailuresRelLitesBeac => new() { DataRef = "sim/operation/failures/rel_lites_beac" };
+    public static DataRefElement OperationFailuresRelLitesIns => new() { DataRef = "sim/operation/failures/rel_lites_ins" };
+    public static DataRefElement OperationFailuresRelLitesLand => new() { DataRef = "sim/operation/failures/rel_lites_land" };
+    public static DataRefElement OperationFailuresRelLitesNav => new() { DataRef = "sim/operation/failures/rel_lites_nav" };
+    public static DataRefElement OperationFailuresRelLitesStrobe => new() { DataRef = "sim/operation/failures/rel_lites_strobe" };
+    public static DataRefElement OperationFailuresRelLitesTaxi => new() { DataRef = "sim/operation/failures/rel_lites_taxi" };
+    public static DataRefElement OperationFailuresRelNav1 => new() { DataRef = "sim/operation/failures/rel_nav1" };
+    public static DataRefElement OperationFailuresRelNav2 => new() { DataRef = "sim/operation/failures/rel_nav2" };
+    public static DataRefElement OperationFailuresRelStallWarn => new() { DataRef = "sim/operation/failures/rel_stall_warn" };
+    public static DataRefElement OperationFailuresRelVacuum => new() { DataRef = "sim/operation/failures/rel_vacuum" };
+    public static DataRefElement OperationFailuresRelXpndr => new() { DataRef = "sim/operation/failures/rel_xpndr" };
+    public static DataRefElement OperationOverrideOverrideGearbrake => new() { DataRef = "sim/operation/override/override_gearbrake" };
+    public static DataRefElement OperationOverrideOverrideJoystickHeading => new() { DataRef = "sim/operation/override/override_joystick_heading" };
+    public static DataRefElement OperationOverrideOverridePlanepath1 => new() { DataRef = "sim/operation/override/override_planepath[0]" };
+    public static DataRefElement OperationOverrideOverrideToeBrakes => new() { DataRef = "sim/operation/override/override_toe_brakes" };
+    public static DataRefElement OperationSoundRadioVolumeRatio => new() { DataRef = "sim/operation/sound/radio_volume_ratio" };
+    public static DataRefElement PausedToggle => new() { DataRef = "sim/operation/pause_toggle" };
+    public static DataRefElement TimeHobbsTime => new() { DataRef = "sim/time/hobbs_time" };
+    public static DataRefElement TimePaused => new() { DataRef = "sim/time/paused" };
+    public static DataRefElement TimeTotalFlightTimeSec => new() { DataRef = "sim/time/total_flight_time_sec" };
+    public static DataRefElement WeatherPreset => new() { DataRef = "sim/weather/preset" };
+}
+
+public static class Commands
+{
+    public static XPlaneCommand GPSG1000n1Popout => new("sim/GPS/g1000n1_popout", "G1000 PFD popout");
+    public static XPlaneCommand GPSG1000n3Popout => new("sim/GPS/g1000n3_popout", "G1000 MFD popout");
+}
