@@ -35,6 +35,7 @@ namespace RenneRia
 
             ShutdownMode = ShutdownMode.OnMainWindowClose;
             base.OnStartup(e);
+            new MainWindow().Show();
         }
 
         private bool IsOldVersionRunning()

@@ -69,7 +69,7 @@ namespace RenneRia
 
         public void ErrorLogs(string message)
         {
-            System.Diagnostics.Debug.WriteLine("Error: " + message);
+            CommandBridge.SendCommand27("Error", message);
         }
 
         protected virtual void ProcessMessage(string message)

@@ -223,6 +223,20 @@ namespace RenneRia
 
         private void NextButton_Click(object sender, RoutedEventArgs e)
         {
+            StopAllTimers();
+
+            if (Properties.Settings.Default.DeviceMenu == 1)
+            {
+                if (MessageBox.Show("Checklist is complete. Close this panel?", "Checklist Finished", MessageBoxButton.OKCancel, MessageBoxImage.Information) == MessageBoxResult.OK)
+                {
+                    Close();
+                }
+            }
+            else
+            {
+                new TrimWheelOverlay().Show();
+                Close();
+            }
         }
 
         private void HelpButton_Click(object sender, RoutedEventArgs e)

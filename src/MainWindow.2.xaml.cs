@@ -119,9 +119,34 @@ namespace RenneRia
 
         }
 
-        private void Remove_Click(object sender, RoutedEventArgs e)
+        /// <summary>
+        /// Deletes the DesktopPilot folder that Insert_Click put into every X-Plane plugins folder
+        /// found, after closing X-Plane, which holds the loaded plugin open.
+        /// </summary>
+        private async void Remove_Click(object sender, RoutedEventArgs e)
         {
+            var pluginFolders = FindXPlanePluginFolders();
+            if (pluginFolders.Count == 0)
+                return;
 
+            await CloseXPlaneIfRunningAsync();
+
+            try
+            {
+                foreach (var pluginFolder in pluginFolders)
+                {
+                    string destFolder = Path.Combine(pluginFolder, "DesktopPilot");
+                    if (Directory.Exists(destFolder))
+                    {
+                        Directory.Delete(destFolder, true);
+                        System.Windows.MessageBox.Show("Plugin removed from:\n" + destFolder, "Plugin Removed");
+                    }
+                }
+            }
+            catch (System.Exception ex)
+            {
+                System.Windows.MessageBox.Show("Error: " + ex.Message, "Error");
+            }
         }
 
         /// <summary>
@@ -737,7 +762,7 @@ namespace RenneRia
             Settings.Default.MIPDisplayIndex = DeviceData.Instance.MIPDisplayValue - 1;
             Settings.Default.Save();
 
-            // SaveScreenDetails gets the 1-based value, unlike the indexes above.
+            // SaveScreenDetails takes the 1-based display number itself, unlike the indexes above.
             SaveScreenDetails(DeviceData.Instance.MIPDisplayValue, "MIP");
             SaveScreenDetails(DeviceData.Instance.PFDDisplayValue, "PFD");
             SaveScreenDetails(DeviceData.Instance.MFDDisplayValue, "MFD");

@@ -256,12 +256,13 @@ namespace RenneRia
         {
             var screens = GetAllScreens();
 
-            if (displayIndex < 0 || displayIndex >= screens.Count)
+            // displayIndex is the 1-based display number the user picked; 0 means none.
+            if (displayIndex < 1 || displayIndex > screens.Count)
             {
                 return;
             }
 
-            WpfScreenInfo selectedScreen = screens[displayIndex];
+            WpfScreenInfo selectedScreen = screens[displayIndex - 1];
 
 
             switch (windowType)

@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
+using System.Windows.Media.Animation;
 using System.Windows.Media;
 using System.Windows.Shapes;
 
@@ -310,6 +311,7 @@ namespace RenneRia
             BuildCalibrationFrame(root);
             BuildFactoryFrame(root);
             BuildKioskFrame(root);
+            AddResources();
 
             Content = root;
         }
@@ -322,6 +324,8 @@ namespace RenneRia
 
             AddImage(MainFrame, DaldatroLogo_MouseLeftButtonDown);
             RefreshButton = AddButton(MainFrame, RefreshButton_Click);
+            // RefreshButton_Click spins the Path its template names RefreshPath.
+            RefreshButton.Template = new ControlTemplate(typeof(Button)) { VisualTree = new FrameworkElementFactory(typeof(Path), "RefreshPath") };
             AddButton(MainFrame, Insert_Click);
             AddButton(MainFrame, Remove_Click);
 
@@ -349,6 +353,10 @@ namespace RenneRia
             AnimatedBoxContainer = AddTo(MainFrameButton, new Grid());
             AnimatedBox = AddTo(AnimatedBoxContainer, new Rectangle());
             AddRectangle(AnimatedBoxContainer, Rectangle_MouseLeftButtonDown_6);
+
+            // The Logs and Updates tiles.
+            AddRectangle(MainFrameButton, Rectangle_MouseLeftButtonDown_1);
+            AddRectangle(MainFrameButton, Rectangle_MouseLeftButtonDown_2);
 
             // The logs image answers both buttons. Left click goes to Image_MouseLeftButtonDown
             // and right click goes to Logs.
@@ -394,8 +402,9 @@ namespace RenneRia
             AircraftSelector.SelectionChanged += AircraftSelector_SelectionChanged;
             // The two items are created and added in this order. Index 0 is C172G1000Item and
             // index 1 is C172BasicItem, so any code that selects by index depends on this order.
-            C172G1000Item = new ComboBoxItem();
-            C172BasicItem = new ComboBoxItem();
+            // AircraftSelector_SelectionChanged reads the choice from the item's Tag.
+            C172G1000Item = new ComboBoxItem { Tag = "G1000" };
+            C172BasicItem = new ComboBoxItem { Tag = "C172" };
             AircraftSelector.Items.Add(C172G1000Item);
             AircraftSelector.Items.Add(C172BasicItem);
 
@@ -845,6 +854,30 @@ namespace RenneRia
             AddButton(KioskFrame, KioskMenuClick);
             AddButton(KioskFrame, KioskModeOn);
             AddButton(KioskFrame, KioskModeOff);
+        }
+
+        /// <summary>
+        /// What the handlers look up by name or key: the device tiles ApplyAircraftSelection finds
+        /// with FindName, the hover brushes of the device tiles, and the main-menu entry
+        /// animations that BackButtonOverlay_MouseLeftButtonDown replays.
+        /// </summary>
+        private void AddResources()
+        {
+            NameScope.SetNameScope(this, new NameScope());
+            foreach (string name in _allOverlayNames)
+                RegisterName(name, GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!.GetValue(this));
+
+            Resources["BlueWhiteGradientBrush"] = new LinearGradientBrush(Colors.SteelBlue, Colors.White, 90);
+            Resources["HoverBlueWhiteGradientBrush"] = new LinearGradientBrush(Colors.DodgerBlue, Colors.White, 90);
+
+            var boxes = new[] { ("AnimateBox", AnimatedBox), ("AnimateBox2", AnimatedBox2), ("AnimateBox3", AnimatedBox3), ("AnimateBox4", AnimatedBox4) };
+            foreach (var (key, box) in boxes)
+            {
+                var fadeIn = new DoubleAnimation(0, 1, TimeSpan.FromMilliseconds(400));
+                Storyboard.SetTarget(fadeIn, box);
+                Storyboard.SetTargetProperty(fadeIn, new PropertyPath(OpacityProperty));
+                Resources[key] = new Storyboard { Children = { fadeIn } };
+            }
         }
 
         #endregion

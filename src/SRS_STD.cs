@@ -34,7 +34,7 @@ namespace RenneRia
         private void OnDeviceConnected(string comPort)
         {
 
-            OpenPort();
+            ReinitializePort(comPort);
             SendCommandToPort("Acquire");
 
         }

@@ -56,4 +56,63 @@ public class DataStoreTests
             TeleportationCRUD.Reload();
         }
     }
+
+    [Fact]
+    public void ProfileSettingsAreExportedAndImported()
+    {
+        string name = "export-test-" + Guid.NewGuid().ToString("N");
+        var saved = (Settings.Default.ClimbValue, Settings.Default.ActiveProfile);
+        try
+        {
+            Settings.Default.ClimbValue = 7;
+            Settings.Default.ActiveProfile = "Alpha";
+            CRUD_Settings.ExportSettingsToJson(name);
+
+            Settings.Default.ClimbValue = 0;
+            Settings.Default.ActiveProfile = "Bravo";
+            CRUD_Settings.ImportSettingsFromJson(name);
+
+            Assert.Equal(7, Settings.Default.ClimbValue);
+            // The active profile is left out of the export, so an import keeps the current one.
+            Assert.Equal("Bravo", Settings.Default.ActiveProfile);
+        }
+        finally
+        {
+            (Settings.Default.ClimbValue, Settings.Default.ActiveProfile) = saved;
+            Settings.Default.Save();
+            foreach (string folder in new[] { Path.Combine(AppContext.BaseDirectory, "Assets"), Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "MelveLinAssets"), @"C:\Program Files\MelveLinAssets", @"C:\Program Files (x86)\DesktopPilotAssets" })
+                File.Delete(Path.Combine(folder, name + ".json"));
+        }
+    }
+
+    [Fact]
+    public void InstallTypeIsReadFromTheNewestLauncherFolder()
+    {
+        // On Linux the launcher's Windows root is a folder of that literal name in the working
+        // directory, which lets the real search run here.
+        string root = @"C:\Program Files\MelveLin Inc";
+        string saved = Settings.Default.InstallType;
+        try
+        {
+            Directory.CreateDirectory(Path.Combine(root, "DaldaTro Launcher 2.10"));
+            Directory.CreateDirectory(Path.Combine(root, "DaldaTro Launcher 2.9"));
+            Directory.CreateDirectory(Path.Combine(root, "DaldaTro Launcher beta"));
+            File.WriteAllText(Path.Combine(root, "DaldaTro Launcher 2.10", "InstallType.txt"), " AATD \n");
+            File.WriteAllText(Path.Combine(root, "DaldaTro Launcher 2.9", "InstallType.txt"), "HOME");
+
+            Assert.Equal("AATD", DaldaTroLauncherLocator.LoadInstallType());
+            Assert.Equal("AATD", Settings.Default.InstallType);
+
+            // A newest folder without the file keeps the stored value.
+            Directory.CreateDirectory(Path.Combine(root, "DaldaTro Launcher 3.0"));
+            Assert.Null(DaldaTroLauncherLocator.LoadInstallType());
+            Assert.Equal("AATD", Settings.Default.InstallType);
+        }
+        finally
+        {
+            Directory.Delete(root, true);
+            Settings.Default.InstallType = saved;
+            Settings.Default.Save();
+        }
+    }
 }

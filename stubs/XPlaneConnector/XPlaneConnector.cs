@@ -13,7 +13,7 @@ public class XPlaneConnector : IDisposable
     // Its own socket on a free local port: X-Plane answers RREF to the port it came from.
     private readonly UdpClient client = new(new IPEndPoint(IPAddress.Any, 0));
     private readonly ConcurrentDictionary<int, DataRefElement> subscriptions = new();
-    private CommandTask? receiver;
+    private RenneRia.CommandTask? receiver;
 
     public XPlaneConnector(string ip, int port)
     {
@@ -107,7 +107,7 @@ public class XPlaneConnector : IDisposable
             return;
         }
         var tokenSource = new CancellationTokenSource();
-        receiver = new CommandTask(tokenSource, Task.Run(() => Receive(tokenSource.Token)));
+        receiver = new RenneRia.CommandTask(tokenSource, Task.Run(() => Receive(tokenSource.Token)));
     }
 
     public void Stop(int timeout)
