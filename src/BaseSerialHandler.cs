@@ -29,6 +29,7 @@ namespace RenneRia
 
         public void OpenPort()
         {
+            string? error = null;
             lock (_portLock)
             {
                 if (_serialPort != null || string.IsNullOrEmpty(_portName)) return;
@@ -37,16 +38,17 @@ namespace RenneRia
                 try
                 {
                     port.Open();
+                    _serialPort = port;
+                    new Thread(() => ReadLines(port)) { IsBackground = true }.Start();
                 }
                 catch (Exception ex)
                 {
                     port.Dispose();
-                    ErrorLogs("Could not open " + _portName + ": " + ex.Message);
-                    return;
+                    error = "Could not open " + _portName + ": " + ex.Message;
                 }
-                _serialPort = port;
-                new Thread(() => ReadLines(port)) { IsBackground = true }.Start();
             }
+            // Logged outside the lock: the log waits on the UI thread, which may be waiting to send.
+            if (error != null) ErrorLogs(error);
         }
 
         public void ClosePort()
@@ -82,6 +84,7 @@ namespace RenneRia
         /// </summary>
         private void WriteLine(string line, string tag)
         {
+            string? error = null;
             lock (_portLock)
             {
                 try
@@ -90,9 +93,10 @@ namespace RenneRia
                 }
                 catch (Exception ex)
                 {
-                    ErrorLogs(tag + " send failed: " + ex.Message);
+                    error = tag + " send failed: " + ex.Message;
                 }
             }
+            if (error != null) ErrorLogs(error);
         }
 
         /// <summary>

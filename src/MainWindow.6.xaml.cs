@@ -858,17 +858,14 @@ namespace RenneRia
 
         /// <summary>
         /// What the handlers look up by name or key: the device tiles ApplyAircraftSelection finds
-        /// with FindName, the hover brushes of the device tiles, and the main-menu entry
-        /// animations that BackButtonOverlay_MouseLeftButtonDown replays.
+        /// with FindName and the main-menu entry animations that
+        /// BackButtonOverlay_MouseLeftButtonDown replays. The tile brushes are in App.xaml.
         /// </summary>
         private void AddResources()
         {
             NameScope.SetNameScope(this, new NameScope());
             foreach (string name in _allOverlayNames)
                 RegisterName(name, GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!.GetValue(this));
-
-            Resources["BlueWhiteGradientBrush"] = new LinearGradientBrush(Colors.SteelBlue, Colors.White, 90);
-            Resources["HoverBlueWhiteGradientBrush"] = new LinearGradientBrush(Colors.DodgerBlue, Colors.White, 90);
 
             var boxes = new[] { ("AnimateBox", AnimatedBox), ("AnimateBox2", AnimatedBox2), ("AnimateBox3", AnimatedBox3), ("AnimateBox4", AnimatedBox4) };
             foreach (var (key, box) in boxes)

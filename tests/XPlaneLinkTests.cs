@@ -118,6 +118,34 @@ public class XPlaneLinkTests : IDisposable
         Assert.Equal(270f, seen[heading.DataRef]);
     }
 
+    [Fact]
+    public void ReadingOutlivesAFailingListenerAndAQuietSimulator()
+    {
+        using var connector = new XPlaneConnector.XPlaneConnector("127.0.0.1", 49000);
+        var values = new BlockingCollection<float>();
+        var heading = new DataRefElement { DataRef = "sim/cockpit/autopilot/heading_mag" };
+        connector.Subscribe(heading, 5, (e, value) =>
+        {
+            values.Add(value);
+            if (value < 0) throw new InvalidOperationException("listener failed");
+        });
+        var from = ReceiveRref().From;
+        connector.Start();
+
+        Answer(from, (heading.Id, -1f));
+        Answer(from, (heading.Id, 90f));
+        Assert.True(values.TryTake(out _, 5000));
+        Assert.True(values.TryTake(out float next, 5000));
+        Assert.Equal(90f, next);
+
+        // With no reply for a while (X-Plane not yet started, or restarted) the subscription is
+        // asked for again.
+        var again = sim.ReceiveAsync();
+        Assert.True(again.Wait(8000));
+        Assert.Equal("RREF\0", Encoding.ASCII.GetString(again.Result.Buffer, 0, 5));
+        Assert.Equal(heading.Id, BitConverter.ToInt32(again.Result.Buffer, 9));
+    }
+
     private async Task<List<(int Frequency, int Index, string Path, IPEndPoint From)>> SubscribeAll(DatarefSubscribe subscribe)
     {
         await subscribe.SubscribeToDataRefs();

@@ -128,15 +128,27 @@ public class XPlaneConnector : IDisposable
         {
             try
             {
-                Parse((await client.ReceiveAsync(token)).Buffer);
+                using var quiet = CancellationTokenSource.CreateLinkedTokenSource(token);
+                quiet.CancelAfter(5000);
+                Parse((await client.ReceiveAsync(quiet.Token)).Buffer);
             }
             catch (OperationCanceledException)
             {
-                return;
+                if (token.IsCancellationRequested)
+                {
+                    return;
+                }
+                // Nothing for 5 s: X-Plane was not running yet or has restarted, and it keeps no
+                // subscriptions across a start, so they are asked for again.
+                foreach (var element in subscriptions.Values)
+                {
+                    Send(Rref(element));
+                }
             }
-            catch (SocketException)
+            catch (Exception)
             {
-                // Windows reports an earlier send to a closed port on the next receive.
+                // Windows reports an earlier send to a closed port on the next receive; a listener
+                // that fails on one value must not end the reading of the next.
             }
         }
     }
