@@ -81,10 +81,10 @@ namespace RenneRia
             ReinitializePort(comPort);
             SendCommandToPort("Acquire");
             // Initial Checks
-            CommandBridge.RegisterDatarefEvent(0, ADC_AHRS1);
-            CommandBridge.RegisterDatarefEvent(1, ADC_AHRS2);
-            CommandBridge.RegisterDatarefEvent(2, ADC_AHRS11);
-            CommandBridge.RegisterDatarefEvent(3, ADC_AHRS22);
+            CommandBridge.RegisterDatarefEvent(0, ADC_AHRS2);
+            CommandBridge.RegisterDatarefEvent(1, ADC_AHRS1);
+            CommandBridge.RegisterDatarefEvent(2, ADC_AHRS22);
+            CommandBridge.RegisterDatarefEvent(3, ADC_AHRS11);
             CommandBridge.RegisterDatarefEvent(14, ADFUpdate);
             CommandBridge.RegisterDatarefEvent(15, AltFieldUpdate);
             CommandBridge.RegisterDatarefEvent(16, BeaconLightsUpdate);
@@ -133,10 +133,10 @@ namespace RenneRia
             try
             {
                 // Unregister all dataref events and command events
-                CommandBridge.UnregisterDatarefEvent(0, ADC_AHRS1);
-                CommandBridge.UnregisterDatarefEvent(1, ADC_AHRS2);
-                CommandBridge.UnregisterDatarefEvent(2, ADC_AHRS11);
-                CommandBridge.UnregisterDatarefEvent(3, ADC_AHRS22);
+                CommandBridge.UnregisterDatarefEvent(0, ADC_AHRS2);
+                CommandBridge.UnregisterDatarefEvent(1, ADC_AHRS1);
+                CommandBridge.UnregisterDatarefEvent(2, ADC_AHRS22);
+                CommandBridge.UnregisterDatarefEvent(3, ADC_AHRS11);
                 CommandBridge.UnregisterDatarefEvent(14, ADFUpdate);
                 CommandBridge.UnregisterDatarefEvent(15, AltFieldUpdate);
                 CommandBridge.UnregisterDatarefEvent(16, BeaconLightsUpdate);

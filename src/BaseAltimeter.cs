@@ -56,14 +56,14 @@ public abstract class BaseAltimeter
     }
 
     /// <summary>
-    /// Variant without text labels. It only drives the needles and the card, from ids 60 and 61.
+    /// Variant without text labels. It only drives the needles and the card, from ids 59 and 60.
     /// </summary>
     public class Altimeter_SPI : BaseAltimeter
     {
         public Altimeter_SPI(RotateTransform hundred, RotateTransform thousand, RotateTransform tenthousand, RotateTransform card) : base(hundred, thousand, tenthousand, card)
         {
-            CommandBridge.RegisterDatarefEvent(60, OnAltimeterData);
-            CommandBridge.RegisterDatarefEvent(61, OnBarometerData);
+            CommandBridge.RegisterDatarefEvent(59, OnAltimeterData);
+            CommandBridge.RegisterDatarefEvent(60, OnBarometerData);
         }
 
         private void OnAltimeterData(double value)
@@ -79,8 +79,8 @@ public abstract class BaseAltimeter
         {
             base.Unsubscribe();
 
-            CommandBridge.UnregisterDatarefEvent(60, OnAltimeterData);
-            CommandBridge.UnregisterDatarefEvent(61, OnBarometerData);
+            CommandBridge.UnregisterDatarefEvent(59, OnAltimeterData);
+            CommandBridge.UnregisterDatarefEvent(60, OnBarometerData);
         }
     }
 

@@ -336,7 +336,7 @@ namespace RenneRia
             CommandBridge.RegisterDatarefEvent(17,  CabinLightsUpdate); // cabinLight
             CommandBridge.RegisterDatarefEvent(21,  FlapsUpdate); // flap
             CommandBridge.RegisterDatarefEvent(30,  WarningpUpdate); // warning
-            CommandBridge.RegisterDatarefEvent(34,  StrobeLightsUpdate); // StrobeLight
+            CommandBridge.RegisterDatarefEvent(33,  StrobeLightsUpdate); // StrobeLight
             CommandBridge.RegisterDatarefEvent(37,  CrashBatchUpdate); // CrashCheck
             CommandBridge.RegisterDatarefEvent(15,  AltFieldUpdate); // AltFiled
             CommandBridge.RegisterDatarefEvent(43,  FuelSelectBatchUpdate); // FuelSelectBatch
@@ -359,7 +359,7 @@ namespace RenneRia
                 CommandBridge.UnregisterDatarefEvent(17,  CabinLightsUpdate); //Cabin LIghts
                 CommandBridge.UnregisterDatarefEvent(21,  FlapsUpdate); //Flaps
                 CommandBridge.UnregisterDatarefEvent(30,  WarningpUpdate); //Warning
-                CommandBridge.UnregisterDatarefEvent(34,  StrobeLightsUpdate); //Strobe
+                CommandBridge.UnregisterDatarefEvent(33,  StrobeLightsUpdate); //Strobe
                 CommandBridge.UnregisterDatarefEvent(37,  CrashBatchUpdate); //Crash
                 CommandBridge.UnregisterDatarefEvent(15,  AltFieldUpdate); //?AL FIeld
                 CommandBridge.UnregisterDatarefEvent(43,  FuelSelectBatchUpdate); //Fuel Select Batch

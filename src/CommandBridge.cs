@@ -405,12 +405,12 @@ namespace RenneRia
         public static event Action<double,double,double, double, double, double>? Teleport;
         /// <summary>
         /// Arguments are passed through unchanged in this order: latitude, longitude, altitude,
-        /// then the three attitude angles phi, theta and psi. Units and ranges are left to the
+        /// then the three attitude angles psi, phi and theta. Units and ranges are left to the
         /// subscribers.
         /// </summary>
-        public static void SendTeleport(double lat, double lon, double alt,double phi, double theta, double psi)
+        public static void SendTeleport(double lat, double lon, double alt,double psi, double phi, double theta)
         {
-            Teleport?.Invoke(lat,lon,alt,phi,theta,psi);
+            Teleport?.Invoke(lat,lon,alt,psi,phi,theta);
         }
         public static event Action<string>? AcquireControllerState;
         public static void AcquireControllerStateSend(string command)

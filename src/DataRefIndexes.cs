@@ -6,7 +6,7 @@ namespace RenneRia
     /// </summary>
     public static class DataRefLibrary
     {
-        public const int Engine = 40;   // sim/cockpit/engine/on
+        public const int Engine = 40;   // sim/flightmodel/engine/ENGN_running[0]
         public const int AHAdjust = 48; // sim/cockpit/misc/ah_adjust
         public const int Pitch = 51;    // sim/cockpit2/gauges/indicators/pitch_vacuum_deg_pilot
         public const int Roll = 52;     // sim/cockpit2/gauges/indicators/roll_vacuum_deg_pilot

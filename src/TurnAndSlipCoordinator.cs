@@ -33,9 +33,7 @@ namespace RenneRia
             SlipTransform = slipPosition;
             BatteryImage = batteryImage;
 
-            // Datarefs 61 and 64 both feed the same slip handler, so whichever updates last sets
-            // the ball target.
-            CommandBridge.RegisterDatarefEvent(61, SlipDeg);
+            CommandBridge.RegisterDatarefEvent(61, Battery);
             CommandBridge.RegisterDatarefEvent(64, SlipDeg);
             CommandBridge.RegisterDatarefEvent(65, TurnRate);
 
@@ -44,7 +42,7 @@ namespace RenneRia
 
         public void Unsubscribe()
         {
-            CommandBridge.UnregisterDatarefEvent(61, SlipDeg);
+            CommandBridge.UnregisterDatarefEvent(61, Battery);
             CommandBridge.UnregisterDatarefEvent(64, SlipDeg);
             CommandBridge.UnregisterDatarefEvent(65, TurnRate);
             CompositionTarget.Rendering -= OnRendering;
@@ -90,10 +88,10 @@ namespace RenneRia
             targetPositionY = Map(Abs2(checkSlipDeg), 0, 10, 0, -6);
         }
 
-        private void Battery(float value)
+        private void Battery(double value)
         {
 
-            isBatteryOn = value;
+            isBatteryOn = (float)value;
         }
 
         private void OnRendering(object sender, EventArgs e)

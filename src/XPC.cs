@@ -55,6 +55,7 @@ namespace RenneRia
             }
              
             Connector?.Start();
+            CommandBridge.Teleport += (lat, lon, alt, psi, phi, theta) => Connector.SendVehx(lat, lon, alt, (float)psi, (float)theta, (float)phi);
 
                
             return true;

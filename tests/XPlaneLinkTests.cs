@@ -55,7 +55,7 @@ public class XPlaneLinkTests : IDisposable
         Assert.Equal("sim/cockpit2/gauges/indicators/pitch_vacuum_deg_pilot", paths[DataRefLibrary.Pitch]);
         Assert.Equal("sim/cockpit/misc/ah_adjust", paths[DataRefLibrary.AHAdjust]);
         Assert.Equal("sim/operation/failures/rel_vacuum", paths[DataRefLibrary.Vacuum]);
-        Assert.Equal("sim/cockpit/engine/on", paths[DataRefLibrary.Engine]);
+        Assert.Equal("sim/flightmodel/engine/ENGN_running[0]", paths[DataRefLibrary.Engine]);
         Assert.Equal("sim/cockpit2/gauges/indicators/heading_vacuum_deg_mag_pilot", paths[DataRefLibrary.Gyro]);
         Assert.Equal("sim/cockpit/autopilot/heading_mag", paths[DataRefLibrary.Heading]);
         Assert.Equal("sim/cockpit2/gauges/indicators/airspeed_kts_pilot", paths[DataRefPath.Airspeed]);
@@ -88,12 +88,26 @@ public class XPlaneLinkTests : IDisposable
     [Fact]
     public void DrefWriteCarriesThePathAndTheValue()
     {
-        new SetDataref().SetDataRefValue("ParkingBrake", 0.75f);
+        SetDataRefManager.Instance.SetDataRefValue("ParkingBrake", 0.75f);
         var data = Receive().Data;
         Assert.Equal(509, data.Length);
         Assert.Equal("DREF\0", Encoding.ASCII.GetString(data, 0, 5));
         Assert.Equal(0.75f, BitConverter.ToSingle(data, 5));
         Assert.Equal("sim/cockpit2/controls/parking_brake_ratio", Text(data, 9));
+    }
+
+    [Fact]
+    public void TeleportReachesTheSimulatorAsOneVehxInXPlanesOrder()
+    {
+        XPC.Instance.Connect();
+        // The callers pass heading, roll, pitch; VEHX carries heading, pitch, roll.
+        CommandBridge.SendTeleport(14.496, 120.9935, 23.0, 58.0, 1.5, -2.5);
+        var data = Receive().Data;
+        Assert.Equal(45, data.Length);
+        Assert.Equal("VEHX\0", Encoding.ASCII.GetString(data, 0, 5));
+        Assert.Equal(0, BitConverter.ToInt32(data, 5));
+        Assert.Equal([14.496, 120.9935, 23.0], [BitConverter.ToDouble(data, 9), BitConverter.ToDouble(data, 17), BitConverter.ToDouble(data, 25)]);
+        Assert.Equal([58f, -2.5f, 1.5f], [BitConverter.ToSingle(data, 33), BitConverter.ToSingle(data, 37), BitConverter.ToSingle(data, 41)]);
     }
 
     [Fact]

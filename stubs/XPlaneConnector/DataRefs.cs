@@ -12,7 +12,7 @@ public static class DataRefs
     public static DataRefElement Cockpit2ControlsLeftBrakeRatio => new() { DataRef = "sim/cockpit2/controls/left_brake_ratio" };
     public static DataRefElement Cockpit2ControlsParkingBrakeRatio => new() { DataRef = "sim/cockpit2/controls/parking_brake_ratio" };
     public static DataRefElement Cockpit2ControlsRightBrakeRatio => new() { DataRef = "sim/cockpit2/controls/right_brake_ratio" };
-    public static DataRefElement Cockpit2ControlsRudderYaw => new() { DataRef = "sim/cockpit2/controls/rudder_yaw" };
+    public static DataRefElement Cockpit2ControlsRudderYaw => new() { DataRef = "sim/cockpit2/controls/yoke_heading_ratio" };
     public static DataRefElement Cockpit2ControlsTotalPitchRatio => new() { DataRef = "sim/cockpit2/controls/total_pitch_ratio" };
     public static DataRefElement Cockpit2ControlsTotalRollRatio => new() { DataRef = "sim/cockpit2/controls/total_roll_ratio" };
     public static DataRefElement Cockpit2ControlsYokeHeadingRatio => new() { DataRef = "sim/cockpit2/controls/yoke_heading_ratio" };
@@ -55,7 +55,7 @@ public static class DataRefs
     public static DataRefElement CockpitElectricalBatteryArrayOn1 => new() { DataRef = "sim/cockpit/electrical/battery_array_on[1]" };
     public static DataRefElement CockpitElectricalBatteryOn => new() { DataRef = "sim/cockpit/electrical/battery_on" };
     public static DataRefElement CockpitEngineFuelTankSelector => new() { DataRef = "sim/cockpit/engine/fuel_tank_selector" };
-    public static DataRefElement CockpitEngineOn => new() { DataRef = "sim/cockpit/engine/on" };
+    public static DataRefElement CockpitEngineOn => new() { DataRef = "sim/flightmodel/engine/ENGN_running[0]" };
     public static DataRefElement CockpitMiscAhAdjust => new() { DataRef = "sim/cockpit/misc/ah_adjust" };
     public static DataRefElement CockpitMiscBarometerSetting => new() { DataRef = "sim/cockpit/misc/barometer_setting" };
     public static DataRefElement CockpitMiscBarometerSetting2 => new() { DataRef = "sim/cockpit/misc/barometer_setting2" };
@@ -123,7 +123,7 @@ public static class DataRefs
     public static DataRefElement TimeHobbsTime => new() { DataRef = "sim/time/hobbs_time" };
     public static DataRefElement TimePaused => new() { DataRef = "sim/time/paused" };
     public static DataRefElement TimeTotalFlightTimeSec => new() { DataRef = "sim/time/total_flight_time_sec" };
-    public static DataRefElement WeatherPreset => new() { DataRef = "sim/weather/preset" };
+    public static DataRefElement WeatherPreset => new() { DataRef = "sim/weather/region/weather_preset" };
 }
 
 public static class Commands

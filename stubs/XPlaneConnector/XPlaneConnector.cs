@@ -1,4 +1,4 @@
-// Stand-in for the X-Plane UDP client: RREF subscriptions and their replies, DREF writes, CMND sends.
+// Stand-in for the X-Plane UDP client: RREF subscriptions and their replies, DREF writes, CMND sends, VEHX moves.
 using System.Buffers.Binary;
 using System.Collections.Concurrent;
 using System.Net;
@@ -13,7 +13,7 @@ public class XPlaneConnector : IDisposable
     // Its own socket on a free local port: X-Plane answers RREF to the port it came from.
     private readonly UdpClient client = new(new IPEndPoint(IPAddress.Any, 0));
     private readonly ConcurrentDictionary<int, DataRefElement> subscriptions = new();
-    private RenneRia.CommandTask? receiver;
+    private CommandTask? receiver;
 
     public XPlaneConnector(string ip, int port)
     {
@@ -92,6 +92,27 @@ public class XPlaneConnector : IDisposable
         await client.SendAsync(datagram.Get(), datagram.Len, xplane);
     }
 
+    /// <summary>
+    /// Moves the user's aircraft (index 0): "VEHX\0", int index, double latitude, longitude and
+    /// elevation (metres above sea level), float heading (psi), pitch (theta) and roll (phi).
+    /// </summary>
+    public void SendVehx(double latitude, double longitude, double elevation, float psi, float theta, float phi)
+    {
+        var datagram = new XPDatagram();
+        datagram.Add("VEHX");
+        datagram.Add(0);
+        foreach (var value in new[] { latitude, longitude, elevation })
+        {
+            var bytes = new byte[8];
+            BinaryPrimitives.WriteDoubleLittleEndian(bytes, value);
+            datagram.Bytes.AddRange(bytes);
+        }
+        datagram.Add(psi);
+        datagram.Add(theta);
+        datagram.Add(phi);
+        Send(datagram.Get());
+    }
+
     private void Send(byte[] bytes)
     {
         client.Send(bytes, bytes.Length, xplane);
@@ -107,7 +128,7 @@ public class XPlaneConnector : IDisposable
             return;
         }
         var tokenSource = new CancellationTokenSource();
-        receiver = new RenneRia.CommandTask(tokenSource, Task.Run(() => Receive(tokenSource.Token)));
+        receiver = new CommandTask(tokenSource, Task.Run(() => Receive(tokenSource.Token)));
     }
 
     public void Stop(int timeout)
