@@ -56,6 +56,7 @@ namespace RenneRia
         public void HandleDisconnect()
         {
             ComNames = Name + " : " + PID + "'s DISCONNECT " + COMPort;
+            CommandBridge.SendCommand27("ComNames", ComNames);
             COMPort = null;
             ConnectedDevices.Remove(this);
             DeviceDisconnected?.Invoke();

@@ -199,6 +199,7 @@ namespace RenneRia
 
             // 🔥 Save + switch
             ProfileSettings.AddProfile(raw);
+            ProfileSettings.SetActiveProfile(raw);
 
             // Reload UI
             LoadProfiles();

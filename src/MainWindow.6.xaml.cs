@@ -325,7 +325,10 @@ namespace RenneRia
             AddImage(MainFrame, DaldatroLogo_MouseLeftButtonDown);
             RefreshButton = AddButton(MainFrame, RefreshButton_Click);
             // RefreshButton_Click spins the Path its template names RefreshPath.
-            RefreshButton.Template = new ControlTemplate(typeof(Button)) { VisualTree = new FrameworkElementFactory(typeof(Path), "RefreshPath") };
+            var refreshPath = new FrameworkElementFactory(typeof(Path), "RefreshPath");
+            refreshPath.SetValue(Path.DataProperty, Geometry.Parse("M 8,2 A 6,6 0 1 0 14,8 L 12,8 A 4,4 0 1 1 8,4 L 8,6 L 11,3 L 8,0 Z"));
+            refreshPath.SetValue(Shape.FillProperty, Brushes.White);
+            RefreshButton.Template = new ControlTemplate(typeof(Button)) { VisualTree = refreshPath };
             AddButton(MainFrame, Insert_Click);
             AddButton(MainFrame, Remove_Click);
 

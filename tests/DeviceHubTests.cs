@@ -31,6 +31,7 @@ public class DeviceHubTests
             pfd.HandleDisconnect();
             Assert.True(disconnected);
             Assert.Null(pfd.COMPort);
+            Assert.Contains(("ComNames", "PFD : DED5's DISCONNECT COM7"), messages);
             Assert.DoesNotContain(pfd, Device.ConnectedDevices);
         }
         finally
