@@ -523,6 +523,7 @@ namespace RenneRia
             DeviceFrame.Visibility = System.Windows.Visibility.Collapsed;
             LogsFrame.Visibility = System.Windows.Visibility.Collapsed;
             UpdatesFrame.Visibility = System.Windows.Visibility.Collapsed;
+            CalibrationFrame.Visibility = System.Windows.Visibility.Collapsed;
 
             SkyviewFrame.Visibility = System.Windows.Visibility.Collapsed;
             RudderFrame.Visibility = System.Windows.Visibility.Collapsed;

@@ -1,10 +1,12 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Media;
 using System.Windows.Shapes;
+using RenneRia.DeviceSettings;
 
 namespace RenneRia
 {
@@ -509,19 +511,19 @@ namespace RenneRia
             AddButton(SkyviewFrame, CloseSixPackButton);
             // The numeric text boxes are not stored in fields. Code can reach them only by walking
             // SkyviewFrame's children, which makes their position in this sequence significant.
-            AddNumericTextBox(SkyviewFrame);
+            AddNumericTextBox(SkyviewFrame, nameof(DeviceData.PFDDisplayValue));
 
             // MFD popout
             AddButton(SkyviewFrame, MFDPopoutPFDButton);
             AddButton(SkyviewFrame, MFDPopoutSixPackButton);
             AddButton(SkyviewFrame, CloseG1000Button);
             AddButton(SkyviewFrame, CloseSixPackButton);
-            AddNumericTextBox(SkyviewFrame);
+            AddNumericTextBox(SkyviewFrame, nameof(DeviceData.MFDDisplayValue));
 
             // MIP popout
             AddButton(SkyviewFrame, PopoutMIPButton);
             AddButton(SkyviewFrame, CloseMIPButton);
-            AddNumericTextBox(SkyviewFrame);
+            AddNumericTextBox(SkyviewFrame, nameof(DeviceData.MIPDisplayValue));
 
             // The four direction buttons and the screen tools that follow are shared by the frame
             // as a whole and are not tied to one popout section.
@@ -571,17 +573,21 @@ namespace RenneRia
 
             MaxLeftDisplay = AddTo(RudderFrameContent, new TextBlock());
             MaxLeftSlider = AddTo(RudderFrameContent, new Slider());
+            MaxLeftSlider.SetBinding(RangeBase.ValueProperty, new Binding(nameof(DeviceData.GroundLeftSLider)) { Source = DeviceData.Instance, Mode = BindingMode.TwoWay });
             MaxRightDisplay = AddTo(RudderFrameContent, new TextBlock());
             MaxRightSlider = AddTo(RudderFrameContent, new Slider());
+            MaxRightSlider.SetBinding(RangeBase.ValueProperty, new Binding(nameof(DeviceData.GroundRightSLider)) { Source = DeviceData.Instance, Mode = BindingMode.TwoWay });
             RudTrimDisplay = AddTo(RudderFrameContent, new TextBlock());
             GroundRTrimSlider = AddTo(RudderFrameContent, new Slider());
             // Of the rudder sliders, only the ground trim slider has a ValueChanged handler at
-            // construction. The others are read elsewhere or wired later.
+            // construction. The others are bound to DeviceData.
             GroundRTrimSlider.ValueChanged += GroundRTrimSlider_ValueChanged;
             AirLevelDisplay_Copy = AddTo(RudderFrameContent, new TextBlock());
             AirMaxSlider = AddTo(RudderFrameContent, new Slider());
+            AirMaxSlider.SetBinding(RangeBase.ValueProperty, new Binding(nameof(DeviceData.AirLeftRightSLider)) { Source = DeviceData.Instance, Mode = BindingMode.TwoWay });
             AirLevelDisplay_Copy1 = AddTo(RudderFrameContent, new TextBlock());
             AirTrim = AddTo(RudderFrameContent, new Slider());
+            AirTrim.SetBinding(RangeBase.ValueProperty, new Binding(nameof(DeviceData.AirTrimSLider)) { Source = DeviceData.Instance, Mode = BindingMode.TwoWay });
             AddButton(RudderFrameContent, RudderFCSave);
             // In-flight save and the in-flight action are last, after all the in-flight sliders.
             AddButton(RudderFrameContent, InFlightButton_Click);
@@ -851,6 +857,10 @@ namespace RenneRia
             KioskFrame = AddFrame(root);
             AddImage(KioskFrame, Back_MouseLeftButtonDown);
             BackButtonOverlay16 = AddRectangle(KioskFrame, BackButtonOverlay_MouseLeftButtonDown);
+            AddNumericTextBox(KioskFrame, nameof(DeviceData.Monitor1));
+            AddNumericTextBox(KioskFrame, nameof(DeviceData.Monitor2));
+            AddNumericTextBox(KioskFrame, nameof(DeviceData.Monitor3));
+            AddNumericTextBox(KioskFrame, nameof(DeviceData.Monitor4));
 
             // KioskMenuClick is also bound to the KioskButton TextBlock on the main frame, so it
             // is entered from both places.
@@ -942,9 +952,10 @@ namespace RenneRia
         /// <summary>
         /// This is an instance method because the handler it attaches is an instance member.
         /// </summary>
-        private TextBox AddNumericTextBox(Panel parent)
+        private TextBox AddNumericTextBox(Panel parent, string property)
         {
             TextBox textBox = AddTo(parent, new TextBox());
+            textBox.SetBinding(TextBox.TextProperty, new Binding(property) { Source = DeviceData.Instance, Mode = BindingMode.TwoWay });
             // PreviewTextInput runs before the text is committed, so the handler can reject
             // characters by marking the event handled. It does not see pasted text or deletions.
             textBox.PreviewTextInput += NumericTextBox_PreviewTextInput;
