@@ -111,6 +111,7 @@ namespace RenneRia
             CommandBridge.RegisterDatarefEvent(37, CrashBatchUpdate);
             CommandBridge.RegisterDatarefEvent(47, TimeUpdate);
             CommandBridge.CommandReceived34 += ReceiveCommand;
+            CommandBridge.AcquireControllerState += SendCommandToPort;
             // Any state other than 0 or 1 resets the word to zero, so this clears every indicator
             // before the latched toggles are replayed below.
             SendCommand(0,3);
@@ -163,6 +164,7 @@ namespace RenneRia
                 CommandBridge.UnregisterDatarefEvent(37, CrashBatchUpdate);
                 CommandBridge.UnregisterDatarefEvent(47, TimeUpdate);
                 CommandBridge.CommandReceived34 -= ReceiveCommand;
+                CommandBridge.AcquireControllerState -= SendCommandToPort;
                 // Clears all indicators while the port is still open, so the panel is not left
                 // showing stale failures.
                 SendCommand(0, 3);

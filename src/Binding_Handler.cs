@@ -343,6 +343,7 @@ namespace RenneRia
             CommandBridge.RegisterDatarefEvent(45,  ElectricalBus1Update); // ElectricalBus1
             CommandBridge.RegisterDatarefEvent(46,  ElectricalBus2Update); // ElectricalBus2
             CommandBridge.CommandReceived34 += ReceiveCommand;
+            CommandBridge.AcquireControllerState += SendCommandToPort;
             DeviceStateManager.Update("IGP", 1);
         }
 
@@ -355,6 +356,7 @@ namespace RenneRia
             try
             {
                 CommandBridge.CommandReceived34 -= ReceiveCommand;
+                CommandBridge.AcquireControllerState -= SendCommandToPort;
                 CommandBridge.UnregisterDatarefEvent(47,  TimeUpdate); //  Game Time
                 CommandBridge.UnregisterDatarefEvent(17,  CabinLightsUpdate); //Cabin LIghts
                 CommandBridge.UnregisterDatarefEvent(21,  FlapsUpdate); //Flaps
@@ -1108,6 +1110,7 @@ namespace RenneRia
             SendCommandToPort("Acquire");
             CommandBridge.RegisterDatarefEvent(56, ParkingBrakeBatchUpdate); // Parking Brake
             CommandBridge.RegisterDatarefEvent(47, TimeUpdate); // gameTime
+            CommandBridge.AcquireControllerState += SendCommandToPort;
             DeviceStateManager.Update("PBK", 1);
         }
 
@@ -1115,6 +1118,7 @@ namespace RenneRia
         {
             CommandBridge.UnregisterDatarefEvent(56, ParkingBrakeBatchUpdate); // Parking Brake
             CommandBridge.UnregisterDatarefEvent(47, TimeUpdate); // gameTime
+            CommandBridge.AcquireControllerState -= SendCommandToPort;
             DeviceStateManager.Update("PBK", 0);
             ClosePort();
         }

@@ -92,6 +92,7 @@ namespace RenneRia
             CommandBridge.RegisterDatarefEvent(CommandBridge.DatarefType.GamePaused, GamePauseUpdate);
             CommandBridge.CommandReceived12 += MaxLights;
             CommandBridge.CommandReceived34 += ReceiveCommand;
+            CommandBridge.AcquireControllerState += SendCommandToPort;
             // Sets the warning light and flip switch outputs to zero before the saved brightness
             // levels are sent below.
             SendToPort(new { WarningLight = 0 }, "SWP");
@@ -105,6 +106,10 @@ namespace RenneRia
             Task.Delay(200);
             // Resends the four stored light levels by position number, in the same order as the
             // timed resend.
+            sliderValue[0] = mapValue(Properties.Settings.Default.sliderValue4, 0, 4095, 0, 100);
+            sliderValue[1] = mapValue(Properties.Settings.Default.sliderValue2, 0, 4095, 0, 100);
+            sliderValue[2] = mapValue(Properties.Settings.Default.sliderValue1, 0, 4095, 0, 100);
+            sliderValue[3] = mapValue(Properties.Settings.Default.sliderValue3, 0, 4095, 0, 100);
             MaxLights("1", sliderValue[0]);
             Task.Delay(200);
             MaxLights("2", sliderValue[1]);
@@ -129,6 +134,7 @@ namespace RenneRia
             CommandBridge.UnregisterDatarefEvent(CommandBridge.DatarefType.GamePaused, GamePauseUpdate);
             CommandBridge.CommandReceived12 -= MaxLights;
             CommandBridge.CommandReceived34 -= ReceiveCommand;
+            CommandBridge.AcquireControllerState -= SendCommandToPort;
             SendToPort(new { AnnunciatorBoard = 0 }, "SWP");
             DeviceStateManager.Update("SWP", State.Disconnected);
             ClosePort();

@@ -216,8 +216,13 @@ namespace RenneRia.ClassSettings
 
             _currentIndex = 0;
 
-            // Only these two bridge events are subscribed here. OnClosed also unsubscribes the
-            // count and breaker handlers, which is harmless if they were never attached.
+            // The same bridge events OnClosed unsubscribes: the checklist commands, the yoke
+            // button, and the breaker, lights, avionics bus and master switch counts.
+            CommandBridge.BreakerOffCountChanged += OnBreakerOffCountChanged;
+            CommandBridge.BreakerToggled += BreakerProcess;
+            CommandBridge.LightsOffCountChanged += OnLightsOffCountChanged;
+            CommandBridge.AvionicsBusOffCountChanged += OnAvionicsBusOffCountChanged;
+            CommandBridge.MasterSwitchOnCountChanged += OnMasterSwitchOnCountChanged;
             CommandBridge.ChecklistCommand += OnChecklistCommand;
             CommandBridge.CommandReceived29 += YokeButton;
             BuildBordersMap(ChecklistPanel);

@@ -98,7 +98,7 @@ namespace RenneRia.Properties
         }
 
         [UserScopedSetting]
-        [DefaultSettingValue("0")]
+        [DefaultSettingValue("50")]
         public float CenterYaw
         {
             get => (float)this["CenterYaw"];
@@ -266,7 +266,7 @@ namespace RenneRia.Properties
         }
 
         [UserScopedSetting]
-        [DefaultSettingValue("False")]
+        [DefaultSettingValue("True")]
         public bool IsFirstTimeCalib
         {
             get => (bool)this["IsFirstTimeCalib"];
@@ -298,7 +298,7 @@ namespace RenneRia.Properties
         }
 
         [UserScopedSetting]
-        [DefaultSettingValue("0")]
+        [DefaultSettingValue("100")]
         public float LeftBrakeMax
         {
             get => (float)this["LeftBrakeMax"];
@@ -418,7 +418,7 @@ namespace RenneRia.Properties
         }
 
         [UserScopedSetting]
-        [DefaultSettingValue("0")]
+        [DefaultSettingValue("100")]
         public float MixtureMax
         {
             get => (float)this["MixtureMax"];
@@ -594,7 +594,7 @@ namespace RenneRia.Properties
         }
 
         [UserScopedSetting]
-        [DefaultSettingValue("0")]
+        [DefaultSettingValue("50")]
         public float PitchC
         {
             get => (float)this["PitchC"];
@@ -650,7 +650,7 @@ namespace RenneRia.Properties
         }
 
         [UserScopedSetting]
-        [DefaultSettingValue("0")]
+        [DefaultSettingValue("100")]
         public float PitchMax
         {
             get => (float)this["PitchMax"];
@@ -658,7 +658,7 @@ namespace RenneRia.Properties
         }
 
         [UserScopedSetting]
-        [DefaultSettingValue("0")]
+        [DefaultSettingValue("100")]
         public float PitchMin
         {
             get => (float)this["PitchMin"];
@@ -682,7 +682,7 @@ namespace RenneRia.Properties
         }
 
         [UserScopedSetting]
-        [DefaultSettingValue("0")]
+        [DefaultSettingValue("100")]
         public float PitchSliderB
         {
             get => (float)this["PitchSliderB"];
@@ -706,7 +706,7 @@ namespace RenneRia.Properties
         }
 
         [UserScopedSetting]
-        [DefaultSettingValue("0")]
+        [DefaultSettingValue("100")]
         public float RightBrakeMax
         {
             get => (float)this["RightBrakeMax"];
@@ -738,7 +738,7 @@ namespace RenneRia.Properties
         }
 
         [UserScopedSetting]
-        [DefaultSettingValue("0")]
+        [DefaultSettingValue("50")]
         public float RollC
         {
             get => (float)this["RollC"];
@@ -786,7 +786,7 @@ namespace RenneRia.Properties
         }
 
         [UserScopedSetting]
-        [DefaultSettingValue("0")]
+        [DefaultSettingValue("100")]
         public float RollMax
         {
             get => (float)this["RollMax"];
@@ -794,7 +794,7 @@ namespace RenneRia.Properties
         }
 
         [UserScopedSetting]
-        [DefaultSettingValue("0")]
+        [DefaultSettingValue("100")]
         public float RollMin
         {
             get => (float)this["RollMin"];
@@ -842,7 +842,7 @@ namespace RenneRia.Properties
         }
 
         [UserScopedSetting]
-        [DefaultSettingValue("0")]
+        [DefaultSettingValue("100")]
         public float RollSliderB
         {
             get => (float)this["RollSliderB"];
@@ -866,7 +866,7 @@ namespace RenneRia.Properties
         }
 
         [UserScopedSetting]
-        [DefaultSettingValue("False")]
+        [DefaultSettingValue("True")]
         public bool RudderIsFirstTimeCalib
         {
             get => (bool)this["RudderIsFirstTimeCalib"];
@@ -1130,7 +1130,7 @@ namespace RenneRia.Properties
         }
 
         [UserScopedSetting]
-        [DefaultSettingValue("False")]
+        [DefaultSettingValue("True")]
         public bool ThrottleIsFirstTimeCalib
         {
             get => (bool)this["ThrottleIsFirstTimeCalib"];
@@ -1138,7 +1138,7 @@ namespace RenneRia.Properties
         }
 
         [UserScopedSetting]
-        [DefaultSettingValue("0")]
+        [DefaultSettingValue("100")]
         public float ThrottleMax
         {
             get => (float)this["ThrottleMax"];
@@ -1226,7 +1226,7 @@ namespace RenneRia.Properties
         }
 
         [UserScopedSetting]
-        [DefaultSettingValue("0")]
+        [DefaultSettingValue("50")]
         public float YawCenter
         {
             get => (float)this["YawCenter"];
@@ -1234,7 +1234,7 @@ namespace RenneRia.Properties
         }
 
         [UserScopedSetting]
-        [DefaultSettingValue("0")]
+        [DefaultSettingValue("50")]
         public float YawCenter2
         {
             get => (float)this["YawCenter2"];
@@ -1266,7 +1266,7 @@ namespace RenneRia.Properties
         }
 
         [UserScopedSetting]
-        [DefaultSettingValue("0")]
+        [DefaultSettingValue("100")]
         public float YawMax
         {
             get => (float)this["YawMax"];
@@ -1274,7 +1274,7 @@ namespace RenneRia.Properties
         }
 
         [UserScopedSetting]
-        [DefaultSettingValue("0")]
+        [DefaultSettingValue("100")]
         public float YawMax2
         {
             get => (float)this["YawMax2"];
@@ -1282,7 +1282,7 @@ namespace RenneRia.Properties
         }
 
         [UserScopedSetting]
-        [DefaultSettingValue("0")]
+        [DefaultSettingValue("100")]
         public float YawMin
         {
             get => (float)this["YawMin"];
@@ -1290,7 +1290,7 @@ namespace RenneRia.Properties
         }
 
         [UserScopedSetting]
-        [DefaultSettingValue("0")]
+        [DefaultSettingValue("100")]
         public float YawMin2
         {
             get => (float)this["YawMin2"];
@@ -1322,7 +1322,7 @@ namespace RenneRia.Properties
         }
 
         [UserScopedSetting]
-        [DefaultSettingValue("0")]
+        [DefaultSettingValue("100")]
         public float YAWSliderMappedB
         {
             get => (float)this["YAWSliderMappedB"];
