@@ -243,6 +243,13 @@ namespace RenneRia
                 {
                     Lbl_BUTTON.Text = controlId;
 
+                    if (_activated.TryGetValue(controlId, out bool seen) && !seen)
+                    {
+                        _activated[controlId] = true;
+                        _activatedCount++;
+                        LightUpSystemIndicator(controlId);
+                    }
+
                     if (_showDebug)
                     {
                         DebugOutput.Text = $"Last command: {controlId}";

@@ -53,15 +53,16 @@ namespace RenneRia
         private System.Windows.Forms.Screen _targetScreen;
 
         /// <summary>
-        /// Both the caller window and the timelapse are null here, so NextButton_Click always
-        /// records "00:00:00" from this constructor.
+        /// The caller window is null here. The timelapse is the one the cockpit preflight
+        /// checklist started, so NextButton_Click records its time; without one it records
+        /// "00:00:00".
         /// </summary>
         public C172AfterLandingSecuringOverlay()
         {
             InitializeComponent();
             this.PositionOverlay();
             _callerWindow = null;
-            _timeLapse = null;
+            _timeLapse = C172CockpitPreflightOverlay.RunningTimeLapse;
             // The bridge handlers are static events. They are detached in OnClosed so a closed
             // window no longer receives commands.
             CommandBridge.SkipPanelCheckBox += SkipPanelBox;

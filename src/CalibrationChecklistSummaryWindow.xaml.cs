@@ -96,9 +96,7 @@ namespace RenneRia
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             // Load session from Settings
-            _session = string.IsNullOrWhiteSpace(Properties.Settings.Default.SessionData)
-                ? SessionData.MigrateFromLegacy()
-                : SessionData.Load();
+            _session = SessionData.MigrateFromLegacy();
 
             // All content is filled in before the fade starts. RootBorder begins at Opacity 0 in
             // XAML, so without FadeInSlide the window would stay invisible.

@@ -167,9 +167,10 @@ namespace RenneRia
                 return;
             }
 
-            // Opens the previous step in a new window. This window stays visible.
+            // Opens the previous step in a new window and closes this one.
             var breakerPanelOverlay = new BreakerPanelCalibrationOverlay();
             breakerPanelOverlay.Show();
+            Close();
         }
 
         private void NextButton_Click(object sender, RoutedEventArgs e)

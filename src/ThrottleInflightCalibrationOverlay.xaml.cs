@@ -119,6 +119,8 @@ namespace RenneRia
 
             // Removed again in Cleanup, which runs from Back, Next, the close button and OnClosed.
             CommandBridge.ThrottleCalibrationValue += OnCalibValue;
+            CommandBridge.SkipPanelCheckBox += SkipPanelBox;
+            CommandBridge.BackPanelCheckBox += BackPanelBox;
         }
 
         //  GS panel button handlers 
@@ -159,6 +161,8 @@ namespace RenneRia
             _countdownTimer?.Stop();
             _renderTimer?.Stop();
             CommandBridge.ThrottleCalibrationValue -= OnCalibValue;
+            CommandBridge.SkipPanelCheckBox -= SkipPanelBox;
+            CommandBridge.BackPanelCheckBox -= BackPanelBox;
             StopAllAnims();
         }
 
@@ -365,6 +369,7 @@ namespace RenneRia
             // Maps the 0..4095 raw range onto 0..100%, then clamps. Raw 2048 gives about 50.01;
             // raw 5000 gives 122.1, clamped to 100.
             ThrottleCurrentValue = Clamp(Remap(raw, 0, 4095, 0, 100));
+            _pendingThrottleCalib = ThrottleCurrentValue;
             // Min and Max only widen from their current values.
             ThrottleMinValue = MinValue(ThrottleMinValue, ThrottleCurrentValue);
             ThrottleMaxValue = MaxValue(ThrottleMaxValue, ThrottleCurrentValue);
@@ -372,6 +377,7 @@ namespace RenneRia
         private void UpdateMixtureDisplay(int raw)
         {
             MixtureCurrentValue = Clamp(Remap(raw, 0, 4095, 0, 100));
+            _pendingMixtureCalib = MixtureCurrentValue;
             MixtureMinValue = MinValue(MixtureMinValue, MixtureCurrentValue);
             MixtureMaxValue = MaxValue(MixtureMaxValue, MixtureCurrentValue);
         }
@@ -735,10 +741,10 @@ namespace RenneRia
         private void SaveValues()
         {
             var s = RenneRia.Properties.Settings.Default;
-            s.ThrottleMin = _throttleMinValue;
-            s.ThrottleMax = _throttleMaxValue;
-            s.MixtureMin = _mixtureMinValue;
-            s.MixtureMax = _mixtureMaxValue;
+            s.ThrottleMin = (float)Remap(_throttleMinValue, 0, 4095, 0, 100);
+            s.ThrottleMax = (float)Remap(_throttleMaxValue, 0, 4095, 0, 100);
+            s.MixtureMin = (float)Remap(_mixtureMinValue, 0, 4095, 0, 100);
+            s.MixtureMax = (float)Remap(_mixtureMaxValue, 0, 4095, 0, 100);
             s.ThrottleHasCalibrated = true;
             s.ThrottleIsFirstTimeCalib = false; // wizard complete
             s.Save();
