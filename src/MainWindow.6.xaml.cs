@@ -573,10 +573,10 @@ namespace RenneRia
 
             MaxLeftDisplay = AddTo(RudderFrameContent, new TextBlock());
             MaxLeftSlider = AddTo(RudderFrameContent, new Slider());
-            MaxLeftSlider.SetBinding(RangeBase.ValueProperty, new Binding(nameof(DeviceData.GroundLeftSLider)) { Source = DeviceData.Instance, Mode = BindingMode.TwoWay });
+            BindToDeviceData(MaxLeftSlider, RangeBase.ValueProperty, nameof(DeviceData.GroundLeftSLider));
             MaxRightDisplay = AddTo(RudderFrameContent, new TextBlock());
             MaxRightSlider = AddTo(RudderFrameContent, new Slider());
-            MaxRightSlider.SetBinding(RangeBase.ValueProperty, new Binding(nameof(DeviceData.GroundRightSLider)) { Source = DeviceData.Instance, Mode = BindingMode.TwoWay });
+            BindToDeviceData(MaxRightSlider, RangeBase.ValueProperty, nameof(DeviceData.GroundRightSLider));
             RudTrimDisplay = AddTo(RudderFrameContent, new TextBlock());
             GroundRTrimSlider = AddTo(RudderFrameContent, new Slider());
             // Of the rudder sliders, only the ground trim slider has a ValueChanged handler at
@@ -584,10 +584,10 @@ namespace RenneRia
             GroundRTrimSlider.ValueChanged += GroundRTrimSlider_ValueChanged;
             AirLevelDisplay_Copy = AddTo(RudderFrameContent, new TextBlock());
             AirMaxSlider = AddTo(RudderFrameContent, new Slider());
-            AirMaxSlider.SetBinding(RangeBase.ValueProperty, new Binding(nameof(DeviceData.AirLeftRightSLider)) { Source = DeviceData.Instance, Mode = BindingMode.TwoWay });
+            BindToDeviceData(AirMaxSlider, RangeBase.ValueProperty, nameof(DeviceData.AirLeftRightSLider));
             AirLevelDisplay_Copy1 = AddTo(RudderFrameContent, new TextBlock());
             AirTrim = AddTo(RudderFrameContent, new Slider());
-            AirTrim.SetBinding(RangeBase.ValueProperty, new Binding(nameof(DeviceData.AirTrimSLider)) { Source = DeviceData.Instance, Mode = BindingMode.TwoWay });
+            BindToDeviceData(AirTrim, RangeBase.ValueProperty, nameof(DeviceData.AirTrimSLider));
             AddButton(RudderFrameContent, RudderFCSave);
             // In-flight save and the in-flight action are last, after all the in-flight sliders.
             AddButton(RudderFrameContent, InFlightButton_Click);
@@ -955,11 +955,19 @@ namespace RenneRia
         private TextBox AddNumericTextBox(Panel parent, string property)
         {
             TextBox textBox = AddTo(parent, new TextBox());
-            textBox.SetBinding(TextBox.TextProperty, new Binding(property) { Source = DeviceData.Instance, Mode = BindingMode.TwoWay });
+            BindToDeviceData(textBox, TextBox.TextProperty, property);
             // PreviewTextInput runs before the text is committed, so the handler can reject
             // characters by marking the event handled. It does not see pasted text or deletions.
             textBox.PreviewTextInput += NumericTextBox_PreviewTextInput;
             return textBox;
+        }
+
+        /// <summary>
+        /// Binds the control's property two-way to the DeviceData value of that name.
+        /// </summary>
+        private static void BindToDeviceData(FrameworkElement element, DependencyProperty property, string name)
+        {
+            element.SetBinding(property, new Binding(name) { Source = DeviceData.Instance, Mode = BindingMode.TwoWay });
         }
 
         #endregion
