@@ -76,6 +76,17 @@ namespace RenneRia
             // Blank or whitespace IDs are dropped and never flash anything.
             if (string.IsNullOrWhiteSpace(controlId)) return;
             FlashControl(controlId);
+            Dispatcher.BeginInvoke(() =>
+            {
+                if (_activated.TryGetValue(controlId, out var done) && !done)
+                {
+                    _activated[controlId] = true;
+                    _activatedCount++;
+                    OverallProgress.Value = _activatedCount;
+                    ProgressLabel.Text = $"{_activatedCount} / {TOTAL}";
+                    if (_activatedCount == TOTAL) OnAllActivated();
+                }
+            });
         }
 
         private async void FlashControl(string controlId)
