@@ -221,7 +221,7 @@ public abstract class BaseAltimeter
 
         // The share of the remaining gap closed this frame, e.g. about 0.42 at 60 fps (0.0167 s *
         // 25).
-        double lerpSpeed = frameInterval * 25.0;
+        double lerpSpeed = Math.Min(frameInterval * 25.0, 1.0);
 
         _hundred.Angle = LerpAngle(_hundred.Angle, targetHundredAngle, lerpSpeed);
         _thousand.Angle = LerpAngle(_thousand.Angle, targetThousandAngle, lerpSpeed);
