@@ -138,12 +138,12 @@ namespace RenneRia
         }
 
         /// <summary>
-        /// Closing resets progress, both instance and static. Saved progress therefore only
-        /// survives between windows that have not closed.
+        /// Closing keeps progress in the static state, so a later window of this panel restores
+        /// it.
         /// </summary>
         protected override void OnClosed(EventArgs e)
         {
-            Reset();
+            PersistProgress();
             CommandBridge.SkipPanelCheckBox -= SkipPanelBox;
             CommandBridge.BackPanelCheckBox -= BackPanelBox;
             base.OnClosed(e);
