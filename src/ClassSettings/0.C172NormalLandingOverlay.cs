@@ -136,9 +136,9 @@ namespace RenneRia.ClassSettings
 
         protected override void OnClosed(EventArgs e)
         {
-            // Reset also clears the static copies, so the next panel opened after a close starts
-            // from zero.
-            Reset();
+            // The static copies are refreshed, so the next panel opened after a close resumes
+            // from the current progress.
+            PersistProgress();
             // Unsubscribing stops the bridge from invoking handlers on this closed window.
             CommandBridge.SkipPanelCheckBox -= SkipPanelBox;
             CommandBridge.BackPanelCheckBox -= BackPanelBox;
@@ -151,11 +151,12 @@ namespace RenneRia.ClassSettings
 
             var workingArea = _targetScreen.WorkingArea;
             double margin = 14;
+            var dpi = VisualTreeHelper.GetDpi(this);
 
             // With Width 440 and margin 14, the left edge sits 454 units in from the working
             // area's right edge, so the panel hugs the top-right corner.
-            double leftPos = workingArea.Right - Width - margin;
-            double topPos = workingArea.Top + margin;
+            double leftPos = workingArea.Right / dpi.DpiScaleX - Width - margin;
+            double topPos = workingArea.Top / dpi.DpiScaleY + margin;
 
             Left = leftPos;
             Top = topPos;
