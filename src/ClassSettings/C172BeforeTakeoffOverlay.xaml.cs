@@ -148,11 +148,13 @@ namespace RenneRia.ClassSettings
                     new WindowInteropHelper(this).Handle);
 
             var area = _targetScreen.WorkingArea;
+            // WorkingArea is in physical pixels, while Left and Top are device-independent units.
+            var dpi = VisualTreeHelper.GetDpi(this);
             const double margin = 14;
             // Anchors the panel to the top-right of the working area. With Width 340 and a
             // 1920-wide area at x 0, Left is 1920 - 340 - 14 = 1566.
-            double x = area.Right - Width - margin;
-            double y = area.Top + margin;
+            double x = area.Right / dpi.DpiScaleX - Width - margin;
+            double y = area.Top / dpi.DpiScaleY + margin;
             Left = x;
             Top = y;
         }
