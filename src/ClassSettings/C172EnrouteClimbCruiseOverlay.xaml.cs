@@ -106,7 +106,7 @@ public partial class C172EnrouteClimbCruiseOverlay : Window
 
     protected override void OnClosed(EventArgs e)
     {
-        Reset();
+        PersistProgress();
 
         CommandBridge.SkipPanelCheckBox -= SkipPanelBox;
         CommandBridge.BackPanelCheckBox -= BackPanelBox;
