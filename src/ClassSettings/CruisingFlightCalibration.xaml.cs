@@ -84,7 +84,7 @@ namespace RenneRia.ClassSettings
             Left = area.Right - Width - 20;
             // Width and Height are the XAML values (360 × 600). With a working-area right edge of
             // 1920, Left = 1920 - 360 - 20 = 1540.
-            Top = area.Bottom - Height - 500;
+            Top = area.Bottom - Height - 20;
         }
 
         protected override void OnClosed(EventArgs e)
