@@ -149,6 +149,7 @@ namespace RenneRia.ClassSettings
             MaxLeftDisplayValue = GLMaxleft.Value;
             MaxRightDisplayValue = GLMaxright.Value;
             AirborneMultiplierValue = AirborneMultiplierSlider.Value;
+            if (s.OGERudderMultiplier != 0) OGEMultiplierValue = s.OGERudderMultiplier;
             YawCenterSlider.Value = s.YawCenterTrim;
             YawCenterValueLabel.Text = FormatTrim(s.YawCenterTrim);
         }
