@@ -850,9 +850,6 @@ namespace RenneRia.ClassSettings
             settings.RightMin     = _rightRestRaw;
             settings.RightMax     = _toeRightValue;
 
-            RenneRia.Properties.Settings.Default.LeftMax  = (int)Remap(_toeLeftValue,  0, 4095, 0, 100);
-            RenneRia.Properties.Settings.Default.RightMax = (int)Remap(_toeRightValue, 0, 4095, 0, 100);
-
             // The raw 0..4095 reading becomes a percentage, and the cast truncates it. Raw 3276
             // gives 80.0, so 80.
             RenneRia.Properties.Settings.Default.LeftBrakeMax  = (int)Remap(_toeLeftValue,  0, 4095, 0, 100);
