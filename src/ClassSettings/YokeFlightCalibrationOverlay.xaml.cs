@@ -79,9 +79,10 @@ namespace RenneRia.ClassSettings
                 _targetScreen = System.Windows.Forms.Screen.FromHandle(new System.Windows.Interop.WindowInteropHelper(this).Handle);
 
             var workArea = _targetScreen.WorkingArea;
+            var dpi = VisualTreeHelper.GetDpi(this);
             const double margin = 14;
-            double x = workArea.Right - Width - margin;
-            double y = workArea.Top + margin;
+            double x = workArea.Right / dpi.DpiScaleX - Width - margin;
+            double y = workArea.Top / dpi.DpiScaleY + margin;
 
             Left = x;
             Top = y;
@@ -387,7 +388,7 @@ namespace RenneRia.ClassSettings
         /// minus. Example: 1.5 gives "+1.5", −0.3 gives "−0.3".
         /// </summary>
         private static string FormatTrim(double v) =>
-            (v >= 0 ? "+" : "") + v.ToString("F1");
+            (v >= 0 ? "+" : "") + (v == 0 ? 0.0 : v).ToString("F1");
 
         private void RollCanvas_SizeChanged(object s, SizeChangedEventArgs e) => RedrawAxis(AXIS_ROLL);
         private void PitchCanvas_SizeChanged(object s, SizeChangedEventArgs e) => RedrawAxis(AXIS_PITCH);
