@@ -907,9 +907,9 @@ namespace RenneRia.ClassSettings
 
         private void Swap_Roll(object sender, RoutedEventArgs e)
         {
-            // _invertRoll starts false each time the window opens and is not read from settings,
-            // so the first press always writes 1.
-            _invertRoll = !_invertRoll;
+            // _invertRoll is taken as the opposite of the stored RollReverse, so each press
+            // toggles the saved direction.
+            _invertRoll = Settings.Default.RollReverse == 0;
             DeviceData.Instance.InvertedRoll = _invertRoll ? 1 : 0;
             Settings.Default.RollReverse = DeviceData.Instance.InvertedRoll;
             Settings.Default.Save();
@@ -919,7 +919,7 @@ namespace RenneRia.ClassSettings
 
         private void Swap_Pitch(object sender, RoutedEventArgs e)
         {
-            _invertPitch = !_invertPitch;
+            _invertPitch = Settings.Default.PitchReverse == 0;
             DeviceData.Instance.InvertedPitch = _invertPitch ? 1 : 0;
             Settings.Default.PitchReverse = DeviceData.Instance.InvertedPitch;
             Settings.Default.Save();
