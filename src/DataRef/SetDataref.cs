@@ -113,17 +113,19 @@ public class SetDataref
 
     public async Task SetDataRefs()
     {
+        var position = 0;
         foreach (var keyValuePair in DefaultFrequencyDatarefs)
         {
             var key = keyValuePair.Key;
+            var slot = position++;
             var element = keyValuePair.Value;
             // Every named entry is subscribed with the same rate argument, 25, as the read-side
             // list.
             await connector.SubscribeAsync(element, 25, (element, value) =>
             {
-                // IndexOf compares the element against the float entries of the buffer and returns
-                // -1 when nothing is equal.
-                index = System.Array.IndexOf(values, element);
+                // The index is the position of this entry in the dictionary, taken when it was
+                // subscribed.
+                index = slot;
                 // The buffer is written only for a non-negative index, so a -1 result never
                 // touches the array.
                 if (index >= 0)
