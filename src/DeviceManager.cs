@@ -105,6 +105,12 @@ namespace RenneRia
                 
             };
 
+            foreach (var device in _devices.Values)
+            {
+                device.DeviceConnected += _ => DeviceConnected?.Invoke(device);
+                device.DeviceDisconnected += () => DeviceDisconnected?.Invoke(device);
+            }
+
             // Panels that are already plugged in get their ports here, before any caller can
             // subscribe to the connection events. So no events reach subscribers for these panels.
             CheckExistingDevices();
@@ -132,7 +138,7 @@ namespace RenneRia
 
         /// <summary>
         /// These fields are shared scratch state. The WMI watcher raises events on its own thread,
-        /// so they can be overwritten while CheckExistingDevices or GetComportFromSystem is
+        /// so they can be overwritten while CheckExistingDevices is
         /// running.
         /// </summary>
         string deviceId;
@@ -272,10 +278,12 @@ namespace RenneRia
             if (string.IsNullOrEmpty(_devices["DED5"].COMPort))
             {
                 _devices["DED5"].UpdateCOMPort(comPort);
+                if (!_xfdDevices.Contains(_devices["DED5"])) _xfdDevices.Add(_devices["DED5"]);
             }
             else if (string.IsNullOrEmpty(_devices["MFD"].COMPort))
             {
                 _devices["MFD"].UpdateCOMPort(comPort);
+                if (!_xfdDevices.Contains(_devices["MFD"])) _xfdDevices.Add(_devices["MFD"]);
             }
         }
 
@@ -331,14 +339,14 @@ namespace RenneRia
            );
             foreach (var device in searcher.Get())
             {
-                deviceId = device["DeviceID"]?.ToString();
-                name = device["Name"]?.ToString();
+                string deviceId = device["DeviceID"]?.ToString();
+                string name = device["Name"]?.ToString();
                 // This matches on the DeviceID and returns the port parsed from the Name. It
                 // returns null when no device matches.
                 if (deviceId.Contains(comport))
                 {
-                        startIndex = name.IndexOf("(COM");
-                        endIndex = name.IndexOf(")", startIndex);
+                        int startIndex = name.IndexOf("(COM");
+                        int endIndex = name.IndexOf(")", startIndex);
                         if (startIndex != -1 && endIndex != -1)
                         {
                             return name.Substring(startIndex + 1, endIndex - startIndex - 1);
