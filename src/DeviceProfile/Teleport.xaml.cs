@@ -76,10 +76,9 @@ namespace RenneRia.DeviceProfile
             string sublocation = (SubLocationComboBox.SelectedItem as ComboBoxItem)?.Content?.ToString();
 
             // The category is always "Runway" or "Ramp", so its check never fails. The
-            // sub-location check fails whenever nothing is selected, including while the combo box
-            // is disabled in Ramp mode.
+            // sub-location is required only in Runway mode; in Ramp mode the combo box is disabled.
             if (string.IsNullOrWhiteSpace(location) || string.IsNullOrWhiteSpace(category) ||
-                string.IsNullOrWhiteSpace(runway) || string.IsNullOrWhiteSpace(sublocation))
+                string.IsNullOrWhiteSpace(runway) || (category == "Runway" && string.IsNullOrWhiteSpace(sublocation)))
             {
                 MessageBox.Show("Please fill all fields and select a sub-location.");
                 return;
@@ -216,12 +215,12 @@ namespace RenneRia.DeviceProfile
                 TeleportationCRUD.Reload();
 
                 // Refresh UI
-                LoadAirportComboBox();
                 // Clear the dependent lists so no entry from before the reload stays selectable.
                 // Selecting the first airport refills them through the SelectionChanged chain, but
                 // only when the selected item actually changes.
                 PositionComboBox1.ItemsSource = null;
                 RunwayName1.ItemsSource = null;
+                LoadAirportComboBox();
 
                 MessageBox.Show("JSON data loaded successfully.", "Import", MessageBoxButton.OK, MessageBoxImage.Information);
             }
