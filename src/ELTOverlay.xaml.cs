@@ -39,6 +39,7 @@ namespace RenneRia
             InitializeComponent();
 
             CommandBridge.ELTCalibrationValue += OnControlActivated;
+            Closed += (s, e) => CommandBridge.ELTCalibrationValue -= OnControlActivated;
 
             _previousOverlay = previousOverlay;
         }
@@ -76,9 +77,8 @@ namespace RenneRia
             }));
 
             // Called outside the BeginInvoke above, so the flash is queued right after the label
-            // update. The flash overwrites the dot and ring colours that the switch just set, and
-            // about 80 ms later it leaves them at the idle colours, not at the state that was
-            // selected.
+            // update. The flash briefly overwrites the dot and ring colours that the switch just
+            // set, and about 80 ms later it restores them to the state that was selected.
             FlashIndicator();
         }
 
@@ -92,9 +92,11 @@ namespace RenneRia
             _indicatorFlashToken?.Cancel();
             _indicatorFlashToken = new CancellationTokenSource();
             var token = _indicatorFlashToken.Token;
+            Brush? dotFill = null, ringStroke = null, ringFill = null;
 
             Dispatcher.BeginInvoke(new Action(() =>
             {
+                dotFill = IndicatorDot.Fill; ringStroke = IndicatorRing.Stroke; ringFill = IndicatorRing.Fill;
                 // Flash ON
                 IndicatorDot.Fill = new SolidColorBrush(Color.FromArgb(255, 76, 175, 80));
                 IndicatorRing.Stroke = new SolidColorBrush(Color.FromArgb(204, 76, 175, 80));
@@ -112,10 +114,10 @@ namespace RenneRia
 
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    // Return to idle appearance
-                    IndicatorDot.Fill = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#55FFFFFF"));
-                    IndicatorRing.Stroke = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#44FFFFFF"));
-                    IndicatorRing.Fill = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#18FFFFFF"));
+                    // Restore the selected state colours and the idle badge
+                    IndicatorDot.Fill = dotFill;
+                    IndicatorRing.Stroke = ringStroke;
+                    IndicatorRing.Fill = ringFill;
                     BadgeBrush.Color = (Color)ColorConverter.ConvertFromString("#55FFFFFF");
                     BadgeIcon.Text = "—";
                     StatusBadge.Opacity = 0.0;
