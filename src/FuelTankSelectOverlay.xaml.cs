@@ -92,6 +92,12 @@ namespace RenneRia
 
             ((Storyboard)Resources["PulseGlow"]).Begin(this);
         }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            CommandBridge.FuelTankCalibrationValue -= OnControlActivated;
+            base.OnClosed(e);
+        }
         
         private CancellationTokenSource _indicatorFlashToken;
 
