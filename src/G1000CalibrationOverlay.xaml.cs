@@ -99,12 +99,13 @@ namespace RenneRia
             // (ScalingUI) but never re-pins it there.
             var screen = _targetScreen; // 🔥 ALWAYS SAME SCREEN
             var work = screen.WorkingArea;
+            var dpi = VisualTreeHelper.GetDpi(this);
 
             double margin = 14;
 
             // Position top-right
-            double left = work.Right - this.Width - margin;
-            double top = work.Top + margin;
+            double left = work.Right / dpi.DpiScaleX - this.Width - margin;
+            double top = work.Top / dpi.DpiScaleY + margin;
 
             Left = left;
             Top = top;
