@@ -291,6 +291,7 @@ namespace RenneRia
 
         protected override void OnClosed(EventArgs e)
         {
+            CommandBridge.G1000CalibrationValue -= OnSoftKeyPressed;
             base.OnClosed(e);
         }
 
