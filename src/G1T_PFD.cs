@@ -141,8 +141,7 @@ namespace RenneRia
                 }
             }
 
-            // NAV1 drives the outer nav ring. No inner nav branch sends nav commands on this
-            // panel.
+            // NAV1 drives the outer nav ring and NAV2 the inner nav ring.
             if (direction1 == "NAV1")
             {
                 if (direction2 == "Right")
@@ -160,17 +159,16 @@ namespace RenneRia
                 CommandsManager.Instance.SendCommand("N1-HDGSync");
             }
 
-            // NAV2 sends the same heading commands as HDG. Both knobs therefore move the heading
-            // bug one step per detent.
+            // NAV2 is the inner nav ring, with one command per detent.
             if (direction1 == "NAV2")
             {
                 if (direction2 == "Right")
                 {
-                    CommandsManager.Instance.SendCommand("N1-HDGup");
+                    CommandsManager.Instance.SendCommand("N1-navupinner");
                 }
                 if (direction2 == "Left")
                 {
-                    CommandsManager.Instance.SendCommand("N1-HDGdn");
+                    CommandsManager.Instance.SendCommand("N1-navdninner");
                 }
             }
 
