@@ -195,6 +195,11 @@ namespace RenneRia
 
             // Unsubscribe from the brightness change event
             CommandBridge.UnregisterDatarefEvent(70, BrightnessHandler);
+
+            // Unsubscribe from the move, toggle and rotate events
+            CommandBridge.MoveGrid -= MoveGrid;
+            CommandBridge.CommandReceived36 -= HandleMessage;
+            CommandBridge.RotateGrid -= RotateInstruments;
         }
 
         private void BrightnessHandler(Double bright)
