@@ -157,7 +157,7 @@ namespace RenneRia
             _rotationMade = true;
             NextBtn.IsEnabled = true;
 
-            if (MIPcounter[2] == 0)
+            if (Properties.Settings.Default.AltenReverse == 0)
             {
 
                 Properties.Settings.Default.AltenReverse = 1;
@@ -185,7 +185,7 @@ namespace RenneRia
             _rotationMade = true;
             NextBtn.IsEnabled = true;
 
-            if (MIPcounter[0] == 0)
+            if (Properties.Settings.Default.AsenReverse == 0)
             {
 
                 Properties.Settings.Default.AsenReverse = 1;
@@ -212,7 +212,7 @@ namespace RenneRia
             _rotationMade = true;
             NextBtn.IsEnabled = true;
 
-            if (MIPcounter[1] == 0)
+            if (Properties.Settings.Default.AttenReverse == 0)
             {
 
                 Properties.Settings.Default.AttenReverse = 1;
