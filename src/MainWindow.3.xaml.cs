@@ -113,7 +113,8 @@ namespace RenneRia
             sourceFolderDirectory.FileName = "Select Folder";
             sourceFolderDirectory.Filter = "Folder|*.folder";
 
-            if (sourceFolderDirectory.ShowDialog() == true)
+            bool folderChosen = sourceFolderDirectory.ShowDialog() == true;
+            if (folderChosen)
             {
                 G1000sourceFolder = Path.GetDirectoryName(sourceFolderDirectory.FileName);
 
@@ -126,6 +127,9 @@ namespace RenneRia
             }
 
             List<string> g1000Folders = FindXPlaneG1000BitmapFolders();
+
+            if (g1000Folders.Count == 0 && !folderChosen)
+                return;
 
             // The simulator is closed before any files are deleted, so it does not hold the bitmap
             // files open during the replace.
