@@ -61,22 +61,26 @@ namespace RenneRia
                 window.Owner = main;
                 window.ShowInTaskbar = false;
 
-                // These handlers are added for each new overlay and never removed, so main keeps
-                // each overlay alive after it closes. They still call UpdateWindow on the closed
-                // window.
-                main.LocationChanged += (_, _) =>
+                // These handlers are added for each new overlay and removed when it closes.
+                EventHandler onMainChanged = (_, _) =>
                 {
                     UpdateWindow(window);
                 };
 
-                main.SizeChanged += (_, _) =>
+                SizeChangedEventHandler onMainSizeChanged = (_, _) =>
                 {
                     UpdateWindow(window);
                 };
 
-                main.StateChanged += (_, _) =>
+                main.LocationChanged += onMainChanged;
+                main.SizeChanged += onMainSizeChanged;
+                main.StateChanged += onMainChanged;
+
+                window.Closed += (_, _) =>
                 {
-                    UpdateWindow(window);
+                    main.LocationChanged -= onMainChanged;
+                    main.SizeChanged -= onMainSizeChanged;
+                    main.StateChanged -= onMainChanged;
                 };
             }
 
