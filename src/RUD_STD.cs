@@ -284,15 +284,8 @@ namespace RenneRia
             {
                 JObject jsonData = JObject.Parse(message);
 
-                // Direct assignment first stores null for a missing key, so the helper that
-                // follows falls back to that null rather than the earlier reading.
-                Button_State[1] = jsonData["Z"]?.ToString();
                 UpdateButtonState(1, jsonData, "Z");
-
-                Button_State[3] = jsonData["X"]?.ToString();
                 UpdateButtonState(3, jsonData, "X");
-
-                Button_State[2] = jsonData["Y"]?.ToString();
                 UpdateButtonState(2, jsonData, "Y");
 
                 // Yaw is always read from Y; ToeSwap only decides which of the Z and X readings
