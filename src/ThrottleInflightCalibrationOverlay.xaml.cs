@@ -340,6 +340,7 @@ namespace RenneRia
             // Polling state is left as is; AdvanceStep resets it when the next step starts.
             _currentPass = 1;
             _pass1Complete = false;
+            ApplyStepUI();
         }
 
         //  BridgeNode value 
