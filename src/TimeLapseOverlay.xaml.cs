@@ -46,11 +46,14 @@ namespace RenneRia
 
             var bounds = _targetScreen.WorkingArea;
 
+            // WorkingArea is in physical pixels; convert to device-independent units.
+            var dpi = System.Windows.Media.VisualTreeHelper.GetDpi(this);
+
             const double margin = 14;
             // Pins the overlay to the top-right of the working area, e.g. right edge 1920, width
             // 230, margin 14 gives left 1676.
-            double left = bounds.Right - Width - margin;
-            double top = bounds.Top + margin;
+            double left = bounds.Right / dpi.DpiScaleX - Width - margin;
+            double top = bounds.Top / dpi.DpiScaleY + margin;
 
             Left = left;
             Top = top;
@@ -143,6 +146,7 @@ namespace RenneRia
         private void CloseButton_Click(object sender, RoutedEventArgs e)
         {
             _ticker.Stop();
+            SaveTimerToSettings();
             Close();
         }
 
