@@ -329,8 +329,8 @@ namespace RenneRia
         {
             var settings = Properties.Settings.Default;
 
-            SensitivitySlider.Value = DeviceSettings.DeviceData.Instance.TrimCenterValue;
-            CenterSlider.Value = CenterValue;
+            SensitivitySlider.Value = _sensitivity;
+            CenterSlider.Value = DeviceSettings.DeviceData.Instance.TrimCenterValue;
 
             if (_swapDirection)
             {
