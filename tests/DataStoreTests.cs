@@ -35,6 +35,8 @@ public class DataStoreTests
     {
         string file = Path.Combine(AppContext.BaseDirectory, "Assets", "TeleportLocations.json");
         string shipped = File.ReadAllText(file);
+        // The second copy the store reads and writes, a relative path off Windows.
+        string fallback = Path.Combine(@"C:\Program Files (x86)\DesktopPilotAssets", "TeleportLocations.json");
         try
         {
             TeleportationCRUD.Reload();
@@ -49,9 +51,17 @@ public class DataStoreTests
             Assert.Equal(90, added.Psi);
             Assert.NotNull(TeleportationCRUD.LoadTeleport("RPLL", "RUNWAY", runway));
             Assert.Null(TeleportationCRUD.LoadTeleport("RPXX", "RAMP", "09"));
+
+            // A location file that no longer parses is kept, not overwritten by the next save.
+            File.WriteAllText(file, "{broken");
+            File.WriteAllText(fallback, "{broken");
+            TeleportationCRUD.Reload();
+            TeleportationCRUD.SaveTeleport("rpyy", "ramp", "A1", "", 1, 2, 3, 0, 0, 0);
+            Assert.Equal("{broken", File.ReadAllText(file));
         }
         finally
         {
+            File.WriteAllText(fallback, shipped);
             File.WriteAllText(file, shipped);
             TeleportationCRUD.Reload();
         }

@@ -33,6 +33,10 @@ namespace RenneRia.Utilities
         /// reread on each call.
         /// </summary>
         private static bool _isLoaded = false;
+        /// <summary>
+        /// Set when a location file exists but none could be parsed, so saves do not overwrite it.
+        /// </summary>
+        private static bool _fileUnreadable = false;
 
 
         // ==============================
@@ -102,21 +106,27 @@ namespace RenneRia.Utilities
         System.IO.Path.Combine(programFilesFolder, jsonFileName)
     };
 
+            bool unreadable = false;
             foreach (var path in paths)
             {
                 if (System.IO.File.Exists(path))
                 {
                     try
                     {
-                        return JObject.Parse(System.IO.File.ReadAllText(path));
+                        var parsed = JObject.Parse(System.IO.File.ReadAllText(path));
+                        _fileUnreadable = false;
+                        return parsed;
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        System.Console.WriteLine("Cannot read " + path + ": " + ex.Message);
+                        unreadable = true;
                         continue;
                     }
                 }
             }
 
+            _fileUnreadable = unreadable;
             return new JObject();
         }
 
@@ -258,7 +268,8 @@ namespace RenneRia.Utilities
                 airport.Runway[itemName][subLocation] = location;
             }
 
-            // Rewrites the whole file from the cache on each save.
+            // Rewrites the whole file from the cache on each save, unless the existing file could
+            // not be read.
             SaveCacheToJsonFile();
         }
 
@@ -382,6 +393,12 @@ namespace RenneRia.Utilities
         // ==============================
         private static void SaveCacheToJsonFile()
         {
+            if (_fileUnreadable)
+            {
+                System.Console.WriteLine("Location file could not be read; not overwriting it.");
+                return;
+            }
+
             // Both folders get the same text; a failure on one is logged and does not stop the
             // other.
             var json = ConvertCacheToJson(_airportCache).ToString(Newtonsoft.Json.Formatting.Indented);
