@@ -29,7 +29,7 @@ namespace RenneRia.Utilities
         private const double MaxVelocity = 5.0;
 
         private const int MaxValue = 100;
-        private const int MinValue = 0;
+        private const int MinValue = -MaxValue;
 
         private System.Threading.CancellationTokenSource _cts;
         private Task _animationTask;
