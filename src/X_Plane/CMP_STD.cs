@@ -187,6 +187,7 @@ namespace RenneRia.X_Plane
             
             // Map to TV value with turn compensation
             int targetValue = ConvertDegreesToTV(currentDegrees, turningRight);
+            this.Compass_Value2 = targetValue;
 
             // Sends only on change, which keeps repeated identical headings off the serial line.
             if (_previousCompassValue != targetValue)
@@ -271,8 +272,8 @@ namespace RenneRia.X_Plane
                 // Waits for half of delayInSeconds, so an argument of 10 gives a 5000 ms pause.
                 await Task.Delay(delayInSeconds * 1000 / 2);
 
-                // Sends the Compass_Value2 field, not the last heading received by
-                // CompassBatchUpdate.
+                // Sends the Compass_Value2 field, the value mapped from the last heading received
+                // by CompassBatchUpdate.
                 SendToPort(new { value = Compass_Value2 }, "CMP");             
             });
         }
