@@ -179,8 +179,8 @@ namespace RenneRia
         {
             if (command == 1)
             {
-                 RenneRia.Properties.Settings.Default.RollCenter = YokeData.XplaneRoll;
-                 RenneRia.Properties.Settings.Default.PitchCenter = YokeData.XplanePitch;
+                 RenneRia.Properties.Settings.Default.RollCenter = mapValue(YokeData.XplaneRoll, -1, 1, 0, 100);
+                 RenneRia.Properties.Settings.Default.PitchCenter = mapValue(YokeData.XplanePitch, -1, 1, 0, 100);
                  RenneRia.Properties.Settings.Default.Save();
                  CommandBridge.SendCommand31(0);
             }
