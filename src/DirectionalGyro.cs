@@ -77,7 +77,7 @@ namespace RenneRia
             // Step fraction scales with frame time: at 60 fps about 0.0167 s × 25 ≈ 0.42 of the
             // remaining gap per frame. Frames longer than 0.04 s give a fraction above 1 and
             // overshoot.
-            lerpSpeed = frameInterval * 25;
+            lerpSpeed = Math.Min(frameInterval * 25, 1.0);
 
             GyroTransform.Angle = LerpAngle(GyroTransform.Angle, targetGyro, lerpSpeed);
             HdgTransform.Angle = LerpAngle(HdgTransform.Angle, targetHdg, lerpSpeed);

@@ -101,7 +101,7 @@ namespace RenneRia
             lastFrameTime = currentFrameTime;
             // The easing factor scales with frame time. At 60 fps it is about 0.42 per frame, but
             // a frame gap of 40 ms or more gives a factor of 1 or higher.
-            lerpSpeed = frameInterval * 25;
+            lerpSpeed = Math.Min(frameInterval * 25, 1.0);
 
             // The rotation is only written when it is more than 0.001 degrees away from the
             // target.

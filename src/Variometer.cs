@@ -105,7 +105,7 @@ namespace RenneRia
             // Blend factor scales with real frame time: at 60 fps, 0.0167 s × 25 ≈ 0.42 of the
             // remaining gap closes per frame. A stall of 40 ms or more gives a factor of 1 or
             // more, which snaps or overshoots.
-            lerpSpeed = frameInterval * 25;
+            lerpSpeed = Math.Min(frameInterval * 25, 1.0);
 
             // To stop BIG CPU load when gauge is not moving / flat line.
             if (Math.Abs(targetAngle - NeedleTransform.Angle) > 0.001)
