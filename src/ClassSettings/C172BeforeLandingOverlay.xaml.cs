@@ -136,7 +136,7 @@ namespace RenneRia.ClassSettings
 
         protected override void OnClosed(EventArgs e)
         {
-            Reset();
+            PersistProgress();
             // CommandBridge events are static, so the handlers must be removed or the closed
             // window would keep receiving commands.
             CommandBridge.SkipPanelCheckBox -= SkipPanelBox;

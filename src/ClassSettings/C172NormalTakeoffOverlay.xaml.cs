@@ -150,11 +150,11 @@ namespace RenneRia.ClassSettings
         }
 
         /// <summary>
-        /// Reset also clears the static saved state.
+        /// Closing keeps the static saved state, so a later window of this panel restores it.
         /// </summary>
         protected override void OnClosed(EventArgs e)
         {
-            Reset();
+            PersistProgress();
             CommandBridge.SkipPanelCheckBox -= SkipPanelBox;
             CommandBridge.BackPanelCheckBox -= BackPanelBox;
             base.OnClosed(e);
