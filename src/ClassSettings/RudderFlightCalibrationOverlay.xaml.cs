@@ -417,7 +417,7 @@ namespace RenneRia.ClassSettings
             return o0 + (v - i0) * (o1 - o0) / (i1 - i0);
         }
         private static string FormatTrim(double v)
-            => (v >= 0 ? "+" : "") + v.ToString("F1");
+            => (v >= 0 ? "+" : "") + (v == 0 ? 0.0 : v).ToString("F1");
 
         // ==== REDRAW ====
 
