@@ -615,9 +615,8 @@ namespace RenneRia
 
         private void MIPAltimeter(object sender, RoutedEventArgs e)
         {
-            // MIPcounter holds the current toggle state for each instrument, and each click flips
-            // the stored reverse flag between 0 and 1.
-            if (MIPcounter[0] == 0)
+            // Each click flips the stored reverse flag between 0 and 1, and MIPcounter follows it.
+            if (Properties.Settings.Default.AsenReverse == 0)
             {
                 Properties.Settings.Default.AsenReverse = 1;
                 MIPcounter[0] = 1;
@@ -633,7 +632,7 @@ namespace RenneRia
 
         private void MIPAirSpeed(object sender, RoutedEventArgs e)
         {
-            if (MIPcounter[1] == 0)
+            if (Properties.Settings.Default.AttenReverse == 0)
             {
                 Properties.Settings.Default.AttenReverse = 1;
                 MIPcounter[1] = 1;
@@ -649,7 +648,7 @@ namespace RenneRia
 
         private void MIPAttitude(object sender, RoutedEventArgs e)
         {
-            if (MIPcounter[2] == 0)
+            if (Properties.Settings.Default.AltenReverse == 0)
             {
                 Properties.Settings.Default.AltenReverse = 1;
                 MIPcounter[2] = 1;
