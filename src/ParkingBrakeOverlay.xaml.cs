@@ -66,6 +66,12 @@ namespace RenneRia
             pulseAnim.Begin(this);
         }
 
+        protected override void OnClosed(EventArgs e)
+        {
+            CommandBridge.ParkingBrakeCalibrationValue -= OnControlActivated;
+            base.OnClosed(e);
+        }
+
         /// <summary>
         /// Handles switch reports from the device bridge. Null or blank ids are ignored.
         /// </summary>

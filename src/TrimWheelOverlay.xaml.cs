@@ -445,6 +445,7 @@ namespace RenneRia
         {
             // Closing by any path, not just the buttons, still stops the timers and animations.
             StopAllTimers();
+            CommandBridge.TrimActionValue -= UpdateTrimIndicators;
             base.OnClosed(e);
         }
 
