@@ -159,9 +159,10 @@ namespace RenneRia
                 _targetScreen = System.Windows.Forms.Screen.FromHandle(
                     new WindowInteropHelper(this).Handle);
             var w = _targetScreen.WorkingArea;
+            var dpi = VisualTreeHelper.GetDpi(this);
             double margin = 14;
-            double left = w.Right - this.Width - margin;
-            double top = w.Top + margin;
+            double left = w.Right / dpi.DpiScaleX - this.Width - margin;
+            double top = w.Top / dpi.DpiScaleY + margin;
             this.Left = left;
             this.Top = top;
         }

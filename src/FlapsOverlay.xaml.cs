@@ -247,9 +247,10 @@ namespace RenneRia
                 _targetScreen = Screen.FromHandle(hwnd);
             }
             var area = _targetScreen.WorkingArea;
+            var dpi = VisualTreeHelper.GetDpi(this);
             const double margin = 14;
-            double x = area.Right - Width - margin;
-            double y = area.Top + margin;
+            double x = area.Right / dpi.DpiScaleX - Width - margin;
+            double y = area.Top / dpi.DpiScaleY + margin;
             Left = x;
             Top = y;
         }

@@ -58,12 +58,13 @@ namespace RenneRia
                 new WindowInteropHelper(this).Handle);
 
             var work = screen.WorkingArea;
+            var dpi = VisualTreeHelper.GetDpi(this);
 
             double baseW = 340;   // width of your design
             double baseH = 760;   // height of your design
 
-            double scaleX = work.Width / 1920.0;
-            double scaleY = work.Height / 1080.0;
+            double scaleX = work.Width / dpi.DpiScaleX / 1920.0;
+            double scaleY = work.Height / dpi.DpiScaleY / 1080.0;
             // The smaller axis wins so the 340x760 design keeps its aspect ratio; a 2560x1400 work
             // area gives min(1.333, 1.296) = 1.296.
             double scale = Math.Min(scaleX, scaleY);

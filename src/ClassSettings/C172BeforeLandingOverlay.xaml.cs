@@ -149,10 +149,11 @@ namespace RenneRia.ClassSettings
                 _targetScreen = System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper(this).Handle);
 
             var wa = _targetScreen.WorkingArea;
+            var dpi = VisualTreeHelper.GetDpi(this);
             const double margin = 14;
 
-            double x = wa.Right - this.Width - margin;
-            double y = wa.Top + margin;
+            double x = wa.Right / dpi.DpiScaleX - this.Width - margin;
+            double y = wa.Top / dpi.DpiScaleY + margin;
             this.Left = x;
             this.Top = y;
         }

@@ -167,9 +167,10 @@ namespace RenneRia.ClassSettings
             // gives Left = 1566.
             _targetScreen ??= Screen.FromHandle(new WindowInteropHelper(this).Handle);
             var workArea = _targetScreen.WorkingArea;
+            var dpi = VisualTreeHelper.GetDpi(this);
             const double margin = 14;
-            double left = workArea.Right - Width - margin;
-            double top  = workArea.Top + margin;
+            double left = workArea.Right / dpi.DpiScaleX - Width - margin;
+            double top  = workArea.Top / dpi.DpiScaleY + margin;
             Left = left;
             Top  = top;
         }

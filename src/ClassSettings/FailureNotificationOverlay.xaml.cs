@@ -42,9 +42,10 @@ public partial class FailureNotificationOverlay : Window
             if (!s.Primary) { screen = s; break; }
         
         var wa = screen.WorkingArea;
+        var dpi = VisualTreeHelper.GetDpi(this);
 
-        Left = wa.Right - Width - 14;
-        Top = wa.Top + 14;;
+        Left = wa.Right / dpi.DpiScaleX - Width - 14;
+        Top = wa.Top / dpi.DpiScaleY + 14;;
     }
 
     /// <summary>

@@ -112,11 +112,12 @@ namespace RenneRia.ClassSettings
                     new System.Windows.Interop.WindowInteropHelper(this).Handle);
 
             var wa = _targetScreen.WorkingArea;
+            var dpi = VisualTreeHelper.GetDpi(this);
             const double margin = 14;
             // Places the window at the top-right of the working area. With a right edge at 1920
             // and Width 420, Left is 1920 − 420 − 14 = 1486.
-            Left = wa.Right - Width - margin;
-            Top = wa.Top + margin;
+            Left = wa.Right / dpi.DpiScaleX - Width - margin;
+            Top = wa.Top / dpi.DpiScaleY + margin;
         }
 
 
