@@ -919,9 +919,9 @@ namespace RenneRia.ClassSettings
 
         private void Swap_Toe_Brakes(object sender, RoutedEventArgs e)
         {
-            // The toggle state lives only in this window and starts false, so the first click
-            // sends 1.
-            _invertBrakes = !_invertBrakes;
+            // The toggle is taken as the opposite of the stored SwapBrakesValue, so each click
+            // flips the saved direction.
+            _invertBrakes = RenneRia.Properties.Settings.Default.SwapBrakesValue == 0;
             DeviceData.Instance.InvertBrakes = _invertBrakes ? 1 : 0;
             RenneRia.Properties.Settings.Default.SwapBrakesValue = (int)DeviceData.Instance.InvertBrakes;
             RenneRia.Properties.Settings.Default.Save();
