@@ -138,12 +138,12 @@ namespace RenneRia
         }
 
         /// <summary>
-        /// Closing resets progress, both instance and static. Saved progress therefore only
-        /// survives between windows that have not closed.
+        /// Closing keeps progress in the static state, so a later window of this panel restores
+        /// it.
         /// </summary>
         protected override void OnClosed(EventArgs e)
         {
-            Reset();
+            PersistProgress();
             CommandBridge.SkipPanelCheckBox -= SkipPanelBox;
             CommandBridge.BackPanelCheckBox -= BackPanelBox;
             base.OnClosed(e);
@@ -159,9 +159,10 @@ namespace RenneRia
                 _targetScreen = System.Windows.Forms.Screen.FromHandle(
                     new WindowInteropHelper(this).Handle);
             var w = _targetScreen.WorkingArea;
+            var dpi = VisualTreeHelper.GetDpi(this);
             double margin = 14;
-            double left = w.Right - this.Width - margin;
-            double top = w.Top + margin;
+            double left = w.Right / dpi.DpiScaleX - this.Width - margin;
+            double top = w.Top / dpi.DpiScaleY + margin;
             this.Left = left;
             this.Top = top;
         }

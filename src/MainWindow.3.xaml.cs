@@ -113,7 +113,8 @@ namespace RenneRia
             sourceFolderDirectory.FileName = "Select Folder";
             sourceFolderDirectory.Filter = "Folder|*.folder";
 
-            if (sourceFolderDirectory.ShowDialog() == true)
+            bool folderChosen = sourceFolderDirectory.ShowDialog() == true;
+            if (folderChosen)
             {
                 G1000sourceFolder = Path.GetDirectoryName(sourceFolderDirectory.FileName);
 
@@ -126,6 +127,9 @@ namespace RenneRia
             }
 
             List<string> g1000Folders = FindXPlaneG1000BitmapFolders();
+
+            if (g1000Folders.Count == 0 && !folderChosen)
+                return;
 
             // The simulator is closed before any files are deleted, so it does not hold the bitmap
             // files open during the replace.
@@ -611,9 +615,8 @@ namespace RenneRia
 
         private void MIPAltimeter(object sender, RoutedEventArgs e)
         {
-            // MIPcounter holds the current toggle state for each instrument, and each click flips
-            // the stored reverse flag between 0 and 1.
-            if (MIPcounter[0] == 0)
+            // Each click flips the stored reverse flag between 0 and 1, and MIPcounter follows it.
+            if (Properties.Settings.Default.AsenReverse == 0)
             {
                 Properties.Settings.Default.AsenReverse = 1;
                 MIPcounter[0] = 1;
@@ -629,7 +632,7 @@ namespace RenneRia
 
         private void MIPAirSpeed(object sender, RoutedEventArgs e)
         {
-            if (MIPcounter[1] == 0)
+            if (Properties.Settings.Default.AttenReverse == 0)
             {
                 Properties.Settings.Default.AttenReverse = 1;
                 MIPcounter[1] = 1;
@@ -645,7 +648,7 @@ namespace RenneRia
 
         private void MIPAttitude(object sender, RoutedEventArgs e)
         {
-            if (MIPcounter[2] == 0)
+            if (Properties.Settings.Default.AltenReverse == 0)
             {
                 Properties.Settings.Default.AltenReverse = 1;
                 MIPcounter[2] = 1;

@@ -329,8 +329,8 @@ namespace RenneRia
         {
             var settings = Properties.Settings.Default;
 
-            SensitivitySlider.Value = DeviceSettings.DeviceData.Instance.TrimCenterValue;
-            CenterSlider.Value = CenterValue;
+            SensitivitySlider.Value = _sensitivity;
+            CenterSlider.Value = DeviceSettings.DeviceData.Instance.TrimCenterValue;
 
             if (_swapDirection)
             {
@@ -445,6 +445,7 @@ namespace RenneRia
         {
             // Closing by any path, not just the buttons, still stops the timers and animations.
             StopAllTimers();
+            CommandBridge.TrimActionValue -= UpdateTrimIndicators;
             base.OnClosed(e);
         }
 

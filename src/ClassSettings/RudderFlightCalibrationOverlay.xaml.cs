@@ -112,11 +112,12 @@ namespace RenneRia.ClassSettings
                     new System.Windows.Interop.WindowInteropHelper(this).Handle);
 
             var wa = _targetScreen.WorkingArea;
+            var dpi = VisualTreeHelper.GetDpi(this);
             const double margin = 14;
             // Places the window at the top-right of the working area. With a right edge at 1920
             // and Width 420, Left is 1920 − 420 − 14 = 1486.
-            Left = wa.Right - Width - margin;
-            Top = wa.Top + margin;
+            Left = wa.Right / dpi.DpiScaleX - Width - margin;
+            Top = wa.Top / dpi.DpiScaleY + margin;
         }
 
 
@@ -149,6 +150,7 @@ namespace RenneRia.ClassSettings
             MaxLeftDisplayValue = GLMaxleft.Value;
             MaxRightDisplayValue = GLMaxright.Value;
             AirborneMultiplierValue = AirborneMultiplierSlider.Value;
+            if (s.OGERudderMultiplier != 0) OGEMultiplierValue = s.OGERudderMultiplier;
             YawCenterSlider.Value = s.YawCenterTrim;
             YawCenterValueLabel.Text = FormatTrim(s.YawCenterTrim);
         }
@@ -416,7 +418,7 @@ namespace RenneRia.ClassSettings
             return o0 + (v - i0) * (o1 - o0) / (i1 - i0);
         }
         private static string FormatTrim(double v)
-            => (v >= 0 ? "+" : "") + v.ToString("F1");
+            => (v >= 0 ? "+" : "") + (v == 0 ? 0.0 : v).ToString("F1");
 
         // ==== REDRAW ====
 
