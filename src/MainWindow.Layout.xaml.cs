@@ -341,27 +341,27 @@ namespace RenneRia
             // This transparent hit rectangle is added after the animated rectangle in the same
             // Grid cell, so it sits on top and takes the click instead of the animated box. The
             // same pattern repeats for the four containers below, each wired to its own handler.
-            AddRectangle(AnimatedBox5Container, Rectangle_MouseLeftButtonDown);
+            AddRectangle(AnimatedBox5Container, DevicesTile_Click);
 
             AnimatedBox4Container = AddTo(MainFrameButton, new Grid());
             AnimatedBox4 = AddTo(AnimatedBox4Container, new Rectangle());
-            AddRectangle(AnimatedBox4Container, Rectangle_MouseLeftButtonDown_3);
+            AddRectangle(AnimatedBox4Container, SkyviewTile_Click);
 
             AnimatedBox3Container = AddTo(MainFrameButton, new Grid());
             AnimatedBox3 = AddTo(AnimatedBox3Container, new Rectangle());
-            AddRectangle(AnimatedBox3Container, Rectangle_MouseLeftButtonDown_4);
+            AddRectangle(AnimatedBox3Container, ComingSoonTile_Click);
 
             AnimatedBox2Container = AddTo(MainFrameButton, new Grid());
             AnimatedBox2 = AddTo(AnimatedBox2Container, new Rectangle());
-            AddRectangle(AnimatedBox2Container, Rectangle_MouseLeftButtonDown_5);
+            AddRectangle(AnimatedBox2Container, FlightChecklistTile_Click);
 
             AnimatedBoxContainer = AddTo(MainFrameButton, new Grid());
             AnimatedBox = AddTo(AnimatedBoxContainer, new Rectangle());
-            AddRectangle(AnimatedBoxContainer, Rectangle_MouseLeftButtonDown_6);
+            AddRectangle(AnimatedBoxContainer, CalibrationTile_Click);
 
             // The Logs and Updates tiles.
-            AddRectangle(MainFrameButton, Rectangle_MouseLeftButtonDown_1);
-            AddRectangle(MainFrameButton, Rectangle_MouseLeftButtonDown_2);
+            AddRectangle(MainFrameButton, LogsTile_Click);
+            AddRectangle(MainFrameButton, UpdatesTile_Click);
 
             // The logs image answers both buttons. Left click goes to Image_MouseLeftButtonDown
             // and right click goes to Logs.

@@ -817,7 +817,7 @@ namespace RenneRia
 
         }
 
-        private void Rectangle_MouseLeftButtonDown_6(object sender, MouseButtonEventArgs e)
+        private void CalibrationTile_Click(object sender, MouseButtonEventArgs e)
         {
 
             Properties.Settings.Default.DeviceMenu = 0;
@@ -826,7 +826,7 @@ namespace RenneRia
             CalibrationFrame.Visibility = Visibility.Visible;
         }
 
-        private void Rectangle_MouseLeftButtonDown_5(object sender, MouseButtonEventArgs e)
+        private void FlightChecklistTile_Click(object sender, MouseButtonEventArgs e)
         {
             Properties.Settings.Default.FlightChecklistIsOpen = 1;
             Properties.Settings.Default.Save();
@@ -838,7 +838,7 @@ namespace RenneRia
             this.Hide();
         }
 
-        private void Rectangle_MouseLeftButtonDown_4(object sender, MouseButtonEventArgs e)
+        private void ComingSoonTile_Click(object sender, MouseButtonEventArgs e)
         {
             System.Windows.MessageBox.Show("Coming Soon!", "Information", MessageBoxButton.OK, MessageBoxImage.Information);
         }
