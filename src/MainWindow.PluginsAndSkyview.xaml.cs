@@ -368,7 +368,7 @@ namespace RenneRia
         /// Sends incoming log text to the Logs page on the UI thread. Names other than Error,
         /// ComNames and Skyview are ignored.
         /// </summary>
-        public async void ReceiveCommand(string name, string data) // Error Logs
+        public async void OnLogReceived(string name, string data) // Adds to the Logs page
         {
             if (name == "Error")
             {
@@ -393,7 +393,7 @@ namespace RenneRia
         /// <summary>
         /// Any call removes the shade and badge; the name argument is not checked.
         /// </summary>
-        public void ReceiveCommand2(string name) // Unhides COMs Panel
+        public void UnlockInFlightCalibrationTile(string name) // Unlocks in-flight calibration
         {
             InFlightLockedShade.Visibility = System.Windows.Visibility.Collapsed;
             InFlightLockedBadge.Visibility = System.Windows.Visibility.Collapsed;
@@ -401,7 +401,7 @@ namespace RenneRia
         /// <summary>
         /// Any call removes the factory shade and badge; name and value are not checked.
         /// </summary>
-        public void ReceiveCommand3(string name, float value) // Unhides Forward Button Panel
+        public void UnlockFactoryCalibrationTile(string name, float value) // Unlocks factory calibration
         {
             FactoryLockedShade.Visibility = System.Windows.Visibility.Collapsed;
             FactoryLockedBadge.Visibility = System.Windows.Visibility.Collapsed;
@@ -410,7 +410,7 @@ namespace RenneRia
         /// value 3 goes back to the main page and remembers that no device menu is open. value 1
         /// opens the page for the three-letter device code. Other values do nothing.
         /// </summary>
-        public void ReceiveCommand4(string name, int value) // Unhides Back Button Panel
+        public void ShowDevicePageOrMainFrame(string name, int value) // Shows a device page or the main frame
         {
             if (value == 3)
             {
