@@ -18,16 +18,16 @@ namespace RenneRia
         internal Grid MainFrame;
         internal Button RefreshButton;
         internal StackPanel MainFrameButton;
-        internal Grid AnimatedBox5Container;
-        internal Rectangle AnimatedBox5;
-        internal Grid AnimatedBox4Container;
-        internal Rectangle AnimatedBox4;
-        internal Grid AnimatedBox3Container;
-        internal Rectangle AnimatedBox3;
-        internal Grid AnimatedBox2Container;
-        internal Rectangle AnimatedBox2;
-        internal Grid AnimatedBoxContainer;
-        internal Rectangle AnimatedBox;
+        internal Grid DevicesTileContainer;
+        internal Rectangle DevicesTile;
+        internal Grid SkyviewTileContainer;
+        internal Rectangle SkyviewTile;
+        internal Grid ComingSoonTileContainer;
+        internal Rectangle ComingSoonTile;
+        internal Grid FlightChecklistTileContainer;
+        internal Rectangle FlightChecklistTile;
+        internal Grid CalibrationTileContainer;
+        internal Rectangle CalibrationTile;
         internal TextBlock KioskButton;
         internal Grid ProfileHeaderRow;
         internal TextBlock ProfileAvatarText;
@@ -336,28 +336,28 @@ namespace RenneRia
 
             MainFrameButton = AddTo(MainFrame, new StackPanel());
 
-            AnimatedBox5Container = AddTo(MainFrameButton, new Grid());
-            AnimatedBox5 = AddTo(AnimatedBox5Container, new Rectangle());
+            DevicesTileContainer = AddTo(MainFrameButton, new Grid());
+            DevicesTile = AddTo(DevicesTileContainer, new Rectangle());
             // This transparent hit rectangle is added after the animated rectangle in the same
             // Grid cell, so it sits on top and takes the click instead of the animated box. The
             // same pattern repeats for the four containers below, each wired to its own handler.
-            AddRectangle(AnimatedBox5Container, DevicesTile_Click);
+            AddRectangle(DevicesTileContainer, DevicesTile_Click);
 
-            AnimatedBox4Container = AddTo(MainFrameButton, new Grid());
-            AnimatedBox4 = AddTo(AnimatedBox4Container, new Rectangle());
-            AddRectangle(AnimatedBox4Container, SkyviewTile_Click);
+            SkyviewTileContainer = AddTo(MainFrameButton, new Grid());
+            SkyviewTile = AddTo(SkyviewTileContainer, new Rectangle());
+            AddRectangle(SkyviewTileContainer, SkyviewTile_Click);
 
-            AnimatedBox3Container = AddTo(MainFrameButton, new Grid());
-            AnimatedBox3 = AddTo(AnimatedBox3Container, new Rectangle());
-            AddRectangle(AnimatedBox3Container, ComingSoonTile_Click);
+            ComingSoonTileContainer = AddTo(MainFrameButton, new Grid());
+            ComingSoonTile = AddTo(ComingSoonTileContainer, new Rectangle());
+            AddRectangle(ComingSoonTileContainer, ComingSoonTile_Click);
 
-            AnimatedBox2Container = AddTo(MainFrameButton, new Grid());
-            AnimatedBox2 = AddTo(AnimatedBox2Container, new Rectangle());
-            AddRectangle(AnimatedBox2Container, FlightChecklistTile_Click);
+            FlightChecklistTileContainer = AddTo(MainFrameButton, new Grid());
+            FlightChecklistTile = AddTo(FlightChecklistTileContainer, new Rectangle());
+            AddRectangle(FlightChecklistTileContainer, FlightChecklistTile_Click);
 
-            AnimatedBoxContainer = AddTo(MainFrameButton, new Grid());
-            AnimatedBox = AddTo(AnimatedBoxContainer, new Rectangle());
-            AddRectangle(AnimatedBoxContainer, CalibrationTile_Click);
+            CalibrationTileContainer = AddTo(MainFrameButton, new Grid());
+            CalibrationTile = AddTo(CalibrationTileContainer, new Rectangle());
+            AddRectangle(CalibrationTileContainer, CalibrationTile_Click);
 
             // The Logs and Updates tiles.
             AddRectangle(MainFrameButton, LogsTile_Click);
@@ -880,7 +880,7 @@ namespace RenneRia
             foreach (string name in _allOverlayNames)
                 RegisterName(name, GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!.GetValue(this));
 
-            var boxes = new[] { ("AnimateBox", AnimatedBox), ("AnimateBox2", AnimatedBox2), ("AnimateBox3", AnimatedBox3), ("AnimateBox4", AnimatedBox4) };
+            var boxes = new[] { ("AnimateBox", CalibrationTile), ("AnimateBox2", FlightChecklistTile), ("AnimateBox3", ComingSoonTile), ("AnimateBox4", SkyviewTile) };
             foreach (var (key, box) in boxes)
             {
                 var fadeIn = new DoubleAnimation(0, 1, TimeSpan.FromMilliseconds(400));
