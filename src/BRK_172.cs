@@ -108,8 +108,8 @@ namespace RenneRia
             CommandBridge.RegisterDatarefEvent(34, TaxiLightsUpdate);
             CommandBridge.RegisterDatarefEvent(35, XPNDRUpdate);
             CommandBridge.RegisterDatarefEvent(32, STDBY_IND_LTSUpdate);
-            CommandBridge.RegisterDatarefEvent(37, CrashBatchUpdate);
-            CommandBridge.RegisterDatarefEvent(47, TimeUpdate);
+            CommandBridge.RegisterDatarefEvent(CommandBridge.DatarefType.CrashValue, CrashBatchUpdate);
+            CommandBridge.RegisterDatarefEvent(CommandBridge.DatarefType.GameTimer, TimeUpdate);
             CommandBridge.CommandReceived34 += ReceiveCommand;
             CommandBridge.AcquireControllerState += SendCommandToPort;
             // Any state other than 0 or 1 resets the word to zero, so this clears every indicator
@@ -161,8 +161,8 @@ namespace RenneRia
                 CommandBridge.UnregisterDatarefEvent(34, TaxiLightsUpdate);
                 CommandBridge.UnregisterDatarefEvent(35, XPNDRUpdate);
                 CommandBridge.UnregisterDatarefEvent(32, STDBY_IND_LTSUpdate);
-                CommandBridge.UnregisterDatarefEvent(37, CrashBatchUpdate);
-                CommandBridge.UnregisterDatarefEvent(47, TimeUpdate);
+                CommandBridge.UnregisterDatarefEvent(CommandBridge.DatarefType.CrashValue, CrashBatchUpdate);
+                CommandBridge.UnregisterDatarefEvent(CommandBridge.DatarefType.GameTimer, TimeUpdate);
                 CommandBridge.CommandReceived34 -= ReceiveCommand;
                 CommandBridge.AcquireControllerState -= SendCommandToPort;
                 // Clears all indicators while the port is still open, so the panel is not left

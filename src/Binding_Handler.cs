@@ -106,8 +106,8 @@ namespace RenneRia
             CommandBridge.CommandReceived10 += ReceiveCommand;
             CommandBridge.CommandReceived35 += ReceiveCommand2;
             CommandBridge.RegisterDatarefEvent(75, HobbsFunctionAsync); //*Hobbs time
-            CommandBridge.RegisterDatarefEvent(44, GamePauseUpdate); //Game pause
-            CommandBridge.RegisterDatarefEvent(40, EngineFunction); //Engine running 
+            CommandBridge.RegisterDatarefEvent(CommandBridge.DatarefType.GamePaused, GamePauseUpdate); //Game pause
+            CommandBridge.RegisterDatarefEvent(DataRefLibrary.Engine, EngineFunction); //Engine running 
             CommandBridge.HobbsFunction += SetHobbsFunction;
             // 1 marks the panel as connected, and the disconnect path writes 0.
             DeviceStateManager.Update("HBM", 1);
@@ -128,8 +128,8 @@ namespace RenneRia
             CommandBridge.CommandReceived10 -= ReceiveCommand;
             CommandBridge.HobbsFunction -= SetHobbsFunction;
             CommandBridge.UnregisterDatarefEvent(75, HobbsFunctionAsync); //*Hobbs time
-            CommandBridge.UnregisterDatarefEvent(44, GamePauseUpdate); //Game pause
-            CommandBridge.UnregisterDatarefEvent(40, EngineFunction); //Engine running
+            CommandBridge.UnregisterDatarefEvent(CommandBridge.DatarefType.GamePaused, GamePauseUpdate); //Game pause
+            CommandBridge.UnregisterDatarefEvent(DataRefLibrary.Engine, EngineFunction); //Engine running
             SendToPort(new { ButtonState = "Off" }, "HBM");
             DeviceStateManager.Update("HBM", 0);
             ClosePort();
@@ -332,12 +332,12 @@ namespace RenneRia
             ReinitializePort(comPort);
             SendCommandToPort("Acquire");
 
-            CommandBridge.RegisterDatarefEvent(47,  TimeUpdate); // Game time
+            CommandBridge.RegisterDatarefEvent(CommandBridge.DatarefType.GameTimer,  TimeUpdate); // Game time
             CommandBridge.RegisterDatarefEvent(17,  CabinLightsUpdate); // cabinLight
             CommandBridge.RegisterDatarefEvent(21,  FlapsUpdate); // flap
             CommandBridge.RegisterDatarefEvent(30,  WarningpUpdate); // warning
             CommandBridge.RegisterDatarefEvent(33,  StrobeLightsUpdate); // StrobeLight
-            CommandBridge.RegisterDatarefEvent(37,  CrashBatchUpdate); // CrashCheck
+            CommandBridge.RegisterDatarefEvent(CommandBridge.DatarefType.CrashValue,  CrashBatchUpdate); // CrashCheck
             CommandBridge.RegisterDatarefEvent(15,  AltFieldUpdate); // AltFiled
             CommandBridge.RegisterDatarefEvent(43,  FuelSelectBatchUpdate); // FuelSelectBatch
             CommandBridge.RegisterDatarefEvent(45,  ElectricalBus1Update); // ElectricalBus1
@@ -357,12 +357,12 @@ namespace RenneRia
             {
                 CommandBridge.CommandReceived34 -= ReceiveCommand;
                 CommandBridge.AcquireControllerState -= SendCommandToPort;
-                CommandBridge.UnregisterDatarefEvent(47,  TimeUpdate); //  Game Time
+                CommandBridge.UnregisterDatarefEvent(CommandBridge.DatarefType.GameTimer,  TimeUpdate); //  Game Time
                 CommandBridge.UnregisterDatarefEvent(17,  CabinLightsUpdate); //Cabin LIghts
                 CommandBridge.UnregisterDatarefEvent(21,  FlapsUpdate); //Flaps
                 CommandBridge.UnregisterDatarefEvent(30,  WarningpUpdate); //Warning
                 CommandBridge.UnregisterDatarefEvent(33,  StrobeLightsUpdate); //Strobe
-                CommandBridge.UnregisterDatarefEvent(37,  CrashBatchUpdate); //Crash
+                CommandBridge.UnregisterDatarefEvent(CommandBridge.DatarefType.CrashValue,  CrashBatchUpdate); //Crash
                 CommandBridge.UnregisterDatarefEvent(15,  AltFieldUpdate); //?AL FIeld
                 CommandBridge.UnregisterDatarefEvent(43,  FuelSelectBatchUpdate); //Fuel Select Batch
                 CommandBridge.UnregisterDatarefEvent(45,  ElectricalBus1Update); // Electrical Bus 1
@@ -912,15 +912,15 @@ namespace RenneRia
         {
             ReinitializePort(comPort);
             SendCommandToPort("Acquire");
-            CommandBridge.RegisterDatarefEvent(47,  TimeUpdate); // gameTime
-            CommandBridge.RegisterDatarefEvent(53, KnobTasUpdate); // Airspeed
+            CommandBridge.RegisterDatarefEvent(CommandBridge.DatarefType.GameTimer,  TimeUpdate); // gameTime
+            CommandBridge.RegisterDatarefEvent(DataRefPath.KnobTAS, KnobTasUpdate); // Airspeed
             DeviceStateManager.Update("MIP", 1);
         }
 
         private void OnDeviceDisconnected()
         {
-            CommandBridge.UnregisterDatarefEvent(47, TimeUpdate); // gameTime
-            CommandBridge.UnregisterDatarefEvent(53, KnobTasUpdate); // Airspeed
+            CommandBridge.UnregisterDatarefEvent(CommandBridge.DatarefType.GameTimer, TimeUpdate); // gameTime
+            CommandBridge.UnregisterDatarefEvent(DataRefPath.KnobTAS, KnobTasUpdate); // Airspeed
             DeviceStateManager.Update("MIP", 0);
             ClosePort();
         }
@@ -1109,7 +1109,7 @@ namespace RenneRia
             ReinitializePort(comPort);
             SendCommandToPort("Acquire");
             CommandBridge.RegisterDatarefEvent(56, ParkingBrakeBatchUpdate); // Parking Brake
-            CommandBridge.RegisterDatarefEvent(47, TimeUpdate); // gameTime
+            CommandBridge.RegisterDatarefEvent(CommandBridge.DatarefType.GameTimer, TimeUpdate); // gameTime
             CommandBridge.AcquireControllerState += SendCommandToPort;
             DeviceStateManager.Update("PBK", 1);
         }
@@ -1117,7 +1117,7 @@ namespace RenneRia
         private void OnDeviceDisconnected()
         {
             CommandBridge.UnregisterDatarefEvent(56, ParkingBrakeBatchUpdate); // Parking Brake
-            CommandBridge.UnregisterDatarefEvent(47, TimeUpdate); // gameTime
+            CommandBridge.UnregisterDatarefEvent(CommandBridge.DatarefType.GameTimer, TimeUpdate); // gameTime
             CommandBridge.AcquireControllerState -= SendCommandToPort;
             DeviceStateManager.Update("PBK", 0);
             ClosePort();

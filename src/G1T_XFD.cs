@@ -153,7 +153,7 @@ namespace RenneRia
             CommandBridge.CommandReceived7 += ReceiveCommand;
 
             CommandBridge.RegisterDatarefEvent(68, AvionicsBatchUpdate);
-            CommandBridge.RegisterDatarefEvent(63, Heading);
+            CommandBridge.RegisterDatarefEvent(DataRefLibrary.Heading, Heading);
             CommandBridge.RegisterDatarefEvent(91, Comff);
             CommandBridge.RegisterDatarefEvent(92, Comffstdby);
             CommandBridge.RegisterDatarefEvent(93, Comff2);
@@ -193,7 +193,7 @@ namespace RenneRia
             }
             CommandBridge.CommandReceived7 -= ReceiveCommand;
             CommandBridge.UnregisterDatarefEvent(68, AvionicsBatchUpdate);
-            CommandBridge.UnregisterDatarefEvent(63, Heading);
+            CommandBridge.UnregisterDatarefEvent(DataRefLibrary.Heading, Heading);
             CommandBridge.UnregisterDatarefEvent(91, Comff);
             CommandBridge.UnregisterDatarefEvent(92, Comffstdby);
             CommandBridge.UnregisterDatarefEvent(93, Comff2);

@@ -118,7 +118,7 @@ namespace RenneRia
             SettingValue[4] = Settings.Default.YawMax2;
             SettingValue[5] = Settings.Default.YawCenter2;
             middleValue = Settings.Default.CenterYaw;
-            CommandBridge.RegisterDatarefEvent(47, TimeUpdate);
+            CommandBridge.RegisterDatarefEvent(CommandBridge.DatarefType.GameTimer, TimeUpdate);
             CommandBridge.RegisterDatarefEvent(56, ParkingBrakeBatchUpdate);
             CommandBridge.RegisterDatarefEvent(57, RudderHeight);
             CommandBridge.RegisterDatarefEvent(58, RudderYaw);
@@ -133,7 +133,7 @@ namespace RenneRia
 
         private void OnDeviceDisconnected()
         {
-            CommandBridge.UnregisterDatarefEvent(47, TimeUpdate);
+            CommandBridge.UnregisterDatarefEvent(CommandBridge.DatarefType.GameTimer, TimeUpdate);
             CommandBridge.UnregisterDatarefEvent(56, ParkingBrakeBatchUpdate);
             CommandBridge.UnregisterDatarefEvent(57, RudderHeight);
             CommandBridge.UnregisterDatarefEvent(58, RudderYaw);

@@ -89,7 +89,7 @@ namespace RenneRia
             CommandBridge.CommandReceived6 += ReceiveCommand6;
             CommandBridge.TrimUI += TrimUIFunction;
             ReinitializePort(comPort);
-            CommandBridge.RegisterDatarefEvent(47, TimeUpdate);
+            CommandBridge.RegisterDatarefEvent(CommandBridge.DatarefType.GameTimer, TimeUpdate);
             CommandBridge.RegisterDatarefEvent(72, HandleBatchUpdate);
             CommandBridge.TrimIndicator += HandleBatchUpdate;
 
@@ -106,7 +106,7 @@ namespace RenneRia
             CommandBridge.CommandReceived8 -= ReceiveCommand;
             CommandBridge.CommandReceived15 -= ReceiveCommand2;
             CommandBridge.CommandReceived6 -= ReceiveCommand6;
-            CommandBridge.UnregisterDatarefEvent(47, TimeUpdate);
+            CommandBridge.UnregisterDatarefEvent(CommandBridge.DatarefType.GameTimer, TimeUpdate);
             CommandBridge.UnregisterDatarefEvent(72, HandleBatchUpdate);
             CommandBridge.TrimIndicator -= HandleBatchUpdate;
             CommandBridge.CommandReceived23 -= ReceiveCommand3;

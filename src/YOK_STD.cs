@@ -108,7 +108,7 @@ namespace RenneRia
             YokeData.PitchCenter = mapValue(YokeData.PitchCenter, 0, 100, -1, 1);
 
             CommandBridge.CommandReceived31 += ReceiveCommand8;
-            CommandBridge.RegisterDatarefEvent(47, TimeUpdate);
+            CommandBridge.RegisterDatarefEvent(CommandBridge.DatarefType.GameTimer, TimeUpdate);
             CommandBridge.RegisterDatarefEvent(73, PitchUpdate);
             CommandBridge.RegisterDatarefEvent(74, RollUpdate);
             CommandBridge.YokeHCReceive += YokeHCSend;
@@ -119,7 +119,7 @@ namespace RenneRia
         private void OnDeviceDisconnected()
         {
             CommandBridge.CommandReceived31 -= ReceiveCommand8;
-            CommandBridge.UnregisterDatarefEvent(47, TimeUpdate);
+            CommandBridge.UnregisterDatarefEvent(CommandBridge.DatarefType.GameTimer, TimeUpdate);
             CommandBridge.UnregisterDatarefEvent(73, PitchUpdate);
             CommandBridge.UnregisterDatarefEvent(74, RollUpdate);
             CommandBridge.YokeHCReceive -= YokeHCSend;

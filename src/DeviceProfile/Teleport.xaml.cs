@@ -24,7 +24,7 @@ namespace RenneRia.DeviceProfile
 
             // Each dataref id routes simulator updates into one field; the Save buttons copy those
             // fields into a slot. Id 63 feeds Heading, which no shown code reads.
-            CommandBridge.RegisterDatarefEvent(63, HeadingFunction);
+            CommandBridge.RegisterDatarefEvent(DataRefLibrary.Heading, HeadingFunction);
             CommandBridge.RegisterDatarefEvent(79, LatitudeFunction);
             CommandBridge.RegisterDatarefEvent(80, LongitudeFunction);
             CommandBridge.RegisterDatarefEvent(81, LocalXFunction);

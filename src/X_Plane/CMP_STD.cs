@@ -82,8 +82,8 @@ namespace RenneRia.X_Plane
             CommandBridge.CommandReceived += ReceiveCommand;
 
             CommandBridge.RegisterDatarefEvent(36, CompassBatchUpdate); // Compass_Value2
-            CommandBridge.RegisterDatarefEvent(37, CrashBatchUpdate);   // CrashValue
-            CommandBridge.RegisterDatarefEvent(47, TimeUpdate);         // Game
+            CommandBridge.RegisterDatarefEvent(CommandBridge.DatarefType.CrashValue, CrashBatchUpdate);   // CrashValue
+            CommandBridge.RegisterDatarefEvent(CommandBridge.DatarefType.GameTimer, TimeUpdate);         // Game
 
             DeviceStateManager.Update("CMP", 1);
         }
@@ -94,8 +94,8 @@ namespace RenneRia.X_Plane
             CommandBridge.CommandReceived -= ReceiveCommand;
 
             CommandBridge.UnregisterDatarefEvent(36, CompassBatchUpdate); // Compass_Value2
-            CommandBridge.UnregisterDatarefEvent(37, CrashBatchUpdate);   // CrashValue
-            CommandBridge.UnregisterDatarefEvent(47, TimeUpdate);         // Game
+            CommandBridge.UnregisterDatarefEvent(CommandBridge.DatarefType.CrashValue, CrashBatchUpdate);   // CrashValue
+            CommandBridge.UnregisterDatarefEvent(CommandBridge.DatarefType.GameTimer, TimeUpdate);         // Game
 
             DeviceStateManager.Update("CMP", 0);
             ClosePort();
