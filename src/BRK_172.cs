@@ -124,7 +124,7 @@ namespace RenneRia
             SendCommand(14, counter[1]);
             SendCommand(23, 0);
             SendCommand(31, 0);
-            DeviceStateManager.Update("BRK", 1);
+            DeviceStateManager.Update("BRK", State.Connected);
         }
 
         private void OnDeviceDisconnected()
@@ -168,7 +168,7 @@ namespace RenneRia
                 // Clears all indicators while the port is still open, so the panel is not left
                 // showing stale failures.
                 SendCommand(0, 3);
-                DeviceStateManager.Update("BRK", 0);
+                DeviceStateManager.Update("BRK", State.Disconnected);
                 ClosePort();
             }
             catch (Exception){}

@@ -110,7 +110,7 @@ namespace RenneRia
             CommandBridge.RegisterDatarefEvent(DataRefLibrary.Engine, EngineFunction); //Engine running 
             CommandBridge.HobbsFunction += SetHobbsFunction;
             // 1 marks the panel as connected, and the disconnect path writes 0.
-            DeviceStateManager.Update("HBM", 1);
+            DeviceStateManager.Update("HBM", State.Connected);
 
                 if (RenneRia.Properties.Settings.Default.HobbsSwitch == 1)
                 {
@@ -131,7 +131,7 @@ namespace RenneRia
             CommandBridge.UnregisterDatarefEvent(CommandBridge.DatarefType.GamePaused, GamePauseUpdate); //Game pause
             CommandBridge.UnregisterDatarefEvent(DataRefLibrary.Engine, EngineFunction); //Engine running
             SendToPort(new { ButtonState = "Off" }, "HBM");
-            DeviceStateManager.Update("HBM", 0);
+            DeviceStateManager.Update("HBM", State.Disconnected);
             ClosePort();
         }
 
@@ -344,7 +344,7 @@ namespace RenneRia
             CommandBridge.RegisterDatarefEvent(46,  ElectricalBus2Update); // ElectricalBus2
             CommandBridge.CommandReceived34 += ReceiveCommand;
             CommandBridge.AcquireControllerState += SendCommandToPort;
-            DeviceStateManager.Update("IGP", 1);
+            DeviceStateManager.Update("IGP", State.Connected);
         }
 
         /// <summary>
@@ -368,7 +368,7 @@ namespace RenneRia
                 CommandBridge.UnregisterDatarefEvent(45,  ElectricalBus1Update); // Electrical Bus 1
                 CommandBridge.UnregisterDatarefEvent(46,  ElectricalBus2Update); // Electrical Bus 2
 
-                DeviceStateManager.Update("IGP", 0);
+                DeviceStateManager.Update("IGP", State.Disconnected);
                 ClosePort();
             }
             catch (Exception ex) { }
@@ -914,14 +914,14 @@ namespace RenneRia
             SendCommandToPort("Acquire");
             CommandBridge.RegisterDatarefEvent(CommandBridge.DatarefType.GameTimer,  TimeUpdate); // gameTime
             CommandBridge.RegisterDatarefEvent(DataRefPath.KnobTAS, KnobTasUpdate); // Airspeed
-            DeviceStateManager.Update("MIP", 1);
+            DeviceStateManager.Update("MIP", State.Connected);
         }
 
         private void OnDeviceDisconnected()
         {
             CommandBridge.UnregisterDatarefEvent(CommandBridge.DatarefType.GameTimer, TimeUpdate); // gameTime
             CommandBridge.UnregisterDatarefEvent(DataRefPath.KnobTAS, KnobTasUpdate); // Airspeed
-            DeviceStateManager.Update("MIP", 0);
+            DeviceStateManager.Update("MIP", State.Disconnected);
             ClosePort();
         }
 
@@ -1111,7 +1111,7 @@ namespace RenneRia
             CommandBridge.RegisterDatarefEvent(56, ParkingBrakeBatchUpdate); // Parking Brake
             CommandBridge.RegisterDatarefEvent(CommandBridge.DatarefType.GameTimer, TimeUpdate); // gameTime
             CommandBridge.AcquireControllerState += SendCommandToPort;
-            DeviceStateManager.Update("PBK", 1);
+            DeviceStateManager.Update("PBK", State.Connected);
         }
 
         private void OnDeviceDisconnected()
@@ -1119,7 +1119,7 @@ namespace RenneRia
             CommandBridge.UnregisterDatarefEvent(56, ParkingBrakeBatchUpdate); // Parking Brake
             CommandBridge.UnregisterDatarefEvent(CommandBridge.DatarefType.GameTimer, TimeUpdate); // gameTime
             CommandBridge.AcquireControllerState -= SendCommandToPort;
-            DeviceStateManager.Update("PBK", 0);
+            DeviceStateManager.Update("PBK", State.Disconnected);
             ClosePort();
         }
 

@@ -159,7 +159,7 @@ namespace RenneRia
             CommandBridge.RegisterDatarefEvent(93, Comff2);
             CommandBridge.RegisterDatarefEvent(94, Comffstdby2);
 
-            DeviceStateManager.Update("XFD", 1);
+            DeviceStateManager.Update("XFD", State.Connected);
 
             SixPackSetup = Settings.Default.SixPacks;
             VersionSwitch = Settings.Default.XFDVersion;
@@ -198,7 +198,7 @@ namespace RenneRia
             CommandBridge.UnregisterDatarefEvent(92, Comffstdby);
             CommandBridge.UnregisterDatarefEvent(93, Comff2);
             CommandBridge.UnregisterDatarefEvent(94, Comffstdby2);
-            DeviceStateManager.Update("XFD", 0);
+            DeviceStateManager.Update("XFD", State.Disconnected);
             ClosePort();
         }
 

@@ -127,7 +127,7 @@ namespace RenneRia
             SetDataRefManager.Instance.SetDataRefValue("OverrideToe", 1);
             CommandBridge.RudderHCReceive += RudderHC;
             CommandBridge.RudderUI += UIStatus;
-            DeviceStateManager.Update("RUD", 1);
+            DeviceStateManager.Update("RUD", State.Connected);
             CommandBridge.SwapToeBrakes += ToeSwap;
         }
 
@@ -142,7 +142,7 @@ namespace RenneRia
             CommandBridge.RudderHCReceive -= RudderHC;
             CommandBridge.SwapToeBrakes -= ToeSwap;
             CommandBridge.RudderUI -= UIStatus;
-            DeviceStateManager.Update("RUD", 0);
+            DeviceStateManager.Update("RUD", State.Disconnected);
             ClosePort();
         }
 

@@ -81,7 +81,7 @@ namespace RenneRia
 
         private void OnDeviceConnected(string comPort)
         {
-            RenneRia.Utilities.DeviceStateManager.Update("TRW", 1);
+            RenneRia.Utilities.DeviceStateManager.Update("TRW", State.Connected);
             CommandBridge.CommandReceived5 += ReceiveCommand;
             CommandBridge.CommandReceived8 += ReceiveCommand;            
             CommandBridge.CommandReceived15 += ReceiveCommand2;
@@ -111,7 +111,7 @@ namespace RenneRia
             CommandBridge.TrimIndicator -= HandleBatchUpdate;
             CommandBridge.CommandReceived23 -= ReceiveCommand3;
             CommandBridge.TrimUI -= TrimUIFunction;
-            RenneRia.Utilities.DeviceStateManager.Update("TRW", 0);
+            RenneRia.Utilities.DeviceStateManager.Update("TRW", State.Disconnected);
             ClosePort();
         }
 

@@ -89,7 +89,7 @@ namespace RenneRia
         {
             ReinitializePort(comPort);
             SendCommandToPort("Acquire");
-            RenneRia.Utilities.DeviceStateManager.Update("YOK", 1);
+            RenneRia.Utilities.DeviceStateManager.Update("YOK", State.Connected);
             YokeData.RollMax = RenneRia.Properties.Settings.Default.RollMax;
             YokeData.RollMin = RenneRia.Properties.Settings.Default.RollMin;
             YokeData.RollCenter = RenneRia.Properties.Settings.Default.RollCenter;
@@ -125,7 +125,7 @@ namespace RenneRia
             CommandBridge.YokeHCReceive -= YokeHCSend;
             CommandBridge.YokeUI -= UIStatus;
 
-            RenneRia.Utilities.DeviceStateManager.Update("YOK", 0);
+            RenneRia.Utilities.DeviceStateManager.Update("YOK", State.Disconnected);
             ClosePort();
         }
 

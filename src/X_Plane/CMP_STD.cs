@@ -85,7 +85,7 @@ namespace RenneRia.X_Plane
             CommandBridge.RegisterDatarefEvent(CommandBridge.DatarefType.CrashValue, CrashBatchUpdate);   // CrashValue
             CommandBridge.RegisterDatarefEvent(CommandBridge.DatarefType.GameTimer, TimeUpdate);         // Game
 
-            DeviceStateManager.Update("CMP", 1);
+            DeviceStateManager.Update("CMP", State.Connected);
         }
 
         private void OnDeviceDisconnected()
@@ -97,7 +97,7 @@ namespace RenneRia.X_Plane
             CommandBridge.UnregisterDatarefEvent(CommandBridge.DatarefType.CrashValue, CrashBatchUpdate);   // CrashValue
             CommandBridge.UnregisterDatarefEvent(CommandBridge.DatarefType.GameTimer, TimeUpdate);         // Game
 
-            DeviceStateManager.Update("CMP", 0);
+            DeviceStateManager.Update("CMP", State.Disconnected);
             ClosePort();
         }
 
