@@ -61,7 +61,7 @@ namespace RenneRia
         private int _stillCount = 0;
         private bool _countingDown = false;
         private DateTime _countdownStart;
-        private int _countdownSeconds = 3;
+        private int _countdownSeconds = COUNTDOWN_SECS;
         private const int COUNTDOWN_SECS = 3;
 
         //  Timers 
@@ -451,9 +451,7 @@ namespace RenneRia
                 {
                     _countdownTimer.Stop();
                     _countingDown = false;
-                    // Matches COUNTDOWN_SECS, so the next StartCountdown starts from the same
-                    // value.
-                    _countdownSeconds = 3; // Reset for next attempt
+                    _countdownSeconds = COUNTDOWN_SECS; // Reset for next attempt
                     HideCountdownUI();
                 }
 

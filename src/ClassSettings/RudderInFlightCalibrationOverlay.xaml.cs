@@ -22,7 +22,7 @@ namespace RenneRia.ClassSettings
         private int                   _currentPass   = 2;
         private bool                  _pass1Complete = true;
         private bool                  _isFirstTime;
-        private int                   _countdownSeconds = 3;
+        private int                   _countdownSeconds = COUNTDOWN_SECS;
         private bool _waitingForMove = true;
 
         private int _centerYawRaw, _yawLeftValue, _yawRightValue;

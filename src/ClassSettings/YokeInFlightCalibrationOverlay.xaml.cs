@@ -66,7 +66,7 @@ namespace RenneRia.ClassSettings
         /// <summary>
         /// The last whole second shown. CountdownTimer_Tick redraws only when this changes.
         /// </summary>
-        private int _countdownSeconds = 3;
+        private int _countdownSeconds = COUNTDOWN_SECS;
         private DateTime _countdownStart;
         private const int COUNTDOWN_SECS = 3;
 
