@@ -417,18 +417,18 @@ namespace RenneRia.ClassSettings
             _smoothRight += EMA_ALPHA * (_pendingRightCalib - _smoothRight);
 
             // The stats columns show whole numbers only.
-            YawCurrentValue   = (int)RoundValue(_smoothYaw);
-            LeftCurrentValue  = (int)RoundValue(_smoothLeft);
-            RightCurrentValue = (int)RoundValue(_smoothRight);
+            YawCurrentValue   = RoundValue(_smoothYaw);
+            LeftCurrentValue  = RoundValue(_smoothLeft);
+            RightCurrentValue = RoundValue(_smoothRight);
 
             // The session min and max follow the smoothed values, so a single noisy sample cannot
             // set them.
-            if (_smoothYaw < _yawLo) { _yawLo = _smoothYaw; YawMinValue = (int)RoundValue(_yawLo); }
-            if (_smoothYaw > _yawHi) { _yawHi = _smoothYaw; YawMaxValue = (int)RoundValue(_yawHi); }
-            if (_smoothLeft < _lLo) { _lLo = _smoothLeft; LeftMinValue = (int)RoundValue(_lLo); }
-            if (_smoothLeft > _lHi) { _lHi = _smoothLeft; LeftMaxValue = (int)RoundValue(_lHi); }
-            if (_smoothRight < _rLo) { _rLo = _smoothRight; RightMinValue = (int)RoundValue(_rLo); }
-            if (_smoothRight > _rHi) { _rHi = _smoothRight; RightMaxValue = (int)RoundValue(_rHi); }
+            if (_smoothYaw < _yawLo) { _yawLo = _smoothYaw; YawMinValue = RoundValue(_yawLo); }
+            if (_smoothYaw > _yawHi) { _yawHi = _smoothYaw; YawMaxValue = RoundValue(_yawHi); }
+            if (_smoothLeft < _lLo) { _lLo = _smoothLeft; LeftMinValue = RoundValue(_lLo); }
+            if (_smoothLeft > _lHi) { _lHi = _smoothLeft; LeftMaxValue = RoundValue(_lHi); }
+            if (_smoothRight < _rLo) { _rLo = _smoothRight; RightMinValue = RoundValue(_rLo); }
+            if (_smoothRight > _rHi) { _rHi = _smoothRight; RightMaxValue = RoundValue(_rHi); }
 
             DriveSymmetricBars(_smoothYaw, YawLeftBar, YawRightBar);
             DriveUnipolarBar(_smoothLeft, LeftBarB);

@@ -45,9 +45,9 @@ public class DatarefSubscribe
                 if(index >= 0 && index < values.Length)
                 {
                     values[index] = value;
-                    // The simulator delivers a double, but the bridge takes a float, so large
-                    // values such as latitude or longitude lose precision here.
-                    CommandBridge.SendDataref(index, (float)value);
+                    // The simulator delivers a float, which the bridge widens to a double, so large
+                    // values such as latitude or longitude carry only float precision.
+                    CommandBridge.SendDataref(index, value);
                 }
             });
         }

@@ -130,7 +130,7 @@ public class SetDataref
                 // touches the array.
                 if (index >= 0)
                 {
-                    values[index] = (float)value;
+                    values[index] = value;
                 }
                 // Runs outside the index check, so the bridge also receives -1 whenever no match
                 // was found.

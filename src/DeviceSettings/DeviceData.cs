@@ -190,11 +190,7 @@ namespace RenneRia.DeviceSettings
 
         private float _trimSensitivity;
 
-        /// <summary>
-        /// If the stored value carries a fraction, the cast drops it toward zero. For example, 12.9
-        /// becomes 12 and -12.9 becomes -12.
-        /// </summary>
-        private int _trimCenterValue = (int)Settings.Default.TRWCenterValue;
+        private int _trimCenterValue = Settings.Default.TRWCenterValue;
         /// <summary>
         /// These two start away from zero (1 and 90), so bound views show those values until a real
         /// reading is assigned.
