@@ -314,10 +314,9 @@ namespace RenneRia.DeviceProfile
                 return;
 
             // Enable heading override
-            var dataRefManager1 = SetDataRefManager.Instance;
             // Heading override is switched on before the teleport is sent so the simulator accepts
             // the psi sent with it; it is switched back off after the delay below.
-            dataRefManager1.SetDataRefValue("Override_Heading", 1f);
+            SetDataRefManager.Instance.SetDataRefValue("Override_Heading", 1f);
 
             //Send teleport command
             CommandBridge.SendTeleport(float.Parse(Latitude5.Text), float.Parse(Longitude5.Text), float.Parse(Altitude5.Text), float.Parse(Psi5.Text), float.Parse(Phi5.Text), float.Parse(Theta5.Text));
@@ -326,8 +325,7 @@ namespace RenneRia.DeviceProfile
             await System.Threading.Tasks.Task.Delay(2000);
 
             // Disable heading override
-            var dataRefManager2 = SetDataRefManager.Instance;
-            dataRefManager2.SetDataRefValue("Override_Heading", 0f);
+            SetDataRefManager.Instance.SetDataRefValue("Override_Heading", 0f);
         }
         private void PsiFunction(double value)
         {
@@ -388,8 +386,7 @@ namespace RenneRia.DeviceProfile
                 return;
 
             // Enable heading override
-            var dataRefManager1 = SetDataRefManager.Instance;
-            dataRefManager1.SetDataRefValue("Override_Heading", 1f);
+            SetDataRefManager.Instance.SetDataRefValue("Override_Heading", 1f);
 
             //Send teleport command
             CommandBridge.SendTeleport(float.Parse(Latitude1.Text), float.Parse(Longitude1.Text), float.Parse(Altitude1.Text), float.Parse(Psi1.Text), float.Parse(Phi1.Text), float.Parse(Theta1.Text));
@@ -398,8 +395,7 @@ namespace RenneRia.DeviceProfile
             await System.Threading.Tasks.Task.Delay(2000);
 
             // Disable heading override
-            var dataRefManager2 = SetDataRefManager.Instance;
-            dataRefManager2.SetDataRefValue("Override_Heading", 0f);
+            SetDataRefManager.Instance.SetDataRefValue("Override_Heading", 0f);
         }
         //Location 2 Load
         private async void LocationLoad2(object sender, RoutedEventArgs e)
@@ -409,8 +405,7 @@ namespace RenneRia.DeviceProfile
                 return;
 
             // Enable heading override
-            var dataRefManager1 = SetDataRefManager.Instance;
-            dataRefManager1.SetDataRefValue("Override_Heading", 1f);
+            SetDataRefManager.Instance.SetDataRefValue("Override_Heading", 1f);
 
             //Send teleport command
             CommandBridge.SendTeleport(float.Parse(Latitude2.Text), float.Parse(Longitude2.Text), float.Parse(Altitude2.Text), float.Parse(Psi2.Text), float.Parse(Phi2.Text), float.Parse(Theta2.Text));
@@ -419,8 +414,7 @@ namespace RenneRia.DeviceProfile
             await System.Threading.Tasks.Task.Delay(2000);
 
             // Disable heading override
-            var dataRefManager2 = SetDataRefManager.Instance;
-            dataRefManager2.SetDataRefValue("Override_Heading", 0f);
+            SetDataRefManager.Instance.SetDataRefValue("Override_Heading", 0f);
         }
         //Location 3 Load
         private async void LocationLoad3(object sender, RoutedEventArgs e)
@@ -430,8 +424,7 @@ namespace RenneRia.DeviceProfile
                 return;
 
             // Enable heading override
-            var dataRefManager1 = SetDataRefManager.Instance;
-            dataRefManager1.SetDataRefValue("Override_Heading", 1f);
+            SetDataRefManager.Instance.SetDataRefValue("Override_Heading", 1f);
 
             //Send teleport command
             CommandBridge.SendTeleport(float.Parse(Latitude3.Text), float.Parse(Longitude3.Text), float.Parse(Altitude3.Text), float.Parse(Psi3.Text), float.Parse(Phi3.Text), float.Parse(Theta3.Text));
@@ -440,8 +433,7 @@ namespace RenneRia.DeviceProfile
             await System.Threading.Tasks.Task.Delay(2000);
 
             // Disable heading override
-            var dataRefManager2 = SetDataRefManager.Instance;
-            dataRefManager2.SetDataRefValue("Override_Heading", 0f);
+            SetDataRefManager.Instance.SetDataRefValue("Override_Heading", 0f);
         }
         /// <summary>
         /// Returns true only if all six strings are non-blank and parse as floats. Outputs are
