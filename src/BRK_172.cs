@@ -586,20 +586,20 @@ namespace RenneRia
         /// Every button event is echoed as 1 for "On" and 0 for anything else before any action is
         /// taken, so unknown switch names are still reported.
         /// </summary>
-        public void Handle(string direction1, string direction2)
+        public void Handle(string buttonName, string buttonState)
         {
-            if (direction2 == "On")
+            if (buttonState == "On")
             {
-                CommandBridge.BreakerCalibrationValueSend(direction1, 1);
+                CommandBridge.BreakerCalibrationValueSend(buttonName, 1);
             }
             else 
             {
-                CommandBridge.BreakerCalibrationValueSend(direction1,0);
+                CommandBridge.BreakerCalibrationValueSend(buttonName,0);
             }
-            switch (direction1)
+            switch (buttonName)
             {
                 case "ALT_STAT":
-                    if (direction2 == "On")
+                    if (buttonState == "On")
                     {
                         // "On" writes 0 and "Off" writes 1, so the data value is the inverse of
                         // the switch state.

@@ -588,24 +588,24 @@ namespace RenneRia
         /// <summary>
         /// Calibration gets 1 only for "On". Every other state, including null, sends 0.
         /// </summary>
-        public void Handle(string direction1, string direction2)
+        public void Handle(string buttonName, string buttonState)
         {
-            if (direction2 == "On")
+            if (buttonState == "On")
             {
-                CommandBridge.BreakerCalibrationValueSend(direction1, 1);
+                CommandBridge.BreakerCalibrationValueSend(buttonName, 1);
             }
             else
             {
-                CommandBridge.BreakerCalibrationValueSend(direction1, 0);
+                CommandBridge.BreakerCalibrationValueSend(buttonName, 0);
             }
 
-            switch (direction1)
+            switch (buttonName)
             {
                 // The failure toggles act only on "Off". They write the opposite of the last value
                 // received: 6 is answered with 0, and 0 with 6. Any other stored value writes
                 // nothing.
                 case "CABIN_LTS":
-                    if (direction2 == "Off")
+                    if (buttonState == "Off")
                     {
                         if (fCabinLights == 6)
                         {
@@ -618,7 +618,7 @@ namespace RenneRia
                     }
                     break;
                 case "FLAP":
-                    if (direction2 == "Off")
+                    if (buttonState == "Off")
                     {
 
                         if (fFlaps == 6)
@@ -635,7 +635,7 @@ namespace RenneRia
                 // clears bit 3, the next one sets it, and so on. TURN_COORD and INST_LTS use
                 // counter[1] and counter[2] in the same way.
                 case "INST":
-                    if (direction2 == "Off")
+                    if (buttonState == "Off")
                     {
                         if (counter[0] == 0)
                         {
@@ -650,7 +650,7 @@ namespace RenneRia
                     }
                     break;
                 case "AVN_BUS_1":
-                    if (direction2 == "Off")
+                    if (buttonState == "Off")
                     {
                         if (fElecBus1 == 6)
                         {
@@ -663,7 +663,7 @@ namespace RenneRia
                     }
                     break;
                 case "AVN_BUS_2":
-                    if (direction2 == "Off")
+                    if (buttonState == "Off")
                     {
                         if (fElecBus2 == 6)
                         {
@@ -676,7 +676,7 @@ namespace RenneRia
                     }
                     break;
                 case "TURN_COORD":
-                    if (direction2 == "Off")
+                    if (buttonState == "Off")
                     {
                         if (counter[1] == 0)
                         {
@@ -691,7 +691,7 @@ namespace RenneRia
                     }
                     break;
                 case "INST_LTS":
-                    if (direction2 == "Off")
+                    if (buttonState == "Off")
                     {
                         if (counter[2] == 0)
                         {
@@ -706,7 +706,7 @@ namespace RenneRia
                     }
                     break;
                 case "ALT_FLD":
-                    if (direction2 == "Off")
+                    if (buttonState == "Off")
                     {
                         if (fAltField == 6)
                         {
@@ -719,7 +719,7 @@ namespace RenneRia
                     }
                     break;
                 case "WARN":
-                    if (direction2 == "Off")
+                    if (buttonState == "Off")
                     {
                         if (fWarning == 6)
                         {
@@ -732,114 +732,114 @@ namespace RenneRia
                     }
                     break;
                 case "FUEL_PUMP":
-                    if (direction2 == "On")
+                    if (buttonState == "On")
                     {
                         CommandsManager.Instance.SendCommand("FuelOn");
                     }
-                    else if (direction2 == "Off")
+                    else if (buttonState == "Off")
                     {
                         CommandsManager.Instance.SendCommand("FuelOff");
                     }
                     break;
                 case "BCN":
-                    if (direction2 == "On")
+                    if (buttonState == "On")
                     {
                         CommandsManager.Instance.SendCommand("BeaconOn");
                     }
-                    else if (direction2 == "Off")
+                    else if (buttonState == "Off")
                     {
                         CommandsManager.Instance.SendCommand("BeaconOff");
                     }
                     break;
                 case "LAND":
-                    if (direction2 == "On")
+                    if (buttonState == "On")
                     {
                         CommandsManager.Instance.SendCommand("LandingOn");
                     }
-                    else if (direction2 == "Off")
+                    else if (buttonState == "Off")
                     {
                         CommandsManager.Instance.SendCommand("LandingOff");
                     }
                     break;
                 case "TAXI":
-                    if (direction2 == "On")
+                    if (buttonState == "On")
                     {
                         CommandsManager.Instance.SendCommand("TaxiOn");
                     }
-                    else if (direction2 == "Off")
+                    else if (buttonState == "Off")
                     {
                         CommandsManager.Instance.SendCommand("TaxiOff");
                     }
                     break;
                 case "NAV":
-                    if (direction2 == "On")
+                    if (buttonState == "On")
                     {
                         CommandsManager.Instance.SendCommand("NavOn");
                     }
-                    else if (direction2 == "Off")
+                    else if (buttonState == "Off")
                     {
                         CommandsManager.Instance.SendCommand("NavOff");
                     }
                     break;
                 case "STRB":
-                    if (direction2 == "On")
+                    if (buttonState == "On")
                     {
                         CommandsManager.Instance.SendCommand("StrobeOn");
                     }
-                    else if (direction2 == "Off")
+                    else if (buttonState == "Off")
                     {
                         CommandsManager.Instance.SendCommand("StrobeOff");
                     }
                     break;
                 // Both pitot heaters are switched together by one switch.
                 case "PITOT_HEAT":
-                    if (direction2 == "On")
+                    if (buttonState == "On")
                     {
                         CommandsManager.Instance.SendCommand("Pitot0On");
                         CommandsManager.Instance.SendCommand("Pitot2On");
                     }
-                    else if (direction2 == "Off")
+                    else if (buttonState == "Off")
                     {
                         CommandsManager.Instance.SendCommand("Pitot0Off");
                         CommandsManager.Instance.SendCommand("Pitot2Off");
                     }
                     break;
                 case "BUS_1":
-                    if (direction2 == "On")
+                    if (buttonState == "On")
                     {
                         CommandsManager.Instance.SendCommand("AvionicsOn");
                     }
-                    else if (direction2 == "Off")
+                    else if (buttonState == "Off")
                     {
                         CommandsManager.Instance.SendCommand("AvionicsOff");
                     }
                     break;
                 case "BUS_2":
-                    if (direction2 == "On")
+                    if (buttonState == "On")
                     {
                         CommandsManager.Instance.SendCommand("CrossTieOn");
                     }
-                    else if (direction2 == "Off")
+                    else if (buttonState == "Off")
                     {
                         CommandsManager.Instance.SendCommand("CrossTieOff");
                     }
                     break;
                 case "ALT":
-                    if (direction2 == "On")
+                    if (buttonState == "On")
                     {
                         CommandsManager.Instance.SendCommand("GeneratorOn");
                     }
-                    else if (direction2 == "Off")
+                    else if (buttonState == "Off")
                     {
                         CommandsManager.Instance.SendCommand("GeneratorOff");
                     }
                     break;
                 case "BAT":
-                    if (direction2 == "On")
+                    if (buttonState == "On")
                     {
                         CommandsManager.Instance.SendCommand("Battery1On");
                     }
-                    else if (direction2 == "Off")
+                    else if (buttonState == "Off")
                     {
                         CommandsManager.Instance.SendCommand("Battery1Off");
                     }
@@ -847,31 +847,31 @@ namespace RenneRia
                 // Key-switch positions act only when they become "On". Leaving a position sends
                 // nothing.
                 case "BOTH":
-                    if (direction2 == "On")
+                    if (buttonState == "On")
                     {
                         CommandsManager.Instance.SendCommand("MagnetosBoth");
                     }
                     break;
                 case "OFF":
-                    if (direction2 == "On")
+                    if (buttonState == "On")
                     {
                         CommandsManager.Instance.SendCommand("StopEngine");
                     }
                     break;
                 case "RIGHT":
-                    if (direction2 == "On")
+                    if (buttonState == "On")
                     {
                         CommandsManager.Instance.SendCommand("MagnetosRight");
                     }
                     break;
                 case "LEFT":
-                    if (direction2 == "On")
+                    if (buttonState == "On")
                     {
                         CommandsManager.Instance.SendCommand("MagnetosLeft");
                     }
                     break;
                 case "START":
-                    if (direction2 == "On")
+                    if (buttonState == "On")
                     {
                         CommandsManager.Instance.SendCommand("StartEngine");
                     }
@@ -974,33 +974,33 @@ namespace RenneRia
         /// Each of these checks is a separate if, so a name can match at most one block. Null names
         /// match none.
         /// </summary>
-        public void Handle(string direction1, string direction2)
+        public void Handle(string buttonName, string buttonState)
         {
-            if (direction1 == "ASEN")
+            if (buttonName == "ASEN")
             {
                 // The reverse setting is read on every detent, so a change to it takes effect
                 // without reconnecting. 0 keeps the default direction.
                 Alteration[0] = RenneRia.Properties.Settings.Default.AsenReverse;
                 if (Alteration[0] == 0)
                 {
-                    if (direction2 == "Left")
+                    if (buttonState == "Left")
                     {
                         // Each detent moves the knob by 0.01. Knob is also overwritten by dataref
                         // 53, so turning starts from the simulator's current value.
                         Knob = Knob + 0.01f;
                     }
-                    if (direction2 == "Right")
+                    if (buttonState == "Right")
                     {
                         Knob = Knob - 0.01f;
                     }
                 }
                 else
                 {
-                    if (direction2 == "Left")
+                    if (buttonState == "Left")
                     {
                         Knob = Knob - 0.01f;
                     }
-                    if (direction2 == "Right")
+                    if (buttonState == "Right")
                     {
                         Knob = Knob + 0.01f;
                     }
@@ -1011,67 +1011,67 @@ namespace RenneRia
                 SetDataRefManager.Instance.SetDataRefValue("knobTAS", Knob);
             }
 
-            if (direction1 == "ATTEN")
+            if (buttonName == "ATTEN")
             {
                 Alteration[1] = RenneRia.Properties.Settings.Default.AttenReverse;
                 if (Alteration[1] == 0)
                 {
-                    if (direction2 == "Left")
+                    if (buttonState == "Left")
                     {
                         CommandsManager.Instance.SendCommand("RefDown");
                     }
-                    if (direction2 == "Right")
+                    if (buttonState == "Right")
                     {
                         CommandsManager.Instance.SendCommand("RefUp");
                     }
                 }
                 else
                 {
-                    if (direction2 == "Left")
+                    if (buttonState == "Left")
                     {
                         CommandsManager.Instance.SendCommand("RefUp");
                     }
-                    if (direction2 == "Right")
+                    if (buttonState == "Right")
                     {
                         CommandsManager.Instance.SendCommand("RefDown");
                     }
                 }
             }
-            if (direction1 == "ALTEN")
+            if (buttonName == "ALTEN")
             {
                 Alteration[2] = RenneRia.Properties.Settings.Default.AltenReverse;
                 if (Alteration[2] == 0)
                 {
-                    if (direction2 == "Left")
+                    if (buttonState == "Left")
                     {
                         CommandsManager.Instance.SendCommand("BaroCoPilotUp");
                     }
-                    if (direction2 == "Right")
+                    if (buttonState == "Right")
                     {
                         CommandsManager.Instance.SendCommand("BaroCoPilotDn");
                     }
                 }
                 else
                 {
-                    if (direction2 == "Left")
+                    if (buttonState == "Left")
                     {
                         CommandsManager.Instance.SendCommand("BaroCoPilotDn");
                     }
-                    if (direction2 == "Right")
+                    if (buttonState == "Right")
                     {
                         CommandsManager.Instance.SendCommand("BaroCoPilotUp");
                     }
                 }
             }
-            if (direction1 == "ALTR")
+            if (buttonName == "ALTR")
             {
                 CommandsManager.Instance.SendCommand("Barometer_2992");
             }
-            if (direction1 == "ATT")
+            if (buttonName == "ATT")
             {
                 CommandBridge.SendCommand36(1);
             }
-            if (direction1 == "SPD")
+            if (buttonName == "SPD")
             {
                 CommandsManager.Instance.SendCommand("AutoBoard");
 

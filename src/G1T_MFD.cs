@@ -87,16 +87,16 @@ namespace RenneRia
         /// argument must be exactly "Right" or "Left". Any other state, including null, sends
         /// nothing.
         /// </summary>
-        public void Handle(string direction1, string direction2)
+        public void Handle(string buttonName, string buttonState)
         {
             // Push-type entries ignore the state entirely, so both press and release events send
             // the command if the panel reports both.
-            if (direction1 == "NAV_VOL_EN")
+            if (buttonName == "NAV_VOL_EN")
             {
                 CommandsManager.Instance.SendCommand("N3-nvol");
             }
 
-            if (direction1 == "NAV_VOL")
+            if (buttonName == "NAV_VOL")
             {
                 Encoder_Counter += 1;
                 // One shared counter serves NAV_VOL, HDG and COM_VOL, so only every second event
@@ -105,11 +105,11 @@ namespace RenneRia
                 // and the COM_VOL event then sends the command.
                 if (Encoder_Counter == 2)
                 {
-                    if (direction2 == "Right")
+                    if (buttonState == "Right")
                     {
                         CommandsManager.Instance.SendCommand("N3-nvolup");
                     }
-                    if (direction2 == "Left")
+                    if (buttonState == "Left")
                     {
                         CommandsManager.Instance.SendCommand("N3-nvoldn");
                     }
@@ -119,60 +119,60 @@ namespace RenneRia
                 }
             }
 
-            if (direction1 == "NAV")
+            if (buttonName == "NAV")
             {
                 CommandsManager.Instance.SendCommand("N3-navff");
             }
 
-            if (direction1 == "NAV_EN")
+            if (buttonName == "NAV_EN")
             {
                 CommandsManager.Instance.SendCommand("N3-nav12");
             }
 
             // NAV2 drives the inner ring and NAV1 the outer ring. Each detent sends one command,
             // with no halving through the counter.
-            if (direction1 == "NAV2")
+            if (buttonName == "NAV2")
             {
-                if (direction2 == "Right")
+                if (buttonState == "Right")
                 {
                     CommandsManager.Instance.SendCommand("N3-navupinner");
                 }
-                if (direction2 == "Left")
+                if (buttonState == "Left")
                 {
                     CommandsManager.Instance.SendCommand("N3-navdninner");
                 }
             }
 
-            if (direction1 == "NAV1")
+            if (buttonName == "NAV1")
             {
-                if (direction2 == "Right")
+                if (buttonState == "Right")
                 {
                     CommandsManager.Instance.SendCommand("N3-navupouter");
                 }
-                if (direction2 == "Left")
+                if (buttonState == "Left")
                 {
                     CommandsManager.Instance.SendCommand("N3-navdnouter");
                 }
             }
 
-            if (direction1 == "HDG_EN")
+            if (buttonName == "HDG_EN")
             {
                 CommandsManager.Instance.SendCommand("N3-HDGSync");
             }
 
-            if (direction1 == "HDG")
+            if (buttonName == "HDG")
             {
                 // This uses the same counter as the volume knobs, so a pending odd event from
                 // either volume knob can make the first HDG event send a command at once.
                 Encoder_Counter += 1;
                 if (Encoder_Counter == 2)
                 {
-                    if (direction2 == "Right")
+                    if (buttonState == "Right")
                     {
                         CommandsManager.Instance.SendCommand("N3-HDGup");
                     }
 
-                    if (direction2 == "Left")
+                    if (buttonState == "Left")
                     {
                         CommandsManager.Instance.SendCommand("N3-HDGdn");
                     }
@@ -181,49 +181,49 @@ namespace RenneRia
             }
 
             // ALT2 is the inner ring and ALT the outer ring. Each detent sends one command.
-            if (direction1 == "ALT2")
+            if (buttonName == "ALT2")
             {
-                if (direction2 == "Right")
+                if (buttonState == "Right")
                 {
                     CommandsManager.Instance.SendCommand("N3-AltInnerup");
                 }
 
-                if (direction2 == "Left")
+                if (buttonState == "Left")
                 {
                     CommandsManager.Instance.SendCommand("N3-AltInnerdn");
                 }
             }
 
-            if (direction1 == "ALT")
+            if (buttonName == "ALT")
             {
-                if (direction2 == "Right")
+                if (buttonState == "Right")
                 {
                     CommandsManager.Instance.SendCommand("N3-AltOuterup");
                 }
 
-                if (direction2 == "Left")
+                if (buttonState == "Left")
                 {
                     CommandsManager.Instance.SendCommand("N3-AltOuterdn");
                 }
             }
 
-            if (direction1 == "COM_VOL_EN")
+            if (buttonName == "COM_VOL_EN")
             {
                 CommandsManager.Instance.SendCommand("N3-cvol");
             }
 
             // COM_VOL shares the counter with NAV_VOL and HDG, so two events from any mix of these
             // three knobs trigger a command.
-            if (direction1 == "COM_VOL")
+            if (buttonName == "COM_VOL")
             {
                 Encoder_Counter += 1;
                 if (Encoder_Counter == 2)
                 {
-                    if (direction2 == "Right")
+                    if (buttonState == "Right")
                     {
                         CommandsManager.Instance.SendCommand("N3-cvolup");
                     }
-                    if (direction2 == "Left")
+                    if (buttonState == "Left")
                     {
                         CommandsManager.Instance.SendCommand("N3-cvoldn");
                     }
@@ -231,289 +231,289 @@ namespace RenneRia
                 }
             }
 
-            if (direction1 == "COM")
+            if (buttonName == "COM")
             {
                 CommandsManager.Instance.SendCommand("N3-comff");
             }
 
-            if (direction1 == "COM_EN")
+            if (buttonName == "COM_EN")
             {
                 CommandsManager.Instance.SendCommand("N3-com12");
             }
 
             // COM2 is the inner ring and COM1 the outer ring, matching the NAV pair above.
-            if (direction1 == "COM2")
+            if (buttonName == "COM2")
             {
-                if (direction2 == "Right")
+                if (buttonState == "Right")
                 {
                     CommandsManager.Instance.SendCommand("N3-comupinner");
                 }
-                if (direction2 == "Left")
+                if (buttonState == "Left")
                 {
                     CommandsManager.Instance.SendCommand("N3-comdninner");
                 }
             }
 
-            if (direction1 == "COM1")
+            if (buttonName == "COM1")
             {
-                if (direction2 == "Right")
+                if (buttonState == "Right")
                 {
                     CommandsManager.Instance.SendCommand("N3-comupouter");
                 }
-                if (direction2 == "Left")
+                if (buttonState == "Left")
                 {
                     CommandsManager.Instance.SendCommand("N3-comdnouter");
                 }
             }
 
-            if (direction1 == "CRS_BARO_EN")
+            if (buttonName == "CRS_BARO_EN")
             {
                 CommandsManager.Instance.SendCommand("N3-CRSsync");
             }
 
             // The CRS_BARO2 ring sends course commands and the CRS_BARO ring sends baro commands.
-            if (direction1 == "CRS_BARO2")
+            if (buttonName == "CRS_BARO2")
             {
-                if (direction2 == "Right")
+                if (buttonState == "Right")
                 {
                     CommandsManager.Instance.SendCommand("N3-CRSup");
                 }
 
-                if (direction2 == "Left")
+                if (buttonState == "Left")
                 {
                     CommandsManager.Instance.SendCommand("N3-CRSdn");
                 }
             }
 
-            if (direction1 == "CRS_BARO")
+            if (buttonName == "CRS_BARO")
             {
-                if (direction2 == "Right")
+                if (buttonState == "Right")
                 {
                     CommandsManager.Instance.SendCommand("N3-Baroup");
                 }
 
-                if (direction2 == "Left")
+                if (buttonState == "Left")
                 {
                     CommandsManager.Instance.SendCommand("N3-Barodn");
                 }
             }
 
-            if (direction1 == "PAN_SW")
+            if (buttonName == "PAN_SW")
             {
                 CommandsManager.Instance.SendCommand("N3-PanPush");
             }
 
             // The pan directions map C to right, A to left, D to up and B to down. Changing this
             // table changes which way the map moves.
-            if (direction1 == "PAN_DIR_C")
+            if (buttonName == "PAN_DIR_C")
             {
                 CommandsManager.Instance.SendCommand("N3-PanRight");
             }
 
-            if (direction1 == "PAN_DIR_A")
+            if (buttonName == "PAN_DIR_A")
             {
                 CommandsManager.Instance.SendCommand("N3-PanLeft");
             }
 
-            if (direction1 == "PAN_DIR_D")
+            if (buttonName == "PAN_DIR_D")
             {
                 CommandsManager.Instance.SendCommand("N3-PanUp");
             }
 
-            if (direction1 == "PAN_DIR_B")
+            if (buttonName == "PAN_DIR_B")
             {
                 CommandsManager.Instance.SendCommand("N3-PanDown");
             }
 
-            if (direction1 == "PAN_ENC")
+            if (buttonName == "PAN_ENC")
             {
-                if (direction2 == "Right")
+                if (buttonState == "Right")
                 {
                     CommandsManager.Instance.SendCommand("N3-RangeUp");
                 }
-                if (direction2 == "Left")
+                if (buttonState == "Left")
                 {
                     CommandsManager.Instance.SendCommand("N3-RangeDn");
                 }
             }
 
-            if (direction1 == "FMS_EN")
+            if (buttonName == "FMS_EN")
             {
                 CommandsManager.Instance.SendCommand("N3-Cursor");
             }
 
             // FMS2 is the inner ring and FMS the outer ring. FMS_EN moves the cursor.
-            if (direction1 == "FMS2")
+            if (buttonName == "FMS2")
             {
-                if (direction2 == "Right")
+                if (buttonState == "Right")
                 {
                     CommandsManager.Instance.SendCommand("N3-fmsupinner");
                 }
-                if (direction2 == "Left")
+                if (buttonState == "Left")
                 {
                     CommandsManager.Instance.SendCommand("N3-fmsdninner");
                 }
             }
 
-            if (direction1 == "FMS")
+            if (buttonName == "FMS")
             {
-                if (direction2 == "Right")
+                if (buttonState == "Right")
                 {
                     CommandsManager.Instance.SendCommand("N3-fmsupouter");
                 }
-                if (direction2 == "Left")
+                if (buttonState == "Left")
                 {
                     CommandsManager.Instance.SendCommand("N3-fmsdnouter");
                 }
             }
 
-            if (direction1 == "AP")
+            if (buttonName == "AP")
             { 
                 CommandsManager.Instance.SendCommand("N3-APButton");
             }
 
-            if (direction1 == "AP_HDG")
+            if (buttonName == "AP_HDG")
             {
                 CommandsManager.Instance.SendCommand("N3-HDGButton");
             }
 
-            if (direction1 == "AP_NAV")
+            if (buttonName == "AP_NAV")
             {
                 CommandsManager.Instance.SendCommand("N3-NAVButton");
             }
 
-            if (direction1 == "APR")
+            if (buttonName == "APR")
             {
                 CommandsManager.Instance.SendCommand("N3-APRButton");
             }
             
-            if (direction1 == "VS")
+            if (buttonName == "VS")
             {
                 CommandsManager.Instance.SendCommand("N3-VSButton");
             }
 
-            if (direction1 == "FLC")
+            if (buttonName == "FLC")
             {
                 CommandsManager.Instance.SendCommand("N3-FLCButton");
             }
 
-            if (direction1 == "FD")
+            if (buttonName == "FD")
             {
                 CommandsManager.Instance.SendCommand("N3-FDButton");
             }
 
-            if (direction1 == "AP_ALT")
+            if (buttonName == "AP_ALT")
             {
                 CommandsManager.Instance.SendCommand("N3-ALTButton");
             }
 
-            if (direction1 == "VNV")
+            if (buttonName == "VNV")
             {
                 CommandsManager.Instance.SendCommand("N3-VNVButton");
             }
 
-            if (direction1 == "BC")
+            if (buttonName == "BC")
             {
                 CommandsManager.Instance.SendCommand("N3-BCButton");
             }
 
-            if (direction1 == "NOSE_UP")
+            if (buttonName == "NOSE_UP")
             {
                 CommandsManager.Instance.SendCommand("N3-NoseUpButton");
             }
 
-            if (direction1 == "NOSE_DN")
+            if (buttonName == "NOSE_DN")
             {
                 CommandsManager.Instance.SendCommand("N3-NoseDnButton");
             }
 
-            if (direction1 == "DIRECTTO")
+            if (buttonName == "DIRECTTO")
             {
                 CommandsManager.Instance.SendCommand("N3-DirectButton");
             }
 
-            if (direction1 == "FPL")
+            if (buttonName == "FPL")
             {
                 CommandsManager.Instance.SendCommand("N3-FPLButton");
             }
 
-            if (direction1 == "CLR")
+            if (buttonName == "CLR")
             {
                 CommandsManager.Instance.SendCommand("N3-CLRButton");
             }
 
-            if (direction1 == "MENU")
+            if (buttonName == "MENU")
             {
                 CommandsManager.Instance.SendCommand("N3-MenuButton");
             }
 
-            if (direction1 == "PROC")
+            if (buttonName == "PROC")
             {
                 CommandsManager.Instance.SendCommand("N3-ProcButton");
             }
 
-            if (direction1 == "ENT")
+            if (buttonName == "ENT")
             {
                 CommandsManager.Instance.SendCommand("N3-ENTButton");
             }
 
             // KEY1 to KEY12 map one-to-one onto the soft key commands with the same number.
-            if (direction1 == "KEY1")
+            if (buttonName == "KEY1")
             {
                 CommandsManager.Instance.SendCommand("N3-key1Button");
             }
 
-            if (direction1 == "KEY2")
+            if (buttonName == "KEY2")
             {
                 CommandsManager.Instance.SendCommand("N3-key2Button");
             }
 
-            if (direction1 == "KEY3")
+            if (buttonName == "KEY3")
             {
                 CommandsManager.Instance.SendCommand("N3-key3Button");
             }
 
-            if (direction1 == "KEY4")
+            if (buttonName == "KEY4")
             {
                 CommandsManager.Instance.SendCommand("N3-key4Button");
             }
 
-            if (direction1 == "KEY5")
+            if (buttonName == "KEY5")
             {
                 CommandsManager.Instance.SendCommand("N3-key5Button");
             }
 
-            if (direction1 == "KEY6")
+            if (buttonName == "KEY6")
             {
                 CommandsManager.Instance.SendCommand("N3-key6Button");
             }
 
-            if (direction1 == "KEY7")
+            if (buttonName == "KEY7")
             {
                 CommandsManager.Instance.SendCommand("N3-key7Button");
             }
 
-            if (direction1 == "KEY8")
+            if (buttonName == "KEY8")
             {
                 CommandsManager.Instance.SendCommand("N3-key8Button");
             }
 
-            if (direction1 == "KEY9")
+            if (buttonName == "KEY9")
             {
                 CommandsManager.Instance.SendCommand("N3-key9Button");
             }
 
-            if (direction1 == "KEY10")
+            if (buttonName == "KEY10")
             {
                 CommandsManager.Instance.SendCommand("N3-key10Button");
             }
 
-            if (direction1 == "KEY11")
+            if (buttonName == "KEY11")
             {
                 CommandsManager.Instance.SendCommand("N3-key11Button");
             }
 
-            if (direction1 == "KEY12")
+            if (buttonName == "KEY12")
             {
                 CommandsManager.Instance.SendCommand("N3-key12Button");
             }

@@ -79,23 +79,23 @@ namespace RenneRia
         /// or "Left". Button branches ignore the state, so each press or release event that arrives
         /// sends the command again.
         /// </summary>
-        public void Handle(string direction1, string direction2)
+        public void Handle(string buttonName, string buttonState)
         {
 
 
-            if (direction1 == "NAV_VOL_EN")
+            if (buttonName == "NAV_VOL_EN")
             {
                 CommandsManager.Instance.SendCommand("N1-nvol");
             }
 
             // Unlike the "N3-" panel, COM is handled early here. Its position does not change
             // behavior, because the names are distinct and each event matches at most one branch.
-            if (direction1 == "COM")
+            if (buttonName == "COM")
             {
                 CommandsManager.Instance.SendCommand("N1-comff");
             }
 
-            if (direction1 == "NAV_VOL")
+            if (buttonName == "NAV_VOL")
             {
                 // One shared counter serves NAV_VOL and COM_VOL here, so only every second event
                 // from either knob sends a command. For example, one NAV_VOL event followed by one
@@ -103,11 +103,11 @@ namespace RenneRia
                 Encoder_Counter += 1;
                 if (Encoder_Counter == 2)
                 {
-                    if (direction2 == "Right")
+                    if (buttonState == "Right")
                     {
                         CommandsManager.Instance.SendCommand("N1-nvolup");
                     }
-                    if (direction2 == "Left")
+                    if (buttonState == "Left")
                     {
                         CommandsManager.Instance.SendCommand("N1-nvoldn");
                     }
@@ -117,105 +117,105 @@ namespace RenneRia
                 }
             }
 
-            if (direction1 == "NAV")
+            if (buttonName == "NAV")
             {
                 CommandsManager.Instance.SendCommand("N1-navff");
             }
 
-            if (direction1 == "NAV_EN")
+            if (buttonName == "NAV_EN")
             {
                 CommandsManager.Instance.SendCommand("N1-nav12");
             }
 
             // On this panel HDG is not halved by the counter. Each detent sends one HDGup or
             // HDGdn.
-            if (direction1 == "HDG")
+            if (buttonName == "HDG")
             {
-                if (direction2 == "Right")
+                if (buttonState == "Right")
                 {
                     CommandsManager.Instance.SendCommand("N1-HDGup");
                 }
-                if (direction2 == "Left")
+                if (buttonState == "Left")
                 {
                     CommandsManager.Instance.SendCommand("N1-HDGdn");
                 }
             }
 
             // NAV1 drives the outer nav ring and NAV2 the inner nav ring.
-            if (direction1 == "NAV1")
+            if (buttonName == "NAV1")
             {
-                if (direction2 == "Right")
+                if (buttonState == "Right")
                 {
                     CommandsManager.Instance.SendCommand("N1-navupouter");
                 }
-                if (direction2 == "Left")
+                if (buttonState == "Left")
                 {
                     CommandsManager.Instance.SendCommand("N1-navdnouter");
                 }
             }
 
-            if (direction1 == "HDG_EN")
+            if (buttonName == "HDG_EN")
             {
                 CommandsManager.Instance.SendCommand("N1-HDGSync");
             }
 
             // NAV2 is the inner nav ring, with one command per detent.
-            if (direction1 == "NAV2")
+            if (buttonName == "NAV2")
             {
-                if (direction2 == "Right")
+                if (buttonState == "Right")
                 {
                     CommandsManager.Instance.SendCommand("N1-navupinner");
                 }
-                if (direction2 == "Left")
+                if (buttonState == "Left")
                 {
                     CommandsManager.Instance.SendCommand("N1-navdninner");
                 }
             }
 
             // ALT2 is the inner ring and ALT the outer ring, with one command per detent.
-            if (direction1 == "ALT2")
+            if (buttonName == "ALT2")
             {
-                if (direction2 == "Right")
+                if (buttonState == "Right")
                 {
                     CommandsManager.Instance.SendCommand("N1-AltInnerup");
                 }
 
-                if (direction2 == "Left")
+                if (buttonState == "Left")
                 {
                     CommandsManager.Instance.SendCommand("N1-AltInnerdn");
                 }
             }
 
-            if (direction1 == "ALT")
+            if (buttonName == "ALT")
             {
-                if (direction2 == "Right")
+                if (buttonState == "Right")
                 {
                     CommandsManager.Instance.SendCommand("N1-AltOuterup");
                 }
 
-                if (direction2 == "Left")
+                if (buttonState == "Left")
                 {
                     CommandsManager.Instance.SendCommand("N1-AltOuterdn");
                 }
             }
 
-            if (direction1 == "COM_VOL_EN")
+            if (buttonName == "COM_VOL_EN")
             {
                 CommandsManager.Instance.SendCommand("N1-cvol");
             }
 
             // COM_VOL shares the counter with NAV_VOL, so two events from either knob trigger one
             // command.
-            if (direction1 == "COM_VOL")
+            if (buttonName == "COM_VOL")
             {
                 Encoder_Counter += 1;
                 if (Encoder_Counter == 2)
                 {
-                    if (direction2 == "Right")
+                    if (buttonState == "Right")
                     {
                         CommandsManager.Instance.SendCommand("N1-cvolup");
                     }
-                    if (direction2 == "Left")
+                    if (buttonState == "Left")
                     {
                         CommandsManager.Instance.SendCommand("N1-cvoldn");
                     }
@@ -223,283 +223,283 @@ namespace RenneRia
                 }
             }
 
-            if (direction1 == "COM_EN")
+            if (buttonName == "COM_EN")
             {
                 CommandsManager.Instance.SendCommand("N1-com12");
             }
 
             // COM2 is the inner ring and COM1 the outer ring.
-            if (direction1 == "COM2")
+            if (buttonName == "COM2")
             {
-                if (direction2 == "Right")
+                if (buttonState == "Right")
                 {
                     CommandsManager.Instance.SendCommand("N1-comupinner");
                 }
-                if (direction2 == "Left")
+                if (buttonState == "Left")
                 {
                     CommandsManager.Instance.SendCommand("N1-comdninner");
                 }
             }
 
-            if (direction1 == "COM1")
+            if (buttonName == "COM1")
             {
-                if (direction2 == "Right")
+                if (buttonState == "Right")
                 {
                     CommandsManager.Instance.SendCommand("N1-comupouter");
                 }
-                if (direction2 == "Left")
+                if (buttonState == "Left")
                 {
                     CommandsManager.Instance.SendCommand("N1-comdnouter");
                 }
             }
 
-            if (direction1 == "CRS_BARO_EN")
+            if (buttonName == "CRS_BARO_EN")
             {
                 CommandsManager.Instance.SendCommand("N1-CRSsync");
             }
 
             // The CRS_BARO2 ring sends course commands and the CRS_BARO ring sends baro commands.
-            if (direction1 == "CRS_BARO2")
+            if (buttonName == "CRS_BARO2")
             {
-                if (direction2 == "Right")
+                if (buttonState == "Right")
                 {
                     CommandsManager.Instance.SendCommand("N1-CRSup");
                 }
 
-                if (direction2 == "Left")
+                if (buttonState == "Left")
                 {
                     CommandsManager.Instance.SendCommand("N1-CRSdn");
                 }
             }
 
-            if (direction1 == "CRS_BARO")
+            if (buttonName == "CRS_BARO")
             {
-                if (direction2 == "Right")
+                if (buttonState == "Right")
                 {
                     CommandsManager.Instance.SendCommand("N1-Baroup");
                 }
 
-                if (direction2 == "Left")
+                if (buttonState == "Left")
                 {
                     CommandsManager.Instance.SendCommand("N1-Barodn");
                 }
             }
 
-            if (direction1 == "PAN_SW")
+            if (buttonName == "PAN_SW")
             {
                 CommandsManager.Instance.SendCommand("N1-PanPush");
             }
 
             // The pan directions map C to right, A to left, D to up and B to down.
-            if (direction1 == "PAN_DIR_C")
+            if (buttonName == "PAN_DIR_C")
             {
                 CommandsManager.Instance.SendCommand("N1-PanRight");
             }
 
-            if (direction1 == "PAN_DIR_A")
+            if (buttonName == "PAN_DIR_A")
             {
                 CommandsManager.Instance.SendCommand("N1-PanLeft");
             }
 
-            if (direction1 == "PAN_DIR_D")
+            if (buttonName == "PAN_DIR_D")
             {
                 CommandsManager.Instance.SendCommand("N1-PanUp");
             }
 
-            if (direction1 == "PAN_DIR_B")
+            if (buttonName == "PAN_DIR_B")
             {
                 CommandsManager.Instance.SendCommand("N1-PanDown");
             }
 
-            if (direction1 == "PAN_ENC")
+            if (buttonName == "PAN_ENC")
             {
-                if (direction2 == "Right")
+                if (buttonState == "Right")
                 {
                     CommandsManager.Instance.SendCommand("N1-RangeUp");
                 }
-                if (direction2 == "Left")
+                if (buttonState == "Left")
                 {
                     CommandsManager.Instance.SendCommand("N1-RangeDn");
                 }
             }
 
-            if (direction1 == "FMS_EN")
+            if (buttonName == "FMS_EN")
             {
                 CommandsManager.Instance.SendCommand("N1-Cursor");
             }
 
             // FMS2 is the inner ring and FMS the outer ring. FMS_EN moves the cursor.
-            if (direction1 == "FMS2")
+            if (buttonName == "FMS2")
             {
-                if (direction2 == "Right")
+                if (buttonState == "Right")
                 {
                     CommandsManager.Instance.SendCommand("N1-fmsupinner");
                 }
-                if (direction2 == "Left")
+                if (buttonState == "Left")
                 {
                     CommandsManager.Instance.SendCommand("N1-fmsdninner");
                 }
             }
 
-            if (direction1 == "FMS")
+            if (buttonName == "FMS")
             {
-                if (direction2 == "Right")
+                if (buttonState == "Right")
                 {
                     CommandsManager.Instance.SendCommand("N1-fmsupouter");
                 }
-                if (direction2 == "Left")
+                if (buttonState == "Left")
                 {
                     CommandsManager.Instance.SendCommand("N1-fmsdnouter");
                 }
             }
 
-            if (direction1 == "AP")
+            if (buttonName == "AP")
             {
                 CommandsManager.Instance.SendCommand("N1-APButton");
             }
 
-            if (direction1 == "AP_HDG")
+            if (buttonName == "AP_HDG")
             {
                 CommandsManager.Instance.SendCommand("N1-HDGButton");
             }
 
-            if (direction1 == "AP_NAV")
+            if (buttonName == "AP_NAV")
             {
                 CommandsManager.Instance.SendCommand("N1-NAVButton");
             }
 
-            if (direction1 == "APR")
+            if (buttonName == "APR")
             {
                 CommandsManager.Instance.SendCommand("N1-APRButton");
             }
 
-            if (direction1 == "VS")
+            if (buttonName == "VS")
             {
                 CommandsManager.Instance.SendCommand("N1-VSButton");
             }
 
-            if (direction1 == "FLC")
+            if (buttonName == "FLC")
             {
                 CommandsManager.Instance.SendCommand("N1-FLCButton");
             }
 
-            if (direction1 == "FD")
+            if (buttonName == "FD")
             {
                 CommandsManager.Instance.SendCommand("N1-FDButton");
             }
 
-            if (direction1 == "AP_ALT")
+            if (buttonName == "AP_ALT")
             {
                 CommandsManager.Instance.SendCommand("N1-ALTButton");
             }
 
-            if (direction1 == "VNV")
+            if (buttonName == "VNV")
             {
                 CommandsManager.Instance.SendCommand("N1-VNVButton");
             }
 
-            if (direction1 == "BC")
+            if (buttonName == "BC")
             {
                 CommandsManager.Instance.SendCommand("N1-BCButton");
             }
 
-            if (direction1 == "NOSE_UP")
+            if (buttonName == "NOSE_UP")
             {
                 CommandsManager.Instance.SendCommand("N1-NoseUpButton");
             }
 
-            if (direction1 == "NOSE_DN")
+            if (buttonName == "NOSE_DN")
             {
                 CommandsManager.Instance.SendCommand("N1-NoseDnButton");
             }
 
-            if (direction1 == "DIRECTTO")
+            if (buttonName == "DIRECTTO")
             {
                 CommandsManager.Instance.SendCommand("N1-DirectButton");
             }
 
-            if (direction1 == "FPL")
+            if (buttonName == "FPL")
             {
                 CommandsManager.Instance.SendCommand("N1-FPLButton");
             }
 
-            if (direction1 == "CLR")
+            if (buttonName == "CLR")
             {
                 CommandsManager.Instance.SendCommand("N1-CLRButton");
             }
 
-            if (direction1 == "MENU")
+            if (buttonName == "MENU")
             {
                 CommandsManager.Instance.SendCommand("N1-MenuButton");
             }
 
-            if (direction1 == "PROC")
+            if (buttonName == "PROC")
             {
                 CommandsManager.Instance.SendCommand("N1-ProcButton");
             }
 
-            if (direction1 == "ENT")
+            if (buttonName == "ENT")
             {
                 CommandsManager.Instance.SendCommand("N1-ENTButton");
             }
 
             // KEY1 to KEY12 map one-to-one onto the soft key commands with the same number.
-            if (direction1 == "KEY1")
+            if (buttonName == "KEY1")
             {
                 CommandsManager.Instance.SendCommand("N1-key1Button");
             }
 
-            if (direction1 == "KEY2")
+            if (buttonName == "KEY2")
             {
                 CommandsManager.Instance.SendCommand("N1-key2Button");
             }
 
-            if (direction1 == "KEY3")
+            if (buttonName == "KEY3")
             {
                 CommandsManager.Instance.SendCommand("N1-key3Button");
             }
 
-            if (direction1 == "KEY4")
+            if (buttonName == "KEY4")
             {
                 CommandsManager.Instance.SendCommand("N1-key4Button");
             }
 
-            if (direction1 == "KEY5")
+            if (buttonName == "KEY5")
             {
                 CommandsManager.Instance.SendCommand("N1-key5Button");
             }
 
-            if (direction1 == "KEY6")
+            if (buttonName == "KEY6")
             {
                 CommandsManager.Instance.SendCommand("N1-key6Button");
             }
 
-            if (direction1 == "KEY7")
+            if (buttonName == "KEY7")
             {
                 CommandsManager.Instance.SendCommand("N1-key7Button");
             }
 
-            if (direction1 == "KEY8")
+            if (buttonName == "KEY8")
             {
                 CommandsManager.Instance.SendCommand("N1-key8Button");
             }
 
-            if (direction1 == "KEY9")
+            if (buttonName == "KEY9")
             {
                 CommandsManager.Instance.SendCommand("N1-key9Button");
             }
 
-            if (direction1 == "KEY10")
+            if (buttonName == "KEY10")
             {
                 CommandsManager.Instance.SendCommand("N1-key10Button");
             }
 
-            if (direction1 == "KEY11")
+            if (buttonName == "KEY11")
             {
                 CommandsManager.Instance.SendCommand("N1-key11Button");
             }
 
-            if (direction1 == "KEY12")
+            if (buttonName == "KEY12")
             {
                 CommandsManager.Instance.SendCommand("N1-key12Button");
             }

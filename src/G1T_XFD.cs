@@ -210,7 +210,7 @@ namespace RenneRia
         /// Runs only while G1000 calibration is enabled. The first event opens a 5 s window, and
         /// later events only record which states were seen.
         /// </summary>
-        private void HandleHardwareTest(string direction2)
+        private void HandleHardwareTest(string buttonState)
         {
             if (Settings.Default.G1000Calibration != 1f)
                 return;
@@ -225,8 +225,8 @@ namespace RenneRia
                 _ = DetectHardwareCapabilityAsync();
             }
 
-            if (direction2 == "On") _seenOn = true;
-            if (direction2 == "Off") _seenOff = true;
+            if (buttonState == "On") _seenOn = true;
+            if (buttonState == "Off") _seenOff = true;
         }
 
         /// <summary>
@@ -642,17 +642,17 @@ namespace RenneRia
         /// releases go to the pipe as button down and up pairs keyed by name, and knob steps go as
         /// one-shot Short messages.
         /// </summary>
-        public async void HandlePFD(string direction1, string direction2)
+        public async void HandlePFD(string buttonName, string buttonState)
         {
             // NAV volume / COM volume
-            if (direction1 == "NAV_VOL_EN")
+            if (buttonName == "NAV_VOL_EN")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-nvol");
                     else _piping.OnButtonDown("NAV_VOL_EN", "sim/GPS/g1000n1_nvol");
                 }
-                else if (direction2 == "Off")
+                else if (buttonState == "Off")
                 {
                     // The release always goes to the pipe, even in plugin mode. It ends any hold
                     // the pipe has open for this button.
@@ -660,50 +660,50 @@ namespace RenneRia
                 }
             }
 
-            if (direction1 == "NAV_VOL")
+            if (buttonName == "NAV_VOL")
             {
-                if (direction2 == "Right")
+                if (buttonState == "Right")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-nvolup");
                     else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_nvol_up");
                 }
-                if (direction2 == "Left")
+                if (buttonState == "Left")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-nvoldn");
                     else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_nvol_dn");
                 }
             }
 
-            if (direction1 == "NAV")
+            if (buttonName == "NAV")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-navff");
                     else _piping.OnButtonDown("NAV", "sim/GPS/g1000n1_nav_ff");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("NAV", "sim/GPS/g1000n1_nav_ff"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("NAV", "sim/GPS/g1000n1_nav_ff"); }
             }
 
-            if (direction1 == "NAV_EN")
+            if (buttonName == "NAV_EN")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-nav12");
                     else _piping.OnButtonDown("NAV_EN", "sim/GPS/g1000n1_nav12");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("NAV_EN", "sim/GPS/g1000n1_nav12"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("NAV_EN", "sim/GPS/g1000n1_nav12"); }
             }
 
-            if (direction1 == "HDG")
+            if (buttonName == "HDG")
             {
                 long LGap = GetElapsedGapMilliseconds();
                 long TimeGapL = lastComparisonTime;
                 
-                if (direction2 == "Right")
+                if (buttonState == "Right")
                 {
                     rightDirectionCount++; 
                 } 
-                if (direction2 == "Left")
+                if (buttonState == "Left")
                 {
                     leftDirectionCount++;
                 }
@@ -745,65 +745,65 @@ namespace RenneRia
                 // step.
                 SetDataRefManager.Instance.SetDataRefValue("HDG", HDGValue);
             }
-            if (direction1 == "NAV1")
+            if (buttonName == "NAV1")
             {
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-navupouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_nav_outer_up"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-navdnouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_nav_outer_down"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-navupouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_nav_outer_up"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-navdnouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_nav_outer_down"); }
             }
-            if (direction1 == "HDG_EN")
+            if (buttonName == "HDG_EN")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-HDGSync");
                     else _piping.OnButtonDown("HDG_EN", "sim/GPS/g1000n1_hdg_sync");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("HDG_EN", "sim/GPS/g1000n1_hdg_sync"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("HDG_EN", "sim/GPS/g1000n1_hdg_sync"); }
             }
-            else if (direction1 == "NAV2")
+            else if (buttonName == "NAV2")
             {
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-navupinner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_nav_inner_up"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-navdninner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_nav_inner_down"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-navupinner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_nav_inner_up"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-navdninner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_nav_inner_down"); }
             }
-            if (direction1 == "ALT2")
+            if (buttonName == "ALT2")
             {
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-AltInnerup"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_alt_inner_up"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-AltInnerdn"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_alt_inner_down"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-AltInnerup"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_alt_inner_up"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-AltInnerdn"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_alt_inner_down"); }
             }
-            if (direction1 == "ALT")
+            if (buttonName == "ALT")
             {
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-AltOuterup"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_alt_outer_up"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-AltOuterdn"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_alt_outer_down"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-AltOuterup"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_alt_outer_up"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-AltOuterdn"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_alt_outer_down"); }
             }
 
-            if (direction1 == "COM_VOL_EN")
+            if (buttonName == "COM_VOL_EN")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-cvol");
                     else _piping.OnButtonDown("COM_VOL_EN", "sim/GPS/g1000n1_cvol");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("COM_VOL_EN", "sim/GPS/g1000n1_cvol"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("COM_VOL_EN", "sim/GPS/g1000n1_cvol"); }
             }
-            if (direction1 == "COM_VOL")
+            if (buttonName == "COM_VOL")
             {
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-cvolup"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_cvol_up"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-cvoldn"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_cvol_dn"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-cvolup"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_cvol_up"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-cvoldn"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_cvol_dn"); }
             }
 
-            if (direction1 == "COM")
+            if (buttonName == "COM")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     // Awaited so the swap finishes before the rest of the handler runs for this
                     // event.
                     if (Settings.Default.PluginState == 1) await ComSwap(DisplayRole.PFD);
                     else _piping.OnButtonDown("COM", "sim/GPS/g1000n1_com_ff");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("COM", "sim/GPS/g1000n1_com_ff"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("COM", "sim/GPS/g1000n1_com_ff"); }
             }
-            if (direction1 == "COM_EN")
+            if (buttonName == "COM_EN")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     // The local radio selection flips before the command is sent, whichever path
                     // is used.
@@ -811,59 +811,59 @@ namespace RenneRia
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-com12");
                     else _piping.OnButtonDown("COM_EN", "sim/GPS/g1000n1_com12");
                 }
-                else if (direction2 == "Off")
+                else if (buttonState == "Off")
                     { _piping.OnButtonUp("COM_EN", "sim/GPS/g1000n1_com12"); }
             }
-            if (direction1 == "COM2")
+            if (buttonName == "COM2")
             {
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-comupinner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_com_inner_up"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-comdninner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_com_inner_down"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-comupinner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_com_inner_up"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-comdninner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_com_inner_down"); }
             }
-            if (direction1 == "COM1")
+            if (buttonName == "COM1")
             {
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-comupouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_com_outer_up"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-comdnouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_com_outer_down"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-comupouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_com_outer_up"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-comdnouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_com_outer_down"); }
             }
 
-            if (direction1 == "CRS_BARO_EN")
+            if (buttonName == "CRS_BARO_EN")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-CRSsync");
                     else _piping.OnButtonDown("CRS_BARO_EN", "sim/GPS/g1000n1_crs_sync");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("CRS_BARO_EN", "sim/GPS/g1000n1_crs_sync"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("CRS_BARO_EN", "sim/GPS/g1000n1_crs_sync"); }
             }
-            if (direction1 == "CRS_BARO2")
+            if (buttonName == "CRS_BARO2")
             {
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-CRSup"); else _piping.SendPipeMessage("Short:sim/radios/obs_HSI_up"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-CRSdn"); else _piping.SendPipeMessage("Short:sim/radios/obs_HSI_down"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-CRSup"); else _piping.SendPipeMessage("Short:sim/radios/obs_HSI_up"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-CRSdn"); else _piping.SendPipeMessage("Short:sim/radios/obs_HSI_down"); }
             }
 
-            if (direction1 == "CRS_BARO")
+            if (buttonName == "CRS_BARO")
             {
-                if (direction2 == "Right")
+                if (buttonState == "Right")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-Baroup");
                     else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_baro_up");
                 }
-                if (direction2 == "Left")
+                if (buttonState == "Left")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-Barodn");
                     else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_baro_down");
                 }
             }
 
-            if (direction1 == "PAN_SW")
+            if (buttonName == "PAN_SW")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-PanPush");
                     else _piping.OnButtonDown("PAN_SW", "sim/GPS/g1000n1_pan_push");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("PAN_SW", "sim/GPS/g1000n1_pan_push"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("PAN_SW", "sim/GPS/g1000n1_pan_push"); }
             }
-            if (direction1 == "PAN_DIR_C")
+            if (buttonName == "PAN_DIR_C")
             {
                 if (Settings.Default.PluginState == 1)
                 {
@@ -877,7 +877,7 @@ namespace RenneRia
                     for (int i = 0; i < 3; i++) { _piping.SendPipeMessage("Short:sim/GPS/g1000n1_pan_right"); }
                 }
             }
-            if (direction1 == "PAN_DIR_A")
+            if (buttonName == "PAN_DIR_A")
             {
                 if (Settings.Default.PluginState == 1)
                 {
@@ -890,7 +890,7 @@ namespace RenneRia
                     for (int i = 0; i < 3; i++) { _piping.SendPipeMessage("Short:sim/GPS/g1000n1_pan_left"); }
                 }
             }
-            if (direction1 == "PAN_DIR_D")
+            if (buttonName == "PAN_DIR_D")
             {
                 if (Settings.Default.PluginState == 1)
                 {
@@ -903,7 +903,7 @@ namespace RenneRia
                     for (int i = 0; i < 3; i++) { _piping.SendPipeMessage("Short:sim/GPS/g1000n1_pan_up"); }
                 }
             }
-            if (direction1 == "PAN_DIR_B")
+            if (buttonName == "PAN_DIR_B")
             {
                 if (Settings.Default.PluginState == 1)
                 {
@@ -916,200 +916,200 @@ namespace RenneRia
                     for (int i = 0; i < 3; i++) { _piping.SendPipeMessage("Short:sim/GPS/g1000n1_pan_down"); }
                 }
             }
-            if (direction1 == "PAN_ENC")
+            if (buttonName == "PAN_ENC")
             {
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-RangeUp"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_range_up"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-RangeDn"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_range_down"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-RangeUp"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_range_up"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-RangeDn"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_range_down"); }
             }
 
             // FMS Encoder
-            if (direction1 == "FMS_EN")
+            if (buttonName == "FMS_EN")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-Cursor");
                     else _piping.OnButtonDown("FMS_EN", "sim/GPS/g1000n1_cursor");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("FMS_EN", "sim/GPS/g1000n1_cursor"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("FMS_EN", "sim/GPS/g1000n1_cursor"); }
             }
-            if (direction1 == "FMS2")
+            if (buttonName == "FMS2")
             {
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-fmsupinner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_fms_inner_up"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-fmsdninner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_fms_inner_down"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-fmsupinner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_fms_inner_up"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-fmsdninner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_fms_inner_down"); }
             }
-            if (direction1 == "FMS")
+            if (buttonName == "FMS")
             {
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-fmsupouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_fms_outer_up"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-fmsdnouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_fms_outer_down"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-fmsupouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_fms_outer_up"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-fmsdnouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_fms_outer_down"); }
             }
 
             // AP / autopilot buttons
-            if (direction1 == "AP")
+            if (buttonName == "AP")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-APButton");
                     else _piping.OnButtonDown("AP", "sim/GPS/g1000n1_ap");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("AP", "sim/GPS/g1000n1_ap"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("AP", "sim/GPS/g1000n1_ap"); }
             }
-            if (direction1 == "AP_HDG")
+            if (buttonName == "AP_HDG")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-HDGButton");
                     else _piping.OnButtonDown("AP_HDG", "sim/GPS/g1000n1_hdg");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("AP_HDG", "sim/GPS/g1000n1_hdg"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("AP_HDG", "sim/GPS/g1000n1_hdg"); }
             }
-            if (direction1 == "AP_NAV")
+            if (buttonName == "AP_NAV")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-NAVButton");
                     else _piping.OnButtonDown("AP_NAV", "sim/GPS/g1000n1_nav");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("AP_NAV", "sim/GPS/g1000n1_nav"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("AP_NAV", "sim/GPS/g1000n1_nav"); }
             }
-            if (direction1 == "APR")
+            if (buttonName == "APR")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-APRButton");
                     else _piping.OnButtonDown("APR", "sim/GPS/g1000n1_apr");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("APR", "sim/GPS/g1000n1_apr"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("APR", "sim/GPS/g1000n1_apr"); }
             }
-            if (direction1 == "VS")
+            if (buttonName == "VS")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-VSButton");
                     else _piping.OnButtonDown("VS", "sim/GPS/g1000n1_vs");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("VS", "sim/GPS/g1000n1_vs"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("VS", "sim/GPS/g1000n1_vs"); }
             }
-            if (direction1 == "FLC")
+            if (buttonName == "FLC")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-FLCButton");
                     else _piping.OnButtonDown("FLC", "sim/GPS/g1000n1_flc");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("FLC", "sim/GPS/g1000n1_flc"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("FLC", "sim/GPS/g1000n1_flc"); }
             }
-            if (direction1 == "FD")
+            if (buttonName == "FD")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-FDButton");
                     else _piping.OnButtonDown("FD", "sim/GPS/g1000n1_fd");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("FD", "sim/GPS/g1000n1_fd"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("FD", "sim/GPS/g1000n1_fd"); }
             }
 
-            if (direction1 == "AP_ALT")
+            if (buttonName == "AP_ALT")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-ALTButton");
                     else _piping.OnButtonDown("AP_ALT", "sim/GPS/g1000n1_alt");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("AP_ALT", "sim/GPS/g1000n1_alt"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("AP_ALT", "sim/GPS/g1000n1_alt"); }
             }
-            if (direction1 == "VNV")
+            if (buttonName == "VNV")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-VNVButton");
                     else _piping.OnButtonDown("VNV", "sim/GPS/g1000n1_vnv");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("VNV", "sim/GPS/g1000n1_vnv"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("VNV", "sim/GPS/g1000n1_vnv"); }
             }
-            if (direction1 == "BC")
+            if (buttonName == "BC")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-BCButton");
                     else _piping.OnButtonDown("BC", "sim/GPS/g1000n1_bc");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("BC", "sim/GPS/g1000n1_bc"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("BC", "sim/GPS/g1000n1_bc"); }
             }
 
             // Nose up/down buttons
-            if (direction1 == "NOSE_UP")
+            if (buttonName == "NOSE_UP")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-NoseUpButton");
                     else _piping.OnButtonDown("NOSE_UP", "sim/GPS/g1000n1_nose_up");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("NOSE_UP", "sim/GPS/g1000n1_nose_up"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("NOSE_UP", "sim/GPS/g1000n1_nose_up"); }
             }
-            if (direction1 == "NOSE_DN")
+            if (buttonName == "NOSE_DN")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-NoseDnButton");
                     else _piping.OnButtonDown("NOSE_DN", "sim/GPS/g1000n1_nose_down");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("NOSE_DN", "sim/GPS/g1000n1_nose_down"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("NOSE_DN", "sim/GPS/g1000n1_nose_down"); }
             }
 
             // FPL/DirectTo/Menu/Proc/Clr/Ent
-            if (direction1 == "DIRECTTO")
+            if (buttonName == "DIRECTTO")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-DirectButton");
                     else _piping.OnButtonDown("DIRECTTO", "sim/GPS/g1000n1_direct");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("DIRECTTO", "sim/GPS/g1000n1_direct"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("DIRECTTO", "sim/GPS/g1000n1_direct"); }
             }
-            if (direction1 == "FPL")
+            if (buttonName == "FPL")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-FPLButton");
                     else _piping.OnButtonDown("FPL", "sim/GPS/g1000n1_fpl");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("FPL", "sim/GPS/g1000n1_fpl"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("FPL", "sim/GPS/g1000n1_fpl"); }
             }
-            if (direction1 == "CLR")
+            if (buttonName == "CLR")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-CLRButton");
                     else _piping.OnButtonDown("CLR", "sim/GPS/g1000n1_clr");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("CLR", "sim/GPS/g1000n1_clr"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("CLR", "sim/GPS/g1000n1_clr"); }
             }
-            if (direction1 == "MENU")
+            if (buttonName == "MENU")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-MenuButton");
                     else _piping.OnButtonDown("MENU", "sim/GPS/g1000n1_menu");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("MENU", "sim/GPS/g1000n1_menu"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("MENU", "sim/GPS/g1000n1_menu"); }
             }
-            if (direction1 == "PROC")
+            if (buttonName == "PROC")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-ProcButton");
                     else _piping.OnButtonDown("PROC", "sim/GPS/g1000n1_proc");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("PROC", "sim/GPS/g1000n1_proc"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("PROC", "sim/GPS/g1000n1_proc"); }
             }
-            if (direction1 == "ENT")
+            if (buttonName == "ENT")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-ENTButton");
                     else _piping.OnButtonDown("ENT", "sim/GPS/g1000n1_ent");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("ENT", "sim/GPS/g1000n1_ent"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("ENT", "sim/GPS/g1000n1_ent"); }
             }
 
             // Softkeys (KEY1..KEY12)
@@ -1118,77 +1118,77 @@ namespace RenneRia
                 // Softkeys KEY1 to KEY12 map to keyNButton in plugin mode and softkeyN on the
                 // pipe. A name outside this range matches nothing.
                 string name = $"KEY{k}";
-                if (direction1 == name)
+                if (buttonName == name)
                 {
-                    if (direction2 == "On")
+                    if (buttonState == "On")
                     {
                         if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand($"N1-key{k}Button");
                         else _piping.OnButtonDown(name, $"sim/GPS/g1000n1_softkey{k}");
                     }
-                    else if (direction2 == "Off") { _piping.OnButtonUp(name, $"sim/GPS/g1000n1_softkey{k}"); }
+                    else if (buttonState == "Off") { _piping.OnButtonUp(name, $"sim/GPS/g1000n1_softkey{k}"); }
                 }
             }
         }
         /// <summary>
         /// Version 0 MFD handler, mirroring HandlePFD on the N3 unit with g1000n3 names.
         /// </summary>
-        public async void HandleMFD(string direction1, string direction2)
+        public async void HandleMFD(string buttonName, string buttonState)
         {
             // NAV volume / COM volume
-            if (direction1 == "NAV_VOL_EN")
+            if (buttonName == "NAV_VOL_EN")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-nvol");
                     else _piping.OnButtonDown("NAV_VOL_EN", "sim/GPS/g1000n3_nvol");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("NAV_VOL_EN", "sim/GPS/g1000n3_nvol"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("NAV_VOL_EN", "sim/GPS/g1000n3_nvol"); }
             }
 
-            if (direction1 == "NAV_VOL")
+            if (buttonName == "NAV_VOL")
             {
-                if (direction2 == "Right")
+                if (buttonState == "Right")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-nvolup");
                     else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_nvol_up");
                 }
-                if (direction2 == "Left")
+                if (buttonState == "Left")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-nvoldn");
                     else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_nvol_dn");
                 }
             }
 
-            if (direction1 == "NAV")
+            if (buttonName == "NAV")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-navff");
                     else _piping.OnButtonDown("NAV", "sim/GPS/g1000n3_nav_ff");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("NAV", "sim/GPS/g1000n3_nav_ff"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("NAV", "sim/GPS/g1000n3_nav_ff"); }
             }
 
-            if (direction1 == "NAV_EN")
+            if (buttonName == "NAV_EN")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-nav12");
                     else _piping.OnButtonDown("NAV_EN", "sim/GPS/g1000n3_nav12");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("NAV_EN", "sim/GPS/g1000n3_nav12"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("NAV_EN", "sim/GPS/g1000n3_nav12"); }
             }
 
-            if (direction1 == "HDG")
+            if (buttonName == "HDG")
             {
                 long LGap = GetElapsedGapMilliseconds();
                 long TimeGapL = lastComparisonTime;
                 
-                if (direction2 == "Right")
+                if (buttonState == "Right")
                 {
                     rightDirectionCount++; // Accumulate right update events.
                 }
-                if (direction2 == "Left")
+                if (buttonState == "Left")
                 {
                     leftDirectionCount++; // Accumulate left update events.
                 }
@@ -1219,106 +1219,106 @@ namespace RenneRia
                 lastComparisonTime = LGap;
                 SetDataRefManager.Instance.SetDataRefValue("HDG", HDGValue);
             }
-            if (direction1 == "NAV1")
+            if (buttonName == "NAV1")
             {
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-navupouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_nav_outer_up"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-navdnouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_nav_outer_down"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-navupouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_nav_outer_up"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-navdnouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_nav_outer_down"); }
             }
-            if (direction1 == "HDG_EN")
+            if (buttonName == "HDG_EN")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-HDGSync");
                     else _piping.OnButtonDown("HDG_EN", "sim/GPS/g1000n3_hdg_sync");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("HDG_EN", "sim/GPS/g1000n3_hdg_sync"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("HDG_EN", "sim/GPS/g1000n3_hdg_sync"); }
             }
-            else if (direction1 == "NAV2")
+            else if (buttonName == "NAV2")
             {
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-navupinner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_nav_inner_up"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-navdninner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_nav_inner_down"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-navupinner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_nav_inner_up"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-navdninner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_nav_inner_down"); }
             }
-            if (direction1 == "ALT2")
+            if (buttonName == "ALT2")
             {
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-AltInnerup"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_alt_inner_up"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-AltInnerdn"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_alt_inner_down"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-AltInnerup"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_alt_inner_up"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-AltInnerdn"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_alt_inner_down"); }
             }
-            if (direction1 == "ALT")
+            if (buttonName == "ALT")
             {
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-AltOuterup"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_alt_outer_up"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-AltOuterdn"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_alt_outer_down"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-AltOuterup"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_alt_outer_up"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-AltOuterdn"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_alt_outer_down"); }
             }
 
             // COM volume / COM swap / COM toggle
-            if (direction1 == "COM_VOL_EN")
+            if (buttonName == "COM_VOL_EN")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-cvol");
                     else _piping.OnButtonDown("COM_VOL_EN", "sim/GPS/g1000n3_cvol");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("COM_VOL_EN", "sim/GPS/g1000n3_cvol"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("COM_VOL_EN", "sim/GPS/g1000n3_cvol"); }
             }
-            if (direction1 == "COM_VOL")
+            if (buttonName == "COM_VOL")
             {
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-cvolup"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_cvol_up"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-cvoldn"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_cvol_dn"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-cvolup"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_cvol_up"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-cvoldn"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_cvol_dn"); }
             }
 
-            if (direction1 == "COM")
+            if (buttonName == "COM")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) await ComSwap(DisplayRole.MFD);
                     else _piping.OnButtonDown("COM", "sim/GPS/g1000n3_com_ff");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("COM", "sim/GPS/g1000n3_com_ff"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("COM", "sim/GPS/g1000n3_com_ff"); }
             }
-            if (direction1 == "COM_EN")
+            if (buttonName == "COM_EN")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     ToggleActiveCom(DisplayRole.MFD);
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-com12");
                     else _piping.OnButtonDown("COM_EN", "sim/GPS/g1000n3_com12");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("COM_EN", "sim/GPS/g1000n3_com12"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("COM_EN", "sim/GPS/g1000n3_com12"); }
             }
-            if (direction1 == "COM2")
+            if (buttonName == "COM2")
             {
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-comupinner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_com_inner_up"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-comdninner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_com_inner_down"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-comupinner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_com_inner_up"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-comdninner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_com_inner_down"); }
             }
-            if (direction1 == "COM1")
+            if (buttonName == "COM1")
             {
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-comupouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_com_outer_up"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-comdnouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_com_outer_down"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-comupouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_com_outer_up"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-comdnouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_com_outer_down"); }
             }
 
             // CRS_BARO_EN is the sync button, CRS_BARO2 the course knob, CRS_BARO the baro knob.
-            if (direction1 == "CRS_BARO_EN")
+            if (buttonName == "CRS_BARO_EN")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-CRSsync");
                     else _piping.OnButtonDown("CRS_BARO_EN", "sim/GPS/g1000n3_crs_sync");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("CRS_BARO_EN", "sim/GPS/g1000n3_crs_sync"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("CRS_BARO_EN", "sim/GPS/g1000n3_crs_sync"); }
             }
-            if (direction1 == "CRS_BARO2")
+            if (buttonName == "CRS_BARO2")
             {
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-CRSup"); else _piping.SendPipeMessage("Short:sim/radios/obs_HSI_up"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-CRSdn"); else _piping.SendPipeMessage("Short:sim/radios/obs_HSI_down"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-CRSup"); else _piping.SendPipeMessage("Short:sim/radios/obs_HSI_up"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-CRSdn"); else _piping.SendPipeMessage("Short:sim/radios/obs_HSI_down"); }
             }
 
-            if (direction1 == "CRS_BARO")
+            if (buttonName == "CRS_BARO")
             {
-                if (direction2 == "Right")
+                if (buttonState == "Right")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-Baroup");
                     else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_baro_up");
                 }
-                if (direction2 == "Left")
+                if (buttonState == "Left")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-Barodn");
                     else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_baro_down");
@@ -1326,18 +1326,18 @@ namespace RenneRia
             }
 
             // Range knob (PAN_ENC) and PAN controls
-            if (direction1 == "PAN_SW")
+            if (buttonName == "PAN_SW")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-PanPush");
                     else _piping.OnButtonDown("PAN_SW", "sim/GPS/g1000n3_pan_push");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("PAN_SW", "sim/GPS/g1000n3_pan_push"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("PAN_SW", "sim/GPS/g1000n3_pan_push"); }
             }
             // PAN directional buttons repeat 10x, 50ms apart, on a background task so the
             // delays don't block the serial read thread.
-            if (direction1 == "PAN_DIR_C")
+            if (buttonName == "PAN_DIR_C")
             {
                 // Started without awaiting. Overlapping presses run their loops in parallel, and
                 // PluginState is re-read on each of the 10 steps.
@@ -1351,7 +1351,7 @@ namespace RenneRia
                     }
                 });
             }
-            if (direction1 == "PAN_DIR_A")
+            if (buttonName == "PAN_DIR_A")
             {
                 _ = Task.Run(async () =>
                 {
@@ -1363,7 +1363,7 @@ namespace RenneRia
                     }
                 });
             }
-            if (direction1 == "PAN_DIR_D")
+            if (buttonName == "PAN_DIR_D")
             {
                 _ = Task.Run(async () =>
                 {
@@ -1375,7 +1375,7 @@ namespace RenneRia
                     }
                 });
             }
-            if (direction1 == "PAN_DIR_B")
+            if (buttonName == "PAN_DIR_B")
             {
                 _ = Task.Run(async () =>
                 {
@@ -1387,210 +1387,210 @@ namespace RenneRia
                     }
                 });
             }
-            if (direction1 == "PAN_ENC")
+            if (buttonName == "PAN_ENC")
             {
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-RangeUp"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_range_up"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-RangeDn"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_range_down"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-RangeUp"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_range_up"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-RangeDn"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_range_down"); }
             }
 
-            if (direction1 == "FMS_EN")
+            if (buttonName == "FMS_EN")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-Cursor");
                     else _piping.OnButtonDown("FMS_EN", "sim/GPS/g1000n3_cursor");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("FMS_EN", "sim/GPS/g1000n3_cursor"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("FMS_EN", "sim/GPS/g1000n3_cursor"); }
             }
-            if (direction1 == "FMS2")
+            if (buttonName == "FMS2")
             {
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-fmsupinner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_fms_inner_up"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-fmsdninner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_fms_inner_down"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-fmsupinner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_fms_inner_up"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-fmsdninner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_fms_inner_down"); }
             }
-            if (direction1 == "FMS")
+            if (buttonName == "FMS")
             {
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-fmsupouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_fms_outer_up"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-fmsdnouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_fms_outer_down"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-fmsupouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_fms_outer_up"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-fmsdnouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_fms_outer_down"); }
             }
 
             // AP / autopilot buttons
-            if (direction1 == "AP")
+            if (buttonName == "AP")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-APButton");
                     else _piping.OnButtonDown("AP", "sim/GPS/g1000n3_ap");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("AP", "sim/GPS/g1000n3_ap"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("AP", "sim/GPS/g1000n3_ap"); }
             }
-            if (direction1 == "AP_HDG")
+            if (buttonName == "AP_HDG")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-HDGButton");
                     else _piping.OnButtonDown("AP_HDG", "sim/GPS/g1000n3_hdg");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("AP_HDG", "sim/GPS/g1000n3_hdg"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("AP_HDG", "sim/GPS/g1000n3_hdg"); }
             }
-            if (direction1 == "AP_NAV")
+            if (buttonName == "AP_NAV")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-NAVButton");
                     else _piping.OnButtonDown("AP_NAV", "sim/GPS/g1000n3_nav");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("AP_NAV", "sim/GPS/g1000n3_nav"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("AP_NAV", "sim/GPS/g1000n3_nav"); }
             }
-            if (direction1 == "APR")
+            if (buttonName == "APR")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-APRButton");
                     else _piping.OnButtonDown("APR", "sim/GPS/g1000n3_apr");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("APR", "sim/GPS/g1000n3_apr"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("APR", "sim/GPS/g1000n3_apr"); }
             }
-            if (direction1 == "VS")
+            if (buttonName == "VS")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-VSButton");
                     else _piping.OnButtonDown("VS", "sim/GPS/g1000n3_vs");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("VS", "sim/GPS/g1000n3_vs"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("VS", "sim/GPS/g1000n3_vs"); }
             }
-            if (direction1 == "FLC")
+            if (buttonName == "FLC")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-FLCButton");
                     else _piping.OnButtonDown("FLC", "sim/GPS/g1000n3_flc");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("FLC", "sim/GPS/g1000n3_flc"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("FLC", "sim/GPS/g1000n3_flc"); }
             }
-            if (direction1 == "FD")
+            if (buttonName == "FD")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-FDButton");
                     else _piping.OnButtonDown("FD", "sim/GPS/g1000n3_fd");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("FD", "sim/GPS/g1000n3_fd"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("FD", "sim/GPS/g1000n3_fd"); }
             }
 
-            if (direction1 == "AP_ALT")
+            if (buttonName == "AP_ALT")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-ALTButton");
                     else _piping.OnButtonDown("AP_ALT", "sim/GPS/g1000n3_alt");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("AP_ALT", "sim/GPS/g1000n3_alt"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("AP_ALT", "sim/GPS/g1000n3_alt"); }
             }
-            if (direction1 == "VNV")
+            if (buttonName == "VNV")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-VNVButton");
                     else _piping.OnButtonDown("VNV", "sim/GPS/g1000n3_vnv");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("VNV", "sim/GPS/g1000n3_vnv"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("VNV", "sim/GPS/g1000n3_vnv"); }
             }
-            if (direction1 == "BC")
+            if (buttonName == "BC")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-BCButton");
                     else _piping.OnButtonDown("BC", "sim/GPS/g1000n3_bc");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("BC", "sim/GPS/g1000n3_bc"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("BC", "sim/GPS/g1000n3_bc"); }
             }
 
-            if (direction1 == "NOSE_UP")
+            if (buttonName == "NOSE_UP")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-NoseUpButton");
                     else _piping.OnButtonDown("NOSE_UP", "sim/GPS/g1000n3_nose_up");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("NOSE_UP", "sim/GPS/g1000n3_nose_up"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("NOSE_UP", "sim/GPS/g1000n3_nose_up"); }
             }
-            if (direction1 == "NOSE_DN")
+            if (buttonName == "NOSE_DN")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-NoseDnButton");
                     else _piping.OnButtonDown("NOSE_DN", "sim/GPS/g1000n3_nose_down");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("NOSE_DN", "sim/GPS/g1000n3_nose_down"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("NOSE_DN", "sim/GPS/g1000n3_nose_down"); }
             }
 
-            if (direction1 == "DIRECTTO")
+            if (buttonName == "DIRECTTO")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-DirectButton");
                     else _piping.OnButtonDown("DIRECTTO", "sim/GPS/g1000n3_direct");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("DIRECTTO", "sim/GPS/g1000n3_direct"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("DIRECTTO", "sim/GPS/g1000n3_direct"); }
             }
-            if (direction1 == "FPL")
+            if (buttonName == "FPL")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-FPLButton");
                     else _piping.OnButtonDown("FPL", "sim/GPS/g1000n3_fpl");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("FPL", "sim/GPS/g1000n3_fpl"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("FPL", "sim/GPS/g1000n3_fpl"); }
             }
-            if (direction1 == "CLR")
+            if (buttonName == "CLR")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-CLRButton");
                     else _piping.OnButtonDown("CLR", "sim/GPS/g1000n3_clr");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("CLR", "sim/GPS/g1000n3_clr"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("CLR", "sim/GPS/g1000n3_clr"); }
             }
-            if (direction1 == "MENU")
+            if (buttonName == "MENU")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-MenuButton");
                     else _piping.OnButtonDown("MENU", "sim/GPS/g1000n3_menu");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("MENU", "sim/GPS/g1000n3_menu"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("MENU", "sim/GPS/g1000n3_menu"); }
             }
-            if (direction1 == "PROC")
+            if (buttonName == "PROC")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-ProcButton");
                     else _piping.OnButtonDown("PROC", "sim/GPS/g1000n3_proc");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("PROC", "sim/GPS/g1000n3_proc"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("PROC", "sim/GPS/g1000n3_proc"); }
             }
-            if (direction1 == "ENT")
+            if (buttonName == "ENT")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-ENTButton");
                     else _piping.OnButtonDown("ENT", "sim/GPS/g1000n3_ent");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("ENT", "sim/GPS/g1000n3_ent"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("ENT", "sim/GPS/g1000n3_ent"); }
             }
 
             for (int k = 1; k <= 12; k++)
             {
                 string name = $"KEY{k}";
-                if (direction1 == name)
+                if (buttonName == name)
                 {
-                    if (direction2 == "On")
+                    if (buttonState == "On")
                     {
                         if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand($"N3-key{k}Button");
                         else _piping.OnButtonDown(name, $"sim/GPS/g1000n3_softkey{k}");
                     }
-                    else if (direction2 == "Off") { _piping.OnButtonUp(name, $"sim/GPS/g1000n3_softkey{k}"); }
+                    else if (buttonState == "Off") { _piping.OnButtonUp(name, $"sim/GPS/g1000n3_softkey{k}"); }
                 }
             }
         }
@@ -1599,24 +1599,24 @@ namespace RenneRia
         /// Six-pack handler for version 0 panels. The branches are exclusive, so one event triggers
         /// at most one action.
         /// </summary>
-        public void HandleSixPacks(string direction1, string direction2)
+        public void HandleSixPacks(string buttonName, string buttonState)
         {
-            if (direction1 == "CRS_BARO_EN")
+            if (buttonName == "CRS_BARO_EN")
             {
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("Barometer_2992");
                     else _piping.OnButtonDown("CRS_BARO_EN", "sim/instruments/barometer_2992");
                 }
-                else if (direction2 == "Off") { _piping.OnButtonUp("CRS_BARO_EN", "sim/instruments/barometer_2992"); }
+                else if (buttonState == "Off") { _piping.OnButtonUp("CRS_BARO_EN", "sim/instruments/barometer_2992"); }
             }
 
-            else if (direction1 == "NAV2")
+            else if (buttonName == "NAV2")
             {
                 // Knob moves 0.01 per detent and is clamped to −1…1, so 200 detents span the full
                 // range.
-                if (direction2 == "Right") { Knob += 0.01f; }
-                if (direction2 == "Left") { Knob -= 0.01f; }
+                if (buttonState == "Right") { Knob += 0.01f; }
+                if (buttonState == "Left") { Knob -= 0.01f; }
                 Knob = Math.Clamp(Knob, -1, 1);
                 if (Settings.Default.PluginState == 1)
                 {
@@ -1625,28 +1625,28 @@ namespace RenneRia
                 else
                 _piping.SendPipeMessage($"DataRef:laminar/c172/knob_TAS={Knob}");
             }
-            else if (direction1 == "COM2")
+            else if (buttonName == "COM2")
             {
                 // Right sends RefUp in plugin mode but ah_ref_down on the pipe. The two paths use
                 // opposite names for the same direction.
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("RefUp"); else _piping.SendPipeMessage("Short:sim/instruments/ah_ref_down"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("RefDown"); else _piping.SendPipeMessage("Short:sim/instruments/ah_ref_up"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("RefUp"); else _piping.SendPipeMessage("Short:sim/instruments/ah_ref_down"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("RefDown"); else _piping.SendPipeMessage("Short:sim/instruments/ah_ref_up"); }
             }
 
-            else if (direction1 == "HDG")
+            else if (buttonName == "HDG")
             {
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("DGUp"); else _piping.SendPipeMessage("Short:sim/instruments/DG_sync_up"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("DGDown"); else _piping.SendPipeMessage("Short:sim/instruments/DG_sync_down"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("DGUp"); else _piping.SendPipeMessage("Short:sim/instruments/DG_sync_up"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("DGDown"); else _piping.SendPipeMessage("Short:sim/instruments/DG_sync_down"); }
             }
-            else if (direction1 == "CRS_BARO2")
+            else if (buttonName == "CRS_BARO2")
             {
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("BaroUp"); else _piping.SendPipeMessage("Short:sim/instruments/barometer_up"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("BaroDown"); else _piping.SendPipeMessage("Short:sim/instruments/barometer_down"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("BaroUp"); else _piping.SendPipeMessage("Short:sim/instruments/barometer_up"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("BaroDown"); else _piping.SendPipeMessage("Short:sim/instruments/barometer_down"); }
             }
-            else if (direction1 == "CRS_BARO")
+            else if (buttonName == "CRS_BARO")
             {
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("HeadingUp"); else _piping.SendPipeMessage("Short:sim/autopilot/heading_up"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("HeadingDown"); else _piping.SendPipeMessage("Short:sim/autopilot/heading_down"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("HeadingUp"); else _piping.SendPipeMessage("Short:sim/autopilot/heading_up"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("HeadingDown"); else _piping.SendPipeMessage("Short:sim/autopilot/heading_down"); }
             }
         }
 
@@ -1654,48 +1654,48 @@ namespace RenneRia
         /// Version 1 handler. The button branches act on every event regardless of ButtonState and
         /// call only OnButtonDown on the pipe.
         /// </summary>
-        public async void HandlePFD2(string direction1, string direction2)
+        public async void HandlePFD2(string buttonName, string buttonState)
         {
-            if (direction1 == "NAV_VOL_EN")
+            if (buttonName == "NAV_VOL_EN")
             {
                 if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-nvol");
                 else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_nvol");
             }
             // NAV volume acts on every second encoder step
-            if (direction1 == "NAV_VOL")
+            if (buttonName == "NAV_VOL")
             {
                 // Acts on every second detent. Only the direction of the second detent counts, and
                 // the first one's direction is discarded.
                 Encoder_Counter[0]++;
                 if (Encoder_Counter[0] == 2)
                 {
-                    if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-nvolup"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_nvol_up"); }
-                    if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-nvoldn"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_nvol_dn"); }
+                    if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-nvolup"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_nvol_up"); }
+                    if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-nvoldn"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_nvol_dn"); }
                     Encoder_Counter[0] = 0;
                 }
             }
 
-            if (direction1 == "NAV")
+            if (buttonName == "NAV")
             {
                 if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-navff");
                 else _piping.OnButtonDown("NAV", "sim/GPS/g1000n1_nav_ff");
             }
-            if (direction1 == "NAV_EN")
+            if (buttonName == "NAV_EN")
             {
                 if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-nav12");
                 else _piping.OnButtonDown("NAV_EN", "sim/GPS/g1000n1_nav12");
             }
 
-            if (direction1 == "HDG")
+            if (buttonName == "HDG")
             {
                 long LGap = GetElapsedGapMilliseconds();
                 long TimeGapL = lastComparisonTime;
                 #region HDG Stuff
-                if (direction2 == "Right")
+                if (buttonState == "Right")
                 {
                     rightDirectionCount++; // Accumulate right update events.
                 }
-                if (direction2 == "Left")
+                if (buttonState == "Left")
                 {
                     leftDirectionCount++; // Accumulate left update events.
                 }
@@ -1728,104 +1728,104 @@ namespace RenneRia
                 #endregion
             }
 
-            if (direction1 == "NAV1")
+            if (buttonName == "NAV1")
             {
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-navupouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_nav_outer_up"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-navdnouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_nav_outer_down"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-navupouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_nav_outer_up"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-navdnouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_nav_outer_down"); }
             }
-            if (direction1 == "HDG_EN")
+            if (buttonName == "HDG_EN")
             {
                 if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-HDGSync");
                 else _piping.OnButtonDown("HDG_EN", "sim/GPS/g1000n1_hdg_sync");
             }
-            if (direction1 == "NAV2")
+            if (buttonName == "NAV2")
             {
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-navupinner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_nav_inner_up"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-navdninner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_nav_inner_down"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-navupinner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_nav_inner_up"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-navdninner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_nav_inner_down"); }
             }
-            if (direction1 == "ALT2")
+            if (buttonName == "ALT2")
             {
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-AltInnerup"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_alt_inner_up"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-AltInnerdn"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_alt_inner_down"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-AltInnerup"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_alt_inner_up"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-AltInnerdn"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_alt_inner_down"); }
             }
-            if (direction1 == "ALT")
+            if (buttonName == "ALT")
             {
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-AltOuterup"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_alt_outer_up"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-AltOuterdn"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_alt_outer_down"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-AltOuterup"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_alt_outer_up"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-AltOuterdn"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_alt_outer_down"); }
             }
 
-            if (direction1 == "COM_VOL_EN")
+            if (buttonName == "COM_VOL_EN")
             {
                 if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-cvol");
                 else _piping.OnButtonDown("COM_VOL_EN", "sim/GPS/g1000n1_cvol");
             }
             // COM volume acts on every second encoder step
-            if (direction1 == "COM_VOL")
+            if (buttonName == "COM_VOL")
             {
                 // Same halving as NAV_VOL, with its own slot in Encoder_Counter.
                 Encoder_Counter[1]++;
                 if (Encoder_Counter[1] == 2)
                 {
-                    if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-cvolup"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_cvol_up"); }
-                    if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-cvoldn"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_cvol_dn"); }
+                    if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-cvolup"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_cvol_up"); }
+                    if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-cvoldn"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_cvol_dn"); }
                     Encoder_Counter[1] = 0;
                 }
             }
 
-            if (direction1 == "COM")
+            if (buttonName == "COM")
             {
                 if (Settings.Default.PluginState == 1) await ComSwap(DisplayRole.PFD);
                 else _piping.OnButtonDown("COM", "sim/GPS/g1000n1_com_ff");
             }
-            if (direction1 == "COM_EN")
+            if (buttonName == "COM_EN")
             {
                 ToggleActiveCom(DisplayRole.PFD);
                 if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-com12");
                 else _piping.OnButtonDown("COM_EN", "sim/GPS/g1000n1_com12");
             }
-            if (direction1 == "COM2")
+            if (buttonName == "COM2")
             {
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-comupinner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_com_inner_up"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-comdninner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_com_inner_down"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-comupinner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_com_inner_up"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-comdninner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_com_inner_down"); }
             }
-            if (direction1 == "COM1")
+            if (buttonName == "COM1")
             {
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-comupouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_com_outer_up"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-comdnouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_com_outer_down"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-comupouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_com_outer_up"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-comdnouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_com_outer_down"); }
             }
 
-            if (direction1 == "CRS_BARO_EN")
+            if (buttonName == "CRS_BARO_EN")
             {
                 if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-CRSsync");
                 else _piping.OnButtonDown("CRS_BARO_EN", "sim/GPS/g1000n1_crs_sync");
             }
-            if (direction1 == "CRS_BARO2")
+            if (buttonName == "CRS_BARO2")
             {
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-CRSup"); else _piping.SendPipeMessage("Short:sim/radios/obs_HSI_up"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-CRSdn"); else _piping.SendPipeMessage("Short:sim/radios/obs_HSI_down"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-CRSup"); else _piping.SendPipeMessage("Short:sim/radios/obs_HSI_up"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-CRSdn"); else _piping.SendPipeMessage("Short:sim/radios/obs_HSI_down"); }
             }
 
-            if (direction1 == "CRS_BARO")
+            if (buttonName == "CRS_BARO")
             {
-                if (direction2 == "Right")
+                if (buttonState == "Right")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-Baroup");
                     else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_baro_up");
                 }
-                if (direction2 == "Left")
+                if (buttonState == "Left")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-Barodn");
                     else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_baro_down");
                 }
             }
 
-            if (direction1 == "PAN_SW")
+            if (buttonName == "PAN_SW")
             {
                 if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-PanPush");
                 else _piping.OnButtonDown("PAN_SW", "sim/GPS/g1000n1_pan_push");
             }
 
-            if (direction1 == "PAN_DIR_C")
+            if (buttonName == "PAN_DIR_C")
             {
                 if (Settings.Default.PluginState == 1)
                 {
@@ -1839,7 +1839,7 @@ namespace RenneRia
                     _piping.SendPipeMessage("Short:sim/GPS/g1000n1_pan_right"); { _piping.SendPipeMessage("Short:sim/GPS/g1000n1_pan_right"); }
                 }
             }
-            if (direction1 == "PAN_DIR_A")
+            if (buttonName == "PAN_DIR_A")
             {
                 if (Settings.Default.PluginState == 1)
                 {
@@ -1852,7 +1852,7 @@ namespace RenneRia
                     _piping.SendPipeMessage("Short:sim/GPS/g1000n1_pan_left");{ _piping.SendPipeMessage("Short:sim/GPS/g1000n1_pan_left"); }
                 }
             }
-            if (direction1 == "PAN_DIR_D")
+            if (buttonName == "PAN_DIR_D")
             {
                 if (Settings.Default.PluginState == 1)
                 {
@@ -1865,7 +1865,7 @@ namespace RenneRia
                     _piping.SendPipeMessage("Short:sim/GPS/g1000n1_pan_up");{ _piping.SendPipeMessage("Short:sim/GPS/g1000n1_pan_up"); }
                 }
             }
-            if (direction1 == "PAN_DIR_B")
+            if (buttonName == "PAN_DIR_B")
             {
                 if (Settings.Default.PluginState == 1)
                 {
@@ -1878,56 +1878,56 @@ namespace RenneRia
                     _piping.SendPipeMessage("Short:sim/GPS/g1000n1_pan_down"); { _piping.SendPipeMessage("Short:sim/GPS/g1000n1_pan_down"); }
                 }
             }
-            if (direction1 == "PAN_ENC")
+            if (buttonName == "PAN_ENC")
             {
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-RangeUp"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_range_up"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-RangeDn"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_range_down"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-RangeUp"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_range_up"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-RangeDn"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_range_down"); }
             }
-            if (direction1 == "FMS_EN")
+            if (buttonName == "FMS_EN")
             {
                 if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-Cursor");
                 else _piping.OnButtonDown("FMS_EN", "sim/GPS/g1000n1_cursor");
             }
-            if (direction1 == "FMS2")
+            if (buttonName == "FMS2")
             {
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-fmsupinner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_fms_inner_up"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-fmsdninner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_fms_inner_down"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-fmsupinner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_fms_inner_up"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-fmsdninner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_fms_inner_down"); }
             }
-            if (direction1 == "FMS")
+            if (buttonName == "FMS")
             {
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-fmsupouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_fms_outer_up"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-fmsdnouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_fms_outer_down"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-fmsupouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_fms_outer_up"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-fmsdnouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n1_fms_outer_down"); }
             }
 
             // AP / autopilot buttons
-            if (direction1 == "AP") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-APButton"); else _piping.OnButtonDown("AP", "sim/GPS/g1000n1_ap"); }
-            if (direction1 == "AP_HDG") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-HDGButton"); else _piping.OnButtonDown("AP_HDG", "sim/GPS/g1000n1_hdg"); }
-            if (direction1 == "AP_NAV") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-NAVButton"); else _piping.OnButtonDown("AP_NAV", "sim/GPS/g1000n1_nav"); }
-            if (direction1 == "APR") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-APRButton"); else _piping.OnButtonDown("APR", "sim/GPS/g1000n1_apr"); }
-            if (direction1 == "VS") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-VSButton"); else _piping.OnButtonDown("VS", "sim/GPS/g1000n1_vs"); }
-            if (direction1 == "FLC") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-FLCButton"); else _piping.OnButtonDown("FLC", "sim/GPS/g1000n1_flc"); }
-            if (direction1 == "FD") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-FDButton"); else _piping.OnButtonDown("FD", "sim/GPS/g1000n1_fd"); }
+            if (buttonName == "AP") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-APButton"); else _piping.OnButtonDown("AP", "sim/GPS/g1000n1_ap"); }
+            if (buttonName == "AP_HDG") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-HDGButton"); else _piping.OnButtonDown("AP_HDG", "sim/GPS/g1000n1_hdg"); }
+            if (buttonName == "AP_NAV") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-NAVButton"); else _piping.OnButtonDown("AP_NAV", "sim/GPS/g1000n1_nav"); }
+            if (buttonName == "APR") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-APRButton"); else _piping.OnButtonDown("APR", "sim/GPS/g1000n1_apr"); }
+            if (buttonName == "VS") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-VSButton"); else _piping.OnButtonDown("VS", "sim/GPS/g1000n1_vs"); }
+            if (buttonName == "FLC") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-FLCButton"); else _piping.OnButtonDown("FLC", "sim/GPS/g1000n1_flc"); }
+            if (buttonName == "FD") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-FDButton"); else _piping.OnButtonDown("FD", "sim/GPS/g1000n1_fd"); }
 
-            if (direction1 == "AP_ALT") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-ALTButton"); else _piping.OnButtonDown("AP_ALT", "sim/GPS/g1000n1_alt"); }
-            if (direction1 == "VNV") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-VNVButton"); else _piping.OnButtonDown("VNV", "sim/GPS/g1000n1_vnv"); }
-            if (direction1 == "BC") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-BCButton"); else _piping.OnButtonDown("BC", "sim/GPS/g1000n1_bc"); }
+            if (buttonName == "AP_ALT") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-ALTButton"); else _piping.OnButtonDown("AP_ALT", "sim/GPS/g1000n1_alt"); }
+            if (buttonName == "VNV") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-VNVButton"); else _piping.OnButtonDown("VNV", "sim/GPS/g1000n1_vnv"); }
+            if (buttonName == "BC") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-BCButton"); else _piping.OnButtonDown("BC", "sim/GPS/g1000n1_bc"); }
 
-            if (direction1 == "NOSE_UP") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-NoseUpButton"); else _piping.OnButtonDown("NOSE_UP", "sim/GPS/g1000n1_nose_up"); }
-            if (direction1 == "NOSE_DN") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-NoseDnButton"); else _piping.OnButtonDown("NOSE_DN", "sim/GPS/g1000n1_nose_down"); }
+            if (buttonName == "NOSE_UP") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-NoseUpButton"); else _piping.OnButtonDown("NOSE_UP", "sim/GPS/g1000n1_nose_up"); }
+            if (buttonName == "NOSE_DN") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-NoseDnButton"); else _piping.OnButtonDown("NOSE_DN", "sim/GPS/g1000n1_nose_down"); }
 
             // FPL/DirectTo/Menu/Proc/Clr/Ent
-            if (direction1 == "DIRECTTO") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-DirectButton"); else _piping.OnButtonDown("DIRECTTO", "sim/GPS/g1000n1_direct"); }
-            if (direction1 == "FPL") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-FPLButton"); else _piping.OnButtonDown("FPL", "sim/GPS/g1000n1_fpl"); }
-            if (direction1 == "CLR") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-CLRButton"); else _piping.OnButtonDown("CLR", "sim/GPS/g1000n1_clr"); }
-            if (direction1 == "MENU") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-MenuButton"); else _piping.OnButtonDown("MENU", "sim/GPS/g1000n1_menu"); }
-            if (direction1 == "PROC") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-ProcButton"); else _piping.OnButtonDown("PROC", "sim/GPS/g1000n1_proc"); }
-            if (direction1 == "ENT") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-ENTButton"); else _piping.OnButtonDown("ENT", "sim/GPS/g1000n1_ent"); }
+            if (buttonName == "DIRECTTO") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-DirectButton"); else _piping.OnButtonDown("DIRECTTO", "sim/GPS/g1000n1_direct"); }
+            if (buttonName == "FPL") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-FPLButton"); else _piping.OnButtonDown("FPL", "sim/GPS/g1000n1_fpl"); }
+            if (buttonName == "CLR") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-CLRButton"); else _piping.OnButtonDown("CLR", "sim/GPS/g1000n1_clr"); }
+            if (buttonName == "MENU") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-MenuButton"); else _piping.OnButtonDown("MENU", "sim/GPS/g1000n1_menu"); }
+            if (buttonName == "PROC") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-ProcButton"); else _piping.OnButtonDown("PROC", "sim/GPS/g1000n1_proc"); }
+            if (buttonName == "ENT") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N1-ENTButton"); else _piping.OnButtonDown("ENT", "sim/GPS/g1000n1_ent"); }
 
             // Softkeys
             for (int k = 1; k <= 12; k++)
             {
                 string name = $"KEY{k}";
-                if (direction1 == name)
+                if (buttonName == name)
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand($"N1-key{k}Button");
                     else _piping.OnButtonDown(name, $"sim/GPS/g1000n1_softkey{k}");
@@ -1939,49 +1939,49 @@ namespace RenneRia
         /// MFD version 1 handler, with the same rule as HandlePFD2: ButtonState is ignored for
         /// buttons.
         /// </summary>
-        public async void HandleMFD2(string direction1, string direction2)
+        public async void HandleMFD2(string buttonName, string buttonState)
         {
-                if (direction1 == "NAV_VOL_EN")
+                if (buttonName == "NAV_VOL_EN")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-nvol");
                     else _piping.OnButtonDown("NAV_VOL_EN", "sim/GPS/g1000n3_nvol");
                 }
                 // NAV volume acts on every second encoder step
-                if (direction1 == "NAV_VOL")
+                if (buttonName == "NAV_VOL")
                 {
                     // Halved like the PFD2 volume, using slot 2 so that the MFD and PFD counts
                     // stay separate.
                     Encoder_Counter[2]++;
                     if (Encoder_Counter[2] == 2)
                     {
-                        if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-nvolup"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_nvol_up"); }
-                        if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-nvoldn"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_nvol_dn"); }
+                        if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-nvolup"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_nvol_up"); }
+                        if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-nvoldn"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_nvol_dn"); }
                         Encoder_Counter[2] = 0;
                     }
                 }
 
-                if (direction1 == "NAV")
+                if (buttonName == "NAV")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-navff");
                     else _piping.OnButtonDown("NAV", "sim/GPS/g1000n3_nav_ff");
                 }
 
-                if (direction1 == "NAV_EN")
+                if (buttonName == "NAV_EN")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-nav12");
                     else _piping.OnButtonDown("NAV_EN", "sim/GPS/g1000n3_nav12");
                 }
 
-                if (direction1 == "HDG")
+                if (buttonName == "HDG")
                 {
                     long LGap = GetElapsedGapMilliseconds();
                     long TimeGapL = lastComparisonTime;
                     
-                    if (direction2 == "Right")
+                    if (buttonState == "Right")
                     {
                         rightDirectionCount++; // Accumulate right update events.
                     }
-                    if (direction2 == "Left")
+                    if (buttonState == "Left")
                     {
                         leftDirectionCount++; // Accumulate left update events.
                     }
@@ -2013,174 +2013,174 @@ namespace RenneRia
                     
                 }
 
-                if (direction1 == "NAV1")
+                if (buttonName == "NAV1")
                 {
-                    if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-navupouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_nav_outer_up"); }
-                    if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-navdnouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_nav_outer_down"); }
+                    if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-navupouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_nav_outer_up"); }
+                    if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-navdnouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_nav_outer_down"); }
                 }
-                if (direction1 == "HDG_EN")
+                if (buttonName == "HDG_EN")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-HDGSync");
                     else _piping.OnButtonDown("HDG_EN", "sim/GPS/g1000n3_hdg_sync");
                 }
-                if (direction1 == "NAV2")
+                if (buttonName == "NAV2")
                 {
-                    if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-navupinner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_nav_inner_up"); }
-                    if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-navdninner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_nav_inner_down"); }
+                    if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-navupinner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_nav_inner_up"); }
+                    if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-navdninner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_nav_inner_down"); }
                 }
-                if (direction1 == "ALT2")
+                if (buttonName == "ALT2")
                 {
-                    if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-AltInnerup"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_alt_inner_up"); }
-                    if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-AltInnerdn"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_alt_inner_down"); }
+                    if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-AltInnerup"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_alt_inner_up"); }
+                    if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-AltInnerdn"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_alt_inner_down"); }
                 }
-                if (direction1 == "ALT")
+                if (buttonName == "ALT")
                 {
-                    if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-AltOuterup"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_alt_outer_up"); }
-                    if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-AltOuterdn"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_alt_outer_down"); }
+                    if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-AltOuterup"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_alt_outer_up"); }
+                    if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-AltOuterdn"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_alt_outer_down"); }
                 }
 
-                if (direction1 == "COM_VOL_EN")
+                if (buttonName == "COM_VOL_EN")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-cvol");
                     else _piping.OnButtonDown("COM_VOL_EN", "sim/GPS/g1000n3_cvol");
                 }
                 // COM volume acts on every second encoder step
-                if (direction1 == "COM_VOL")
+                if (buttonName == "COM_VOL")
                 {
                     // Slot 3 halves MFD COM volume.
                     Encoder_Counter[3]++;
                     if (Encoder_Counter[3] == 2)
                     {
-                        if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-cvolup"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_cvol_up"); }
-                        if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-cvoldn"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_cvol_dn"); }
+                        if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-cvolup"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_cvol_up"); }
+                        if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-cvoldn"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_cvol_dn"); }
                         Encoder_Counter[3] = 0;
                     }
                 }
 
-                if (direction1 == "COM")
+                if (buttonName == "COM")
                 {
                     if (Settings.Default.PluginState == 1) await ComSwap(DisplayRole.MFD);
                     else _piping.OnButtonDown("COM", "sim/GPS/g1000n3_com_ff");
                 }
-                if (direction1 == "COM_EN")
+                if (buttonName == "COM_EN")
                 {
                     ToggleActiveCom(DisplayRole.MFD);
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-com12");
                     else _piping.OnButtonDown("COM_EN", "sim/GPS/g1000n3_com12");
                 }
-                if (direction1 == "COM2")
+                if (buttonName == "COM2")
                 {
-                    if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-comupinner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_com_inner_up"); }
-                    if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-comdninner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_com_inner_down"); }
+                    if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-comupinner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_com_inner_up"); }
+                    if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-comdninner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_com_inner_down"); }
                 }
-                if (direction1 == "COM1")
+                if (buttonName == "COM1")
                 {
-                    if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-comupouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_com_outer_up"); }
-                    if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-comdnouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_com_outer_down"); }
+                    if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-comupouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_com_outer_up"); }
+                    if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-comdnouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_com_outer_down"); }
                 }
 
-                if (direction1 == "CRS_BARO_EN")
+                if (buttonName == "CRS_BARO_EN")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-CRSsync");
                     else _piping.OnButtonDown("CRS_BARO_EN", "sim/GPS/g1000n3_crs_sync");
                 }
-                if (direction1 == "CRS_BARO2")
+                if (buttonName == "CRS_BARO2")
                 {
-                    if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-CRSup"); else _piping.SendPipeMessage("Short:sim/radios/obs_HSI_up"); }
-                    if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-CRSdn"); else _piping.SendPipeMessage("Short:sim/radios/obs_HSI_down"); }
+                    if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-CRSup"); else _piping.SendPipeMessage("Short:sim/radios/obs_HSI_up"); }
+                    if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-CRSdn"); else _piping.SendPipeMessage("Short:sim/radios/obs_HSI_down"); }
                 }
 
-                if (direction1 == "CRS_BARO")
+                if (buttonName == "CRS_BARO")
                 {
-                    if (direction2 == "Right")
+                    if (buttonState == "Right")
                     {
                         if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-Baroup");
                         else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_baro_up");
                     }
-                    if (direction2 == "Left")
+                    if (buttonState == "Left")
                     {
                         if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-Barodn");
                         else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_baro_down");
                     }
                 }
 
-                if (direction1 == "PAN_SW")
+                if (buttonName == "PAN_SW")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-PanPush");
                     else _piping.OnButtonDown("PAN_SW", "sim/GPS/g1000n3_pan_push");
                 }
                 // Version 1 MFD pan sends a single step per event.
-                if (direction1 == "PAN_DIR_C")
+                if (buttonName == "PAN_DIR_C")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-PanRight");
                     else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_pan_right");
                 }
-                if (direction1 == "PAN_DIR_A")
+                if (buttonName == "PAN_DIR_A")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-PanLeft");
                     else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_pan_left");
                 }
-                if (direction1 == "PAN_DIR_D")
+                if (buttonName == "PAN_DIR_D")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-PanUp");
                     else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_pan_up");
                 }
-                if (direction1 == "PAN_DIR_B")
+                if (buttonName == "PAN_DIR_B")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-PanDown");
                     else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_pan_down");
                 }
-                if (direction1 == "PAN_ENC")
+                if (buttonName == "PAN_ENC")
                 {
-                    if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-RangeUp"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_range_up"); }
-                    if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-RangeDn"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_range_down"); }
+                    if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-RangeUp"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_range_up"); }
+                    if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-RangeDn"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_range_down"); }
                 }
 
-                if (direction1 == "FMS_EN")
+                if (buttonName == "FMS_EN")
                 {
                     if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-Cursor");
                     else _piping.OnButtonDown("FMS_EN", "sim/GPS/g1000n3_cursor");
                 }
-                if (direction1 == "FMS2")
+                if (buttonName == "FMS2")
                 {
-                    if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-fmsupinner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_fms_inner_up"); }
-                    if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-fmsdninner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_fms_inner_down"); }
+                    if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-fmsupinner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_fms_inner_up"); }
+                    if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-fmsdninner"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_fms_inner_down"); }
                 }
-                if (direction1 == "FMS")
+                if (buttonName == "FMS")
                 {
-                    if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-fmsupouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_fms_outer_up"); }
-                    if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-fmsdnouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_fms_outer_down"); }
+                    if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-fmsupouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_fms_outer_up"); }
+                    if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-fmsdnouter"); else _piping.SendPipeMessage("Short:sim/GPS/g1000n3_fms_outer_down"); }
                 }
 
                 // AP / autopilot buttons
-                if (direction1 == "AP") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-APButton"); else _piping.OnButtonDown("AP", "sim/GPS/g1000n3_ap"); }
-                if (direction1 == "AP_HDG") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-HDGButton"); else _piping.OnButtonDown("AP_HDG", "sim/GPS/g1000n3_hdg"); }
-                if (direction1 == "AP_NAV") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-NAVButton"); else _piping.OnButtonDown("AP_NAV", "sim/GPS/g1000n3_nav"); }
-                if (direction1 == "APR") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-APRButton"); else _piping.OnButtonDown("APR", "sim/GPS/g1000n3_apr"); }
-                if (direction1 == "VS") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-VSButton"); else _piping.OnButtonDown("VS", "sim/GPS/g1000n3_vs"); }
-                if (direction1 == "FLC") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-FLCButton"); else _piping.OnButtonDown("FLC", "sim/GPS/g1000n3_flc"); }
-                if (direction1 == "FD") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-FDButton"); else _piping.OnButtonDown("FD", "sim/GPS/g1000n3_fd"); }
+                if (buttonName == "AP") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-APButton"); else _piping.OnButtonDown("AP", "sim/GPS/g1000n3_ap"); }
+                if (buttonName == "AP_HDG") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-HDGButton"); else _piping.OnButtonDown("AP_HDG", "sim/GPS/g1000n3_hdg"); }
+                if (buttonName == "AP_NAV") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-NAVButton"); else _piping.OnButtonDown("AP_NAV", "sim/GPS/g1000n3_nav"); }
+                if (buttonName == "APR") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-APRButton"); else _piping.OnButtonDown("APR", "sim/GPS/g1000n3_apr"); }
+                if (buttonName == "VS") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-VSButton"); else _piping.OnButtonDown("VS", "sim/GPS/g1000n3_vs"); }
+                if (buttonName == "FLC") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-FLCButton"); else _piping.OnButtonDown("FLC", "sim/GPS/g1000n3_flc"); }
+                if (buttonName == "FD") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-FDButton"); else _piping.OnButtonDown("FD", "sim/GPS/g1000n3_fd"); }
 
-                if (direction1 == "AP_ALT") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-ALTButton"); else _piping.OnButtonDown("AP_ALT", "sim/GPS/g1000n3_alt"); }
-                if (direction1 == "VNV") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-VNVButton"); else _piping.OnButtonDown("VNV", "sim/GPS/g1000n3_vnv"); }
-                if (direction1 == "BC") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-BCButton"); else _piping.OnButtonDown("BC", "sim/GPS/g1000n3_bc"); }
+                if (buttonName == "AP_ALT") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-ALTButton"); else _piping.OnButtonDown("AP_ALT", "sim/GPS/g1000n3_alt"); }
+                if (buttonName == "VNV") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-VNVButton"); else _piping.OnButtonDown("VNV", "sim/GPS/g1000n3_vnv"); }
+                if (buttonName == "BC") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-BCButton"); else _piping.OnButtonDown("BC", "sim/GPS/g1000n3_bc"); }
 
                 // Nose up/down.
-                if (direction1 == "NOSE_UP") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-NoseUpButton"); else _piping.OnButtonDown("NOSE_UP", "sim/GPS/g1000n3_nose_up"); }
-                if (direction1 == "NOSE_DN") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-NoseDnButton"); else _piping.OnButtonDown("NOSE_DN", "sim/GPS/g1000n3_nose_down"); }
+                if (buttonName == "NOSE_UP") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-NoseUpButton"); else _piping.OnButtonDown("NOSE_UP", "sim/GPS/g1000n3_nose_up"); }
+                if (buttonName == "NOSE_DN") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-NoseDnButton"); else _piping.OnButtonDown("NOSE_DN", "sim/GPS/g1000n3_nose_down"); }
 
                 // FPL/DirectTo/etc.
-                if (direction1 == "DIRECTTO") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-DirectButton"); else _piping.OnButtonDown("DIRECTTO", "sim/GPS/g1000n3_direct"); }
-                if (direction1 == "FPL") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-FPLButton"); else _piping.OnButtonDown("FPL", "sim/GPS/g1000n3_fpl"); }
-                if (direction1 == "CLR") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-CLRButton"); else _piping.OnButtonDown("CLR", "sim/GPS/g1000n3_clr"); }
-                if (direction1 == "MENU") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-MenuButton"); else _piping.OnButtonDown("MENU", "sim/GPS/g1000n3_menu"); }
-                if (direction1 == "PROC") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-ProcButton"); else _piping.OnButtonDown("PROC", "sim/GPS/g1000n3_proc"); }
-                if (direction1 == "ENT") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-ENTButton"); else _piping.OnButtonDown("ENT", "sim/GPS/g1000n3_ent"); }
+                if (buttonName == "DIRECTTO") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-DirectButton"); else _piping.OnButtonDown("DIRECTTO", "sim/GPS/g1000n3_direct"); }
+                if (buttonName == "FPL") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-FPLButton"); else _piping.OnButtonDown("FPL", "sim/GPS/g1000n3_fpl"); }
+                if (buttonName == "CLR") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-CLRButton"); else _piping.OnButtonDown("CLR", "sim/GPS/g1000n3_clr"); }
+                if (buttonName == "MENU") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-MenuButton"); else _piping.OnButtonDown("MENU", "sim/GPS/g1000n3_menu"); }
+                if (buttonName == "PROC") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-ProcButton"); else _piping.OnButtonDown("PROC", "sim/GPS/g1000n3_proc"); }
+                if (buttonName == "ENT") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("N3-ENTButton"); else _piping.OnButtonDown("ENT", "sim/GPS/g1000n3_ent"); }
 
                 for (int k = 1; k <= 12; k++)
                 {
                     string name = $"KEY{k}";
-                    if (direction1 == name)
+                    if (buttonName == name)
                     {
                         if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand($"N3-key{k}Button");
                         else _piping.OnButtonDown(name, $"sim/GPS/g1000n3_softkey{k}");
@@ -2192,49 +2192,49 @@ namespace RenneRia
         /// Six-pack handler for version 1 panels. The CRS_BARO_EN branch sends the command
         /// directly, whatever PluginState is.
         /// </summary>
-        public void HandleSixPacks2(string direction1, string direction2)
+        public void HandleSixPacks2(string buttonName, string buttonState)
         {
-            if (direction1 == "CRS_BARO_EN")
+            if (buttonName == "CRS_BARO_EN")
                 CommandsManager.Instance.SendCommand("Barometer_2992");
 
-            else if (direction1 == "NAV2")
+            else if (buttonName == "NAV2")
             {
                 // Same 0.01 step and −1…1 clamp as Knob, but in a separate field. Version 0 and
                 // version 1 panels keep their own knob positions.
-                if (direction2 == "Right") { Knob2 += 0.01f; }
-                if (direction2 == "Left") { Knob2 -= 0.01f; }
+                if (buttonState == "Right") { Knob2 += 0.01f; }
+                if (buttonState == "Left") { Knob2 -= 0.01f; }
                 Knob2 = Math.Clamp(Knob2, -1, 1);
                 // The write is queued on the thread pool so the serial thread does not wait on it.
                 // Writes from fast turning may complete out of order.
                 System.Threading.Tasks.Task.Run(() => { SetDataRefManager.Instance.SetDataRefValue("knobTAS", Knob2); });
             }
 
-            else if (direction1 == "COM2")
+            else if (buttonName == "COM2")
             {
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("RefUp"); else _piping.SendPipeMessage("Short:sim/instruments/ah_ref_down"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("RefDown"); else _piping.SendPipeMessage("Short:sim/instruments/ah_ref_up"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("RefUp"); else _piping.SendPipeMessage("Short:sim/instruments/ah_ref_down"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("RefDown"); else _piping.SendPipeMessage("Short:sim/instruments/ah_ref_up"); }
             }
             
-            else if (direction1 == "HDG")
+            else if (buttonName == "HDG")
             {
                 // DG sync moves once per two HDG detents on version 1 panels, using slot 4.
                 Encoder_Counter[4]++;
                 if (Encoder_Counter[4] == 2)
                 {
-                    if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("DGUp"); else _piping.SendPipeMessage("Short:sim/instruments/DG_sync_up"); }
-                    if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("DGDown"); else _piping.SendPipeMessage("Short:sim/instruments/DG_sync_down"); }
+                    if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("DGUp"); else _piping.SendPipeMessage("Short:sim/instruments/DG_sync_up"); }
+                    if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("DGDown"); else _piping.SendPipeMessage("Short:sim/instruments/DG_sync_down"); }
                     Encoder_Counter[4] = 0;
                 }
             }
-            else if (direction1 == "CRS_BARO2")
+            else if (buttonName == "CRS_BARO2")
             {
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("BaroUp"); else _piping.SendPipeMessage("Short:sim/instruments/barometer_up"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("BaroDown"); else _piping.SendPipeMessage("Short:sim/instruments/barometer_down"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("BaroUp"); else _piping.SendPipeMessage("Short:sim/instruments/barometer_up"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("BaroDown"); else _piping.SendPipeMessage("Short:sim/instruments/barometer_down"); }
             }
-            else if (direction1 == "CRS_BARO")
+            else if (buttonName == "CRS_BARO")
             {
-                if (direction2 == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("HeadingUp"); else _piping.SendPipeMessage("Short:sim/autopilot/heading_up"); }
-                if (direction2 == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("HeadingDown"); else _piping.SendPipeMessage("Short:sim/autopilot/heading_down"); }
+                if (buttonState == "Right") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("HeadingUp"); else _piping.SendPipeMessage("Short:sim/autopilot/heading_up"); }
+                if (buttonState == "Left") { if (Settings.Default.PluginState == 1) CommandsManager.Instance.SendCommand("HeadingDown"); else _piping.SendPipeMessage("Short:sim/autopilot/heading_down"); }
             }
         }
 

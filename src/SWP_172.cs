@@ -374,46 +374,46 @@ namespace RenneRia
         /// Every button message is forwarded for calibration before any matching, including a
         /// message with null name or state.
         /// </summary>
-        public void Handle(string direction1, string direction2)
+        public void Handle(string buttonName, string buttonState)
         {
-            CommandBridge.SWPCalibrationValueSend(direction1, direction2);
-            if (direction1 == "LED_Button")
+            CommandBridge.SWPCalibrationValueSend(buttonName, buttonState);
+            if (buttonName == "LED_Button")
             {
-                Button_Value[0] = direction2;
-                if (direction2 == "On")
+                Button_Value[0] = buttonState;
+                if (buttonState == "On")
                 {
                     CommandsManager.Instance.SendCommand("Battery2On");
                     CommandBridge.ChecklistCommandSend("CHECKLIST:UNSET:STBY BATT Switch");
                 }
-                if (direction2 == "Off")
+                if (buttonState == "Off")
                 {
                     CommandsManager.Instance.SendCommand("Battery2Off");
                     CommandBridge.ChecklistCommandSend("CHECKLIST:SET:STBY BATT Switch");
                 }
             }
-            if (direction1 == "SB_Button")
+            if (buttonName == "SB_Button")
             {
-                Button_Value[1] = direction2;
-                if (direction2 == "On")
+                Button_Value[1] = buttonState;
+                if (buttonState == "On")
                 {
                     SendToPort(new { AnnunciatorBoard = 1 }, "SWP");
                     CommandsManager.Instance.SendCommand("Annunciators");
                 }
-                if (direction2 == "Off") { SendToPort(new { AnnunciatorBoard = 0 }, "SWP"); }
+                if (buttonState == "Off") { SendToPort(new { AnnunciatorBoard = 0 }, "SWP"); }
             }
             // This switch reports in reverse: the "Off" state turns the generator on, so _altOn
             // and the stored value are the opposite of the raw state.
-            if (direction1 == "MB_Button")
+            if (buttonName == "MB_Button")
             {
-                _altOn = direction2 == "Off";
+                _altOn = buttonState == "Off";
 
-                if (direction2 == "Off")
+                if (buttonState == "Off")
                 {
                     Button_Value[2] = "On";
                     CommandsManager.Instance.SendCommand("GeneratorOn");
                     
                 }
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     Button_Value[2] = "Off";
                     CommandsManager.Instance.SendCommand("GeneratorOff");
@@ -421,15 +421,15 @@ namespace RenneRia
                 UpdateMasterSwitch();
             }
             // Reversed like the master button: "Off" turns battery 1 on.
-            if (direction1 == "AG_Button")
+            if (buttonName == "AG_Button")
             {
-                _batOn = direction2 == "Off";
-                if (direction2 == "Off")
+                _batOn = buttonState == "Off";
+                if (buttonState == "Off")
                 {
                     Button_Value[3] = "On";
                     CommandsManager.Instance.SendCommand("Battery1On");
                 }
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     Button_Value[3] = "Off";
                     CommandsManager.Instance.SendCommand("Battery1Off");
@@ -438,17 +438,17 @@ namespace RenneRia
             }
             // Reversed: "Off" means the avionics bus is on. Both bus buttons send the same
             // AvionicsOn/AvionicsOff commands.
-            if (direction1 == "AV1_Button")
+            if (buttonName == "AV1_Button")
             {
-                _avnBus1 = direction2 == "Off";
-                if (direction2 == "Off")
+                _avnBus1 = buttonState == "Off";
+                if (buttonState == "Off")
                 {
                     Button_Value[4] = "On";
                     CommandsManager.Instance.SendCommand("AvionicsOn");
                     CommandBridge.ChecklistCommandSend("CHECKLIST:SET:Avionics BUS1 ON");
                     CommandBridge.ChecklistCommandSend("CHECKLIST:UNSET:Avionics BUS1 OFF");
                 }
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     Button_Value[4] = "Off";
                     CommandsManager.Instance.SendCommand("AvionicsOff");
@@ -457,17 +457,17 @@ namespace RenneRia
                 }
                 UpdateAvionicsBus();
             }
-            if (direction1 == "AV2_Button")
+            if (buttonName == "AV2_Button")
             {
-                _avnBus2 = direction2 == "Off";
-                if (direction2 == "Off")
+                _avnBus2 = buttonState == "Off";
+                if (buttonState == "Off")
                 {
                     Button_Value[5] = "On";
                     CommandsManager.Instance.SendCommand("AvionicsOn");
                     CommandBridge.ChecklistCommandSend("CHECKLIST:SET:Avionics BUS2 ON");
                     CommandBridge.ChecklistCommandSend("CHECKLIST:UNSET:Avionics BUS2 OFF");
                 }
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     Button_Value[5] = "Off";
                     CommandsManager.Instance.SendCommand("AvionicsOff");
@@ -478,67 +478,67 @@ namespace RenneRia
             }
             // Not reversed: "On" means on. Any state other than On or Off sends no command but
             // still counts as off.
-            if (direction1 == "B0")
+            if (buttonName == "B0")
             {
-                _beaconOn = direction2 == "On";
-                Button_Value[6] = direction2;
-                if (direction2 == "On") {CommandsManager.Instance.SendCommand("BeaconOn");}
-                if (direction2 == "Off") {CommandsManager.Instance.SendCommand("BeaconOff");}
+                _beaconOn = buttonState == "On";
+                Button_Value[6] = buttonState;
+                if (buttonState == "On") {CommandsManager.Instance.SendCommand("BeaconOn");}
+                if (buttonState == "Off") {CommandsManager.Instance.SendCommand("BeaconOff");}
                 UpdateAllLightsChecklist();
             }
-            if (direction1 == "B1")
+            if (buttonName == "B1")
             {
-                _landingOn = direction2 == "On";
-                Button_Value[7] = direction2;
-                if (direction2 == "On") {CommandsManager.Instance.SendCommand("LandingOn");}
-                if (direction2 == "Off") {CommandsManager.Instance.SendCommand("LandingOff");}
+                _landingOn = buttonState == "On";
+                Button_Value[7] = buttonState;
+                if (buttonState == "On") {CommandsManager.Instance.SendCommand("LandingOn");}
+                if (buttonState == "Off") {CommandsManager.Instance.SendCommand("LandingOff");}
                 UpdateAllLightsChecklist();
             }
-            if (direction1 == "B2")
+            if (buttonName == "B2")
             {
-                _taxiOn = direction2 == "On";
-                Button_Value[8] = direction2;
-                if (direction2 == "On") {CommandsManager.Instance.SendCommand("TaxiOn");}
-                if (direction2 == "Off") {CommandsManager.Instance.SendCommand("TaxiOff");}
+                _taxiOn = buttonState == "On";
+                Button_Value[8] = buttonState;
+                if (buttonState == "On") {CommandsManager.Instance.SendCommand("TaxiOn");}
+                if (buttonState == "Off") {CommandsManager.Instance.SendCommand("TaxiOff");}
                 UpdateAllLightsChecklist();
             }
-            if (direction1 == "B3")
+            if (buttonName == "B3")
             {
-                _navOn = direction2 == "On";
-                Button_Value[9] = direction2;
-                if (direction2 == "On") {CommandsManager.Instance.SendCommand("NavOn");}
-                if (direction2 == "Off") {CommandsManager.Instance.SendCommand("NavOff");}
+                _navOn = buttonState == "On";
+                Button_Value[9] = buttonState;
+                if (buttonState == "On") {CommandsManager.Instance.SendCommand("NavOn");}
+                if (buttonState == "Off") {CommandsManager.Instance.SendCommand("NavOff");}
                 UpdateAllLightsChecklist();
             }
-            if (direction1 == "B4")
+            if (buttonName == "B4")
             {
-                _strobeOn = direction2 == "On";
-                Button_Value[10] = direction2;
-                if (direction2 == "On") {CommandsManager.Instance.SendCommand("StrobeOn");}
-                if (direction2 == "Off") {CommandsManager.Instance.SendCommand("StrobeOff");}
+                _strobeOn = buttonState == "On";
+                Button_Value[10] = buttonState;
+                if (buttonState == "On") {CommandsManager.Instance.SendCommand("StrobeOn");}
+                if (buttonState == "Off") {CommandsManager.Instance.SendCommand("StrobeOff");}
                 UpdateAllLightsChecklist();
             }
-            if (direction1 == "B5")
+            if (buttonName == "B5")
             {
-                _fuelPumpOn = direction2 == "On";
-                Button_Value[11] = direction2;
-                if (direction2 == "On") { CommandsManager.Instance.SendCommand("FuelOn"); }
-                if (direction2 == "Off") { CommandsManager.Instance.SendCommand("FuelOff"); }
+                _fuelPumpOn = buttonState == "On";
+                Button_Value[11] = buttonState;
+                if (buttonState == "On") { CommandsManager.Instance.SendCommand("FuelOn"); }
+                if (buttonState == "Off") { CommandsManager.Instance.SendCommand("FuelOff"); }
                 UpdateAllLightsChecklist();
             }
-            if (direction1 == "B6")
+            if (buttonName == "B6")
             {
-                _pitotHeatOn = direction2 == "On";
-                Button_Value[12] = direction2;
+                _pitotHeatOn = buttonState == "On";
+                Button_Value[12] = buttonState;
                 // Heat is switched on both pitot indices together, and the checklist item marks
                 // the heat being OFF.
-                if (direction2 == "On")
+                if (buttonState == "On")
                 {
                     CommandsManager.Instance.SendCommand("Pitot0On");
                     CommandsManager.Instance.SendCommand("Pitot2On");
                     CommandBridge.ChecklistCommandSend("CHECKLIST:UNSET:Pitot Heat OFF");
                 }
-                if (direction2 == "Off")
+                if (buttonState == "Off")
                 {
                     CommandsManager.Instance.SendCommand("Pitot0Off");
                     CommandsManager.Instance.SendCommand("Pitot2Off");
@@ -547,10 +547,10 @@ namespace RenneRia
                 UpdateAllLightsChecklist();
             }
             // Sends no simulator command; it only updates the checklist count.
-            if (direction1 == "B7")
+            if (buttonName == "B7")
             {
-                Button_Value[13] = direction2;
-                _power12vOn = direction2 == "On";
+                Button_Value[13] = buttonState;
+                _power12vOn = buttonState == "On";
                 UpdateAllLightsChecklist();
             }
         }

@@ -483,29 +483,29 @@ namespace RenneRia
         /// Each name is checked on its own. AutoPilot and the trim buttons fire on any state, while
         /// PushtoTalk sends down on "On" and up on "Off".
         /// </summary>
-        public void Handle(string direction1, string direction2)
+        public void Handle(string buttonName, string buttonState)
         {
-            if(direction1 == "AutoPilot")
+            if(buttonName == "AutoPilot")
             {
                 CommandsManager.Instance.SendCommand("YokeAutopilot");
             }
-            if (direction1 == "TrimUP1")
+            if (buttonName == "TrimUP1")
             {
                 CommandsManager.Instance.SendCommand("PitchUp");
                 
             }
-            if(direction1 == "TrimDOWN1")
+            if(buttonName == "TrimDOWN1")
             {
                 CommandsManager.Instance.SendCommand("PitchDown");
             }
-            if (direction1 == "PushtoTalk" && direction2 == "On")
+            if (buttonName == "PushtoTalk" && buttonState == "On")
             {
                 CommandBridge.SendCommand29("On");
                 CommandBridge.SkipPanelCheckBoxSend("Skip");
                 _piping.OnButtonDown("PushtoTalk", "sim/operation/contact_atc");
                 
             }
-            else if (direction1 == "PushtoTalk" && direction2 == "Off")
+            else if (buttonName == "PushtoTalk" && buttonState == "Off")
             {
                 _piping.OnButtonUp("PushtoTalk", "sim/operation/contact_atc");
             }
