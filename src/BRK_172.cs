@@ -23,7 +23,7 @@ namespace RenneRia
         private float fAltField, fCabinLights, fPanelLights, fNav2, fNAV1ENG, fSTDBY_IND_LTS, fSTDBY_BATT;
         private float fNav1Eng1,fNav1Eng2, ffADFADC, fADF, fWarning, fCOMM1, fCOMM2, fPitotHeat;
         private float Game, CrashValue;
-        private int IGP152;
+        private int inputSuspended;
         /// <summary>
         /// Mirror of every indicator bit last sent to the panel. Bit n-1 holds breaker position n,
         /// so position 8 is 0x80. Each SendCommand call edits this word and then transmits all of
@@ -176,7 +176,7 @@ namespace RenneRia
 
         private void ReceiveCommand(int number)
         {
-            try { IGP152 = number; }
+            try { inputSuspended = number; }
             catch (Exception ex) { CommandBridge.SendCommand27("Error", $"Error saving igp settings: {ex.Message}"); }
         }
 

@@ -306,7 +306,7 @@ namespace RenneRia
         private int[] counter = new int[6];
         private string binary;
         private uint number; // Ensure uint type for bitwise operations
-        private int IGP152;
+        private int inputSuspended;
         private float DatarefValue;
 
 

@@ -48,7 +48,7 @@ namespace RenneRia
         bool _avnBus2;
         bool _batOn;
         bool _altOn;
-        int IGP152 = 0;
+        int inputSuspended = 0;
         float GamePaused = 0;
 
         string[] Button_Name = new string[2];
@@ -147,7 +147,7 @@ namespace RenneRia
         {
             try
             {
-                IGP152 = number;
+                inputSuspended = number;
             }
             catch (Exception ex)
             {
@@ -173,7 +173,7 @@ namespace RenneRia
 
                 // Any JSON field that is absent becomes null in its slot, so Handle also runs for
                 // a message that only carries axis values.
-                if (IGP152 == 0)
+                if (inputSuspended == 0)
                 {
           
                     // Parse the JSON message
