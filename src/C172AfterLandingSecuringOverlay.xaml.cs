@@ -463,8 +463,8 @@ namespace RenneRia
                 Close();
                 return;
             }
-            C172NormalLandingOverlay AfterLandingOverlay = new C172NormalLandingOverlay();
-            AfterLandingOverlay.Show();
+            C172NormalLandingOverlay normalLandingOverlay = new C172NormalLandingOverlay();
+            normalLandingOverlay.Show();
             this.Close();
         }
 

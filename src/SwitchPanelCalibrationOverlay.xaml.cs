@@ -70,7 +70,7 @@ namespace RenneRia
         // ── Build per‑switch indicators ────────────────────────────────────────
         private void BuildIndicators()
         {
-            foreach (var (id, sugnam, gridName) in AllControls)
+            foreach (var (id, name, gridName) in AllControls)
             {
                 // Cells are looked up by name from AllControls; a grid name missing from the XAML
                 // is skipped and that ID gets no indicator.
@@ -106,7 +106,7 @@ namespace RenneRia
 
                 var lbl = new TextBlock
                 {
-                    Text = sugnam,
+                    Text = name,
                     FontFamily = new FontFamily("Montserrat"),
                     FontSize = 7.5,
                     FontWeight = FontWeights.Bold,

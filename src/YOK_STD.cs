@@ -367,8 +367,8 @@ namespace RenneRia
                 rawInt = Math.Clamp(rawInt + trimOffset, -16383, 16383);
             }
 
-            float yoke3 = mapValue(rawInt, -16383, 16383, -1, 1);
-            SetDataRefManager.Instance.SetDataRefValue("YokePitch", yoke3);
+            float pitchRatio = mapValue(rawInt, -16383, 16383, -1, 1);
+            SetDataRefManager.Instance.SetDataRefValue("YokePitch", pitchRatio);
 
         }
 
@@ -449,8 +449,8 @@ namespace RenneRia
 
             float rawFloat = mapValue(YokeData.YValue[2], -1, 1, -16383, 16383);
             int rawInt = ApplyAxisCurve("roll", (int)rawFloat);
-            float yoke3 = mapValue(rawInt, -16383, 16383, -1, 1);
-            SetDataRefManager.Instance.SetDataRefValue("YokeRoll", yoke3);
+            float rollRatio = mapValue(rawInt, -16383, 16383, -1, 1);
+            SetDataRefManager.Instance.SetDataRefValue("YokeRoll", rollRatio);
         }
 
         /// <summary>
