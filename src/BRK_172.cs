@@ -23,7 +23,7 @@ namespace RenneRia
         private float fAltField, fCabinLights, fPanelLights, fNav2, fNAV1ENG, fSTDBY_IND_LTS, fSTDBY_BATT;
         private float fNav1Eng1,fNav1Eng2, ffADFADC, fADF, fWarning, fCOMM1, fCOMM2, fPitotHeat;
         private float Game, CrashValue;
-        private int IGP152;
+        private int inputSuspended;
         /// <summary>
         /// Mirror of every indicator bit last sent to the panel. Bit n-1 holds breaker position n,
         /// so position 8 is 0x80. Each SendCommand call edits this word and then transmits all of
@@ -108,8 +108,8 @@ namespace RenneRia
             CommandBridge.RegisterDatarefEvent(34, TaxiLightsUpdate);
             CommandBridge.RegisterDatarefEvent(35, XPNDRUpdate);
             CommandBridge.RegisterDatarefEvent(32, STDBY_IND_LTSUpdate);
-            CommandBridge.RegisterDatarefEvent(37, CrashBatchUpdate);
-            CommandBridge.RegisterDatarefEvent(47, TimeUpdate);
+            CommandBridge.RegisterDatarefEvent(CommandBridge.DatarefType.CrashValue, CrashBatchUpdate);
+            CommandBridge.RegisterDatarefEvent(CommandBridge.DatarefType.GameTimer, TimeUpdate);
             CommandBridge.CommandReceived34 += ReceiveCommand;
             CommandBridge.AcquireControllerState += SendCommandToPort;
             // Any state other than 0 or 1 resets the word to zero, so this clears every indicator
@@ -124,7 +124,7 @@ namespace RenneRia
             SendCommand(14, counter[1]);
             SendCommand(23, 0);
             SendCommand(31, 0);
-            DeviceStateManager.Update("BRK", 1);
+            DeviceStateManager.Update("BRK", State.Connected);
         }
 
         private void OnDeviceDisconnected()
@@ -161,14 +161,14 @@ namespace RenneRia
                 CommandBridge.UnregisterDatarefEvent(34, TaxiLightsUpdate);
                 CommandBridge.UnregisterDatarefEvent(35, XPNDRUpdate);
                 CommandBridge.UnregisterDatarefEvent(32, STDBY_IND_LTSUpdate);
-                CommandBridge.UnregisterDatarefEvent(37, CrashBatchUpdate);
-                CommandBridge.UnregisterDatarefEvent(47, TimeUpdate);
+                CommandBridge.UnregisterDatarefEvent(CommandBridge.DatarefType.CrashValue, CrashBatchUpdate);
+                CommandBridge.UnregisterDatarefEvent(CommandBridge.DatarefType.GameTimer, TimeUpdate);
                 CommandBridge.CommandReceived34 -= ReceiveCommand;
                 CommandBridge.AcquireControllerState -= SendCommandToPort;
                 // Clears all indicators while the port is still open, so the panel is not left
                 // showing stale failures.
                 SendCommand(0, 3);
-                DeviceStateManager.Update("BRK", 0);
+                DeviceStateManager.Update("BRK", State.Disconnected);
                 ClosePort();
             }
             catch (Exception){}
@@ -176,7 +176,7 @@ namespace RenneRia
 
         private void ReceiveCommand(int number)
         {
-            try { IGP152 = number; }
+            try { inputSuspended = number; }
             catch (Exception ex) { CommandBridge.SendCommand27("Error", $"Error saving igp settings: {ex.Message}"); }
         }
 
@@ -586,20 +586,20 @@ namespace RenneRia
         /// Every button event is echoed as 1 for "On" and 0 for anything else before any action is
         /// taken, so unknown switch names are still reported.
         /// </summary>
-        public void Handle(string direction1, string direction2)
+        public void Handle(string buttonName, string buttonState)
         {
-            if (direction2 == "On")
+            if (buttonState == "On")
             {
-                CommandBridge.BreakerCalibrationValueSend(direction1, 1);
+                CommandBridge.BreakerCalibrationValueSend(buttonName, 1);
             }
             else 
             {
-                CommandBridge.BreakerCalibrationValueSend(direction1,0);
+                CommandBridge.BreakerCalibrationValueSend(buttonName,0);
             }
-            switch (direction1)
+            switch (buttonName)
             {
                 case "ALT_STAT":
-                    if (direction2 == "On")
+                    if (buttonState == "On")
                     {
                         // "On" writes 0 and "Off" writes 1, so the data value is the inverse of
                         // the switch state.

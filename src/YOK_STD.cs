@@ -89,7 +89,7 @@ namespace RenneRia
         {
             ReinitializePort(comPort);
             SendCommandToPort("Acquire");
-            RenneRia.Utilities.DeviceStateManager.Update("YOK", 1);
+            RenneRia.Utilities.DeviceStateManager.Update("YOK", State.Connected);
             YokeData.RollMax = RenneRia.Properties.Settings.Default.RollMax;
             YokeData.RollMin = RenneRia.Properties.Settings.Default.RollMin;
             YokeData.RollCenter = RenneRia.Properties.Settings.Default.RollCenter;
@@ -108,7 +108,7 @@ namespace RenneRia
             YokeData.PitchCenter = mapValue(YokeData.PitchCenter, 0, 100, -1, 1);
 
             CommandBridge.CommandReceived31 += ReceiveCommand8;
-            CommandBridge.RegisterDatarefEvent(47, TimeUpdate);
+            CommandBridge.RegisterDatarefEvent(CommandBridge.DatarefType.GameTimer, TimeUpdate);
             CommandBridge.RegisterDatarefEvent(73, PitchUpdate);
             CommandBridge.RegisterDatarefEvent(74, RollUpdate);
             CommandBridge.YokeHCReceive += YokeHCSend;
@@ -119,13 +119,13 @@ namespace RenneRia
         private void OnDeviceDisconnected()
         {
             CommandBridge.CommandReceived31 -= ReceiveCommand8;
-            CommandBridge.UnregisterDatarefEvent(47, TimeUpdate);
+            CommandBridge.UnregisterDatarefEvent(CommandBridge.DatarefType.GameTimer, TimeUpdate);
             CommandBridge.UnregisterDatarefEvent(73, PitchUpdate);
             CommandBridge.UnregisterDatarefEvent(74, RollUpdate);
             CommandBridge.YokeHCReceive -= YokeHCSend;
             CommandBridge.YokeUI -= UIStatus;
 
-            RenneRia.Utilities.DeviceStateManager.Update("YOK", 0);
+            RenneRia.Utilities.DeviceStateManager.Update("YOK", State.Disconnected);
             ClosePort();
         }
 
@@ -367,8 +367,8 @@ namespace RenneRia
                 rawInt = Math.Clamp(rawInt + trimOffset, -16383, 16383);
             }
 
-            float yoke3 = mapValue(rawInt, -16383, 16383, -1, 1);
-            SetDataRefManager.Instance.SetDataRefValue("YokePitch", yoke3);
+            float pitchRatio = mapValue(rawInt, -16383, 16383, -1, 1);
+            SetDataRefManager.Instance.SetDataRefValue("YokePitch", pitchRatio);
 
         }
 
@@ -449,8 +449,8 @@ namespace RenneRia
 
             float rawFloat = mapValue(YokeData.YValue[2], -1, 1, -16383, 16383);
             int rawInt = ApplyAxisCurve("roll", (int)rawFloat);
-            float yoke3 = mapValue(rawInt, -16383, 16383, -1, 1);
-            SetDataRefManager.Instance.SetDataRefValue("YokeRoll", yoke3);
+            float rollRatio = mapValue(rawInt, -16383, 16383, -1, 1);
+            SetDataRefManager.Instance.SetDataRefValue("YokeRoll", rollRatio);
         }
 
         /// <summary>
@@ -483,29 +483,29 @@ namespace RenneRia
         /// Each name is checked on its own. AutoPilot and the trim buttons fire on any state, while
         /// PushtoTalk sends down on "On" and up on "Off".
         /// </summary>
-        public void Handle(string direction1, string direction2)
+        public void Handle(string buttonName, string buttonState)
         {
-            if(direction1 == "AutoPilot")
+            if(buttonName == "AutoPilot")
             {
                 CommandsManager.Instance.SendCommand("YokeAutopilot");
             }
-            if (direction1 == "TrimUP1")
+            if (buttonName == "TrimUP1")
             {
                 CommandsManager.Instance.SendCommand("PitchUp");
                 
             }
-            if(direction1 == "TrimDOWN1")
+            if(buttonName == "TrimDOWN1")
             {
                 CommandsManager.Instance.SendCommand("PitchDown");
             }
-            if (direction1 == "PushtoTalk" && direction2 == "On")
+            if (buttonName == "PushtoTalk" && buttonState == "On")
             {
                 CommandBridge.SendCommand29("On");
                 CommandBridge.SkipPanelCheckBoxSend("Skip");
                 _piping.OnButtonDown("PushtoTalk", "sim/operation/contact_atc");
                 
             }
-            else if (direction1 == "PushtoTalk" && direction2 == "Off")
+            else if (buttonName == "PushtoTalk" && buttonState == "Off")
             {
                 _piping.OnButtonUp("PushtoTalk", "sim/operation/contact_atc");
             }
