@@ -177,7 +177,7 @@ namespace RenneRia
         private void ReceiveCommand(int number)
         {
             try { IGP152 = number; }
-            catch (Exception ex) { CommandBridge.SendCommand27("Error", $"Error saving igp settings: {ex.Message}"); }
+            catch (Exception ex) { CommandBridge.LogMessageSend("Error", $"Error saving igp settings: {ex.Message}"); }
         }
 
         /// <summary>

@@ -71,7 +71,7 @@ namespace RenneRia
 
         public void ErrorLogs(string message)
         {
-            CommandBridge.SendCommand27("Error", message);
+            CommandBridge.LogMessageSend("Error", message);
         }
 
         protected virtual void ProcessMessage(string message)

@@ -401,7 +401,7 @@ namespace RenneRia
 
         /// <summary>
         /// Re-acquires the panel twice, two seconds apart. Because this is async void, errors are
-        /// caught here and reported through SendCommand27 rather than thrown.
+        /// caught here and reported through LogMessageSend rather than thrown.
         /// </summary>
         private async void ReceiveCommand(int number)
         {
@@ -414,7 +414,7 @@ namespace RenneRia
             }
             catch (Exception ex)
             {
-                CommandBridge.SendCommand27("Error", "Error saving igp settings: " + ex.Message);
+                CommandBridge.LogMessageSend("Error", "Error saving igp settings: " + ex.Message);
             }
         }
 

@@ -61,7 +61,7 @@ namespace RenneRia
         public static event Action<float>? CommandReceived24;
         public static event Action<float>? CommandReceived25;
         public static event Action<string,float>? CommandReceived26;
-        public static event Action<string,string>? CommandReceived27;
+        public static event Action<string,string>? LogMessage;
         public static event Action<string>? CommandReceived28;
         public static event Action<string>? CommandReceived29;
         public static event Action<int>? CommandReceived30;
@@ -217,9 +217,9 @@ namespace RenneRia
         {
             CommandReceived26?.Invoke(name, data);
         }
-        public static void SendCommand27(string name, string Data)
+        public static void LogMessageSend(string name, string Data)
         {
-            CommandReceived27?.Invoke(name, Data);
+            LogMessage?.Invoke(name, Data);
         }
         public static void SendCommand28(string name)
         {
@@ -273,7 +273,7 @@ namespace RenneRia
         {
             // value.ToString() uses the current culture, so the logged text may use a comma as the
             // decimal separator on some systems.
-            SendCommand27($"SetDataref called with index: {index}", value.ToString());
+            LogMessageSend($"SetDataref called with index: {index}", value.ToString());
             // Runs after the log event on line 242, so log subscribers see the call even when no
             // value subscriber is registered. The index is not range-checked here: a negative
             // index or one at or past DatarefCount throws IndexOutOfRangeException instead of

@@ -35,7 +35,7 @@ namespace RenneRia
         public void UpdateCOMPort(string comPort)
         {
             ComNames = Name + " : " + PID + "'s CONNECTED " + comPort;
-            CommandBridge.SendCommand27("ComNames", ComNames);
+            CommandBridge.LogMessageSend("ComNames", ComNames);
             COMPort = comPort;
             if (!ConnectedDevices.Any(d => d.PID == PID))
             {
@@ -45,7 +45,7 @@ namespace RenneRia
             // above if it was not already present.
             if (ConnectedDevices.Count == 0)
             {
-                CommandBridge.SendCommand27("Error", "ConnectedDevices: None");
+                CommandBridge.LogMessageSend("Error", "ConnectedDevices: None");
             }
             DeviceConnected?.Invoke(COMPort);
         }
@@ -56,7 +56,7 @@ namespace RenneRia
         public void HandleDisconnect()
         {
             ComNames = Name + " : " + PID + "'s DISCONNECT " + COMPort;
-            CommandBridge.SendCommand27("ComNames", ComNames);
+            CommandBridge.LogMessageSend("ComNames", ComNames);
             COMPort = null;
             ConnectedDevices.Remove(this);
             DeviceDisconnected?.Invoke();

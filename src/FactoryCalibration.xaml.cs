@@ -225,7 +225,7 @@ namespace RenneRia
                 CRUD_Settings.ImportSettingsFromJson(profile);
                 ActiveProfileBox.Text = profile;
                 RefreshProfileList();
-                CommandBridge.SendCommand27("Profile", "Loaded profile: " + profile);
+                CommandBridge.LogMessageSend("Profile", "Loaded profile: " + profile);
                 ShowStatus($"Loaded profile \"{profile}\" for tail number {tail}");
             }
             catch (Exception ex)

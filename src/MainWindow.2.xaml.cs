@@ -197,7 +197,7 @@ namespace RenneRia
 
             // The result goes to the log page through the "Error" command name, whether or not
             // either installer was present.
-            CommandBridge.SendCommand27("Error", "Visual C++ Redistributables have been installed");
+            CommandBridge.LogMessageSend("Error", "Visual C++ Redistributables have been installed");
         }
         /// <summary>
         /// Closes every X-Plane process and waits for each one to exit, so the plugin file is no

@@ -262,7 +262,7 @@ namespace RenneRia
                 // Refresh the sidebar display
                 UpdateProfileDisplay(selected);
 
-                CommandBridge.SendCommand27("Profile", $"Loaded profile: {selected}");
+                CommandBridge.LogMessageSend("Profile", $"Loaded profile: {selected}");
             }
             catch (Exception ex)
             {
@@ -753,7 +753,7 @@ namespace RenneRia
 
                 if (version is "AATD-VERSION" or "AATD VERSION" or "AATD")
                 {
-                    CommandBridge.SendCommand27("Error", "AATD Version Detected");
+                    CommandBridge.LogMessageSend("Error", "AATD Version Detected");
                     DevicePassword.Visibility = Visibility.Visible;
                     DevicePassword.Opacity = 1;
 
@@ -765,7 +765,7 @@ namespace RenneRia
                 }
                 else
                 {
-                    CommandBridge.SendCommand27("Error", "Standard Version Detected");
+                    CommandBridge.LogMessageSend("Error", "Standard Version Detected");
                     DeviceFrame.Visibility = Visibility.Visible;
                     Properties.Settings.Default.DeviceMenu = 1;
                     Properties.Settings.Default.Save();

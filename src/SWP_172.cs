@@ -151,7 +151,7 @@ namespace RenneRia
             }
             catch (Exception ex)
             {
-                CommandBridge.SendCommand27("Error", "Error saving igp settings: " + ex.Message);
+                CommandBridge.LogMessageSend("Error", "Error saving igp settings: " + ex.Message);
             }
         }
 

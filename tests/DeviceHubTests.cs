@@ -15,7 +15,7 @@ public class DeviceHubTests
         Action<string, string> log = (name, data) => messages.Add((name, data));
         pfd.DeviceConnected += port => connectedPort = port;
         pfd.DeviceDisconnected += () => disconnected = true;
-        CommandBridge.CommandReceived27 += log;
+        CommandBridge.LogMessage += log;
         try
         {
             pfd.UpdateCOMPort("COM7");
@@ -36,7 +36,7 @@ public class DeviceHubTests
         }
         finally
         {
-            CommandBridge.CommandReceived27 -= log;
+            CommandBridge.LogMessage -= log;
             Device.ConnectedDevices.Clear();
         }
     }

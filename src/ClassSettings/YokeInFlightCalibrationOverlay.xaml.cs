@@ -860,12 +860,12 @@ namespace RenneRia.ClassSettings
             Settings.Default.Save();
 
 
-            CommandBridge.SendCommand27("Error", $"RollSliderA {Settings.Default.RollSliderA}");
-            CommandBridge.SendCommand27("Error", $"RollSliderB {Settings.Default.RollSliderB}");
-            CommandBridge.SendCommand27("Error", $"RollC {Settings.Default.RollC}");
-            CommandBridge.SendCommand27("Error", $"PitchSliderA {Settings.Default.PitchSliderA}");
-            CommandBridge.SendCommand27("Error", $"PitchSliderB {Settings.Default.PitchSliderB}");
-            CommandBridge.SendCommand27("Error", $"PitchC {Settings.Default.PitchC}");
+            CommandBridge.LogMessageSend("Error", $"RollSliderA {Settings.Default.RollSliderA}");
+            CommandBridge.LogMessageSend("Error", $"RollSliderB {Settings.Default.RollSliderB}");
+            CommandBridge.LogMessageSend("Error", $"RollC {Settings.Default.RollC}");
+            CommandBridge.LogMessageSend("Error", $"PitchSliderA {Settings.Default.PitchSliderA}");
+            CommandBridge.LogMessageSend("Error", $"PitchSliderB {Settings.Default.PitchSliderB}");
+            CommandBridge.LogMessageSend("Error", $"PitchC {Settings.Default.PitchC}");
         }
 
         private double MinValue(double a, double b) => a < b ? a : b;

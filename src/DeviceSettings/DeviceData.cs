@@ -1247,7 +1247,7 @@ namespace RenneRia.DeviceSettings
         }
 
         /// <summary>
-        /// Names passed to CommandBridge.SendCommand27; the main window lists "Error" entries in
+        /// Names passed to CommandBridge.LogMessageSend; the main window lists "Error" entries in
         /// its logs.
         /// </summary>
         public static class LogLevel

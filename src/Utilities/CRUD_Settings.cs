@@ -138,11 +138,11 @@ namespace RenneRia.Utilities
                 // Saves once, after all keys are applied, so skipped keys do not stop the valid
                 // ones from being saved.
                 settings.Save();
-                CommandBridge.SendCommand27("Settings", $"Imported profile settings: {filePath}");
+                CommandBridge.LogMessageSend("Settings", $"Imported profile settings: {filePath}");
             }
             catch (Exception ex)
             {
-                CommandBridge.SendCommand27("Error", $"Error importing settings: {ex.Message}");
+                CommandBridge.LogMessageSend("Error", $"Error importing settings: {ex.Message}");
             }
         }
 

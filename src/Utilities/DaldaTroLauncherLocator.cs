@@ -31,39 +31,39 @@ namespace RenneRia.Utilities
             {
                 try
                 {
-                    CommandBridge.SendCommand27(DeviceData.LogLevel.Error, "Checking: " + baseFolder);
+                    CommandBridge.LogMessageSend(DeviceData.LogLevel.Error, "Checking: " + baseFolder);
 
                     if (!Directory.Exists(baseFolder))
                     {
-                        CommandBridge.SendCommand27(DeviceData.LogLevel.Error,
+                        CommandBridge.LogMessageSend(DeviceData.LogLevel.Error,
                             "Base folder does not exist: " + baseFolder);
                         continue;
                     }
 
                     string launcherPath = Path.Combine(baseFolder, FolderName);
 
-                    CommandBridge.SendCommand27(DeviceData.LogLevel.Error,
+                    CommandBridge.LogMessageSend(DeviceData.LogLevel.Error,
                         "Looking for: " + launcherPath);
 
                     if (Directory.Exists(launcherPath))
                     {
-                        CommandBridge.SendCommand27(DeviceData.LogLevel.Error,
+                        CommandBridge.LogMessageSend(DeviceData.LogLevel.Error,
                             "Launcher folder found: " + launcherPath);
 
                         return launcherPath;
                     }
 
-                    CommandBridge.SendCommand27(DeviceData.LogLevel.Error,
+                    CommandBridge.LogMessageSend(DeviceData.LogLevel.Error,
                         "Launcher folder not found: " + launcherPath);
                 }
                 catch (Exception ex)
                 {
-                    CommandBridge.SendCommand27(DeviceData.LogLevel.Error,
+                    CommandBridge.LogMessageSend(DeviceData.LogLevel.Error,
                         "FindLauncherFolder Exception: " + ex.Message);
                 }
             }
 
-            CommandBridge.SendCommand27(DeviceData.LogLevel.Error,
+            CommandBridge.LogMessageSend(DeviceData.LogLevel.Error,
                 "Launcher folder was not found in any search location.");
 
             return null;
@@ -79,30 +79,30 @@ namespace RenneRia.Utilities
         {
             try
             {
-                CommandBridge.SendCommand27(DeviceData.LogLevel.Error, "Loading InstallType...");
+                CommandBridge.LogMessageSend(DeviceData.LogLevel.Error, "Loading InstallType...");
 
                 string launcherPath = FindLatestLauncherFolder();
 
                 if (string.IsNullOrEmpty(launcherPath))
                 {
-                    CommandBridge.SendCommand27(DeviceData.LogLevel.Error, "Launcher folder is null.");
+                    CommandBridge.LogMessageSend(DeviceData.LogLevel.Error, "Launcher folder is null.");
                     return null;
                 }
 
                 string filePath = Path.Combine(launcherPath, "InstallType.txt");
 
-                CommandBridge.SendCommand27(DeviceData.LogLevel.Error,
+                CommandBridge.LogMessageSend(DeviceData.LogLevel.Error,
                     "Looking for InstallType.txt: " + filePath);
 
                 if (!File.Exists(filePath))
                 {
-                    CommandBridge.SendCommand27(DeviceData.LogLevel.Error, "InstallType.txt does not exist.");
+                    CommandBridge.LogMessageSend(DeviceData.LogLevel.Error, "InstallType.txt does not exist.");
                     return null;
                 }
 
                 string installType = File.ReadAllText(filePath).Trim();
 
-                CommandBridge.SendCommand27(DeviceData.LogLevel.Error,
+                CommandBridge.LogMessageSend(DeviceData.LogLevel.Error,
                     "InstallType read: '" + installType + "'");
 
                 // Settings are saved only after a successful read, so a missing file leaves the
@@ -110,14 +110,14 @@ namespace RenneRia.Utilities
                 Properties.Settings.Default.InstallType = installType;
                 Properties.Settings.Default.Save();
 
-                CommandBridge.SendCommand27(DeviceData.LogLevel.Error,
+                CommandBridge.LogMessageSend(DeviceData.LogLevel.Error,
                     "InstallType saved to Settings: '" + Properties.Settings.Default.InstallType + "'");
 
                 return installType;
             }
             catch (Exception ex)
             {
-                CommandBridge.SendCommand27(DeviceData.LogLevel.Error,
+                CommandBridge.LogMessageSend(DeviceData.LogLevel.Error,
                     $"LoadInstallType Exception: {ex}");
 
                 return null;
@@ -157,12 +157,12 @@ namespace RenneRia.Utilities
 
                         if (!System.Version.TryParse(versionText, out System.Version currentVersion))
                         {
-                            CommandBridge.SendCommand27(DeviceData.LogLevel.Error,
+                            CommandBridge.LogMessageSend(DeviceData.LogLevel.Error,
                                 $"Ignoring folder '{folderName}' (invalid version).");
                             continue;
                         }
 
-                        CommandBridge.SendCommand27(DeviceData.LogLevel.Error,
+                        CommandBridge.LogMessageSend(DeviceData.LogLevel.Error,
                             $"Found launcher: {folderName} (Version {currentVersion})");
 
                         // A strict greater-than keeps the first folder found when two versions are
@@ -176,19 +176,19 @@ namespace RenneRia.Utilities
                 }
                 catch (Exception ex)
                 {
-                    CommandBridge.SendCommand27(DeviceData.LogLevel.Error,
+                    CommandBridge.LogMessageSend(DeviceData.LogLevel.Error,
                         $"Error searching '{baseFolder}': {ex.Message}");
                 }
             }
 
             if (highestFolderPath != null)
             {
-                CommandBridge.SendCommand27(DeviceData.LogLevel.Error,
+                CommandBridge.LogMessageSend(DeviceData.LogLevel.Error,
                     "Latest launcher found: " + highestFolderPath);
             }
             else
             {
-                CommandBridge.SendCommand27(DeviceData.LogLevel.Error,
+                CommandBridge.LogMessageSend(DeviceData.LogLevel.Error,
                     "No launcher folders found.");
             }
 

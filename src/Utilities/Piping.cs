@@ -81,7 +81,7 @@ namespace RenneRia.Utilities
                 // ran.
                 _longPressed.Add(buttonName);
 
-                CommandBridge.SendCommand27(LogLevel.Error, "COM LONG PRESS");
+                CommandBridge.LogMessageSend(LogLevel.Error, "COM LONG PRESS");
                 await SendPipeMessage($"Long:{commandPath}");
             }
             catch (TaskCanceledException) { }
@@ -97,7 +97,7 @@ namespace RenneRia.Utilities
             {
                 if (ComSwapAction != null)
                 {
-                    CommandBridge.SendCommand27(LogLevel.Error, "PFD COM BUTTON");
+                    CommandBridge.LogMessageSend(LogLevel.Error, "PFD COM BUTTON");
                     ComSwapAction?.Invoke(DisplayRole.PFD);
                 }
             }
@@ -105,7 +105,7 @@ namespace RenneRia.Utilities
             {
                 if (ComSwapAction != null)
                 {
-                    CommandBridge.SendCommand27(LogLevel.Error, "MFD COM BUTTON");
+                    CommandBridge.LogMessageSend(LogLevel.Error, "MFD COM BUTTON");
                     ComSwapAction?.Invoke(DisplayRole.MFD);
                 }
             }
@@ -116,7 +116,7 @@ namespace RenneRia.Utilities
             // The counter rises on every call, including non-COM commands and calls made while no
             // callback is set.
             _comCounter++;
-            CommandBridge.SendCommand27(LogLevel.Error, $"COM Swap {_comCounter}");
+            CommandBridge.LogMessageSend(LogLevel.Error, $"COM Swap {_comCounter}");
         }
 
 
