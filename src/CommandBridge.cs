@@ -274,7 +274,7 @@ namespace RenneRia
             // value.ToString() uses the current culture, so the logged text may use a comma as the
             // decimal separator on some systems.
             LogMessageSend($"SetDataref called with index: {index}", value.ToString());
-            // Runs after the log event on line 242, so log subscribers see the call even when no
+            // Runs after the log event above, so log subscribers see the call even when no
             // value subscriber is registered. The index is not range-checked here: a negative
             // index or one at or past DatarefCount throws IndexOutOfRangeException instead of
             // being ignored, unlike the register methods.
