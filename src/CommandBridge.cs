@@ -35,7 +35,7 @@ namespace RenneRia
         }
 
         // Define an event that carries a string payload
-        public static event Action<string>? CommandReceived;
+        public static event Action<string>? CompassNudge;
         public static event Action<float, string>? CommandReceived2;
         public static event Action<float, string>? CommandReceived3;
         public static event Action<float, string>? CommandReceived4;
@@ -113,9 +113,9 @@ namespace RenneRia
         }
 
         // A static method that external code can call to publish a command
-        public static void SendCommand(string command)
+        public static void CompassNudgeSend(string command)
         {
-            CommandReceived?.Invoke(command);
+            CompassNudge?.Invoke(command);
         }
         public static void SendCommand2(float command, string data)
         {

@@ -97,12 +97,12 @@ namespace RenneRia
         // ─── Compass command buttons ───────────────────────────────
         private void LeftButton_Click(object sender, RoutedEventArgs e)
         {
-            CommandBridge.SendCommand("Left");
+            CommandBridge.CompassNudgeSend("Left");
         }
 
         private void RightButton_Click(object sender, RoutedEventArgs e)
         {
-            CommandBridge.SendCommand("Right");
+            CommandBridge.CompassNudgeSend("Right");
         }
 
         private void AngleSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)

@@ -39,11 +39,11 @@ namespace RenneRia
 
         private void CompassLeft(object sender, RoutedEventArgs e)
         {
-            CommandBridge.SendCommand("Left");
+            CommandBridge.CompassNudgeSend("Left");
         }
         private void CompassRight(object sender, RoutedEventArgs e)
         {
-            CommandBridge.SendCommand("Right");
+            CommandBridge.CompassNudgeSend("Right");
         }
         #endregion
         #region (InstallPlugin/Remove Plugin)

@@ -79,7 +79,7 @@ namespace RenneRia.X_Plane
             ReinitializePort(comPort);
             // Subscriptions added here must match the removals in OnDeviceDisconnected, or
             // callbacks stay attached after a disconnect.
-            CommandBridge.CommandReceived += ReceiveCommand;
+            CommandBridge.CompassNudge += ReceiveCommand;
 
             CommandBridge.RegisterDatarefEvent(36, CompassBatchUpdate); // Compass_Value2
             CommandBridge.RegisterDatarefEvent(37, CrashBatchUpdate);   // CrashValue
@@ -91,7 +91,7 @@ namespace RenneRia.X_Plane
         private void OnDeviceDisconnected()
         {
             // Unsubscribing before the port closes means no callback sends to a closed port.
-            CommandBridge.CommandReceived -= ReceiveCommand;
+            CommandBridge.CompassNudge -= ReceiveCommand;
 
             CommandBridge.UnregisterDatarefEvent(36, CompassBatchUpdate); // Compass_Value2
             CommandBridge.UnregisterDatarefEvent(37, CrashBatchUpdate);   // CrashValue
