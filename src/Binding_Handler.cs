@@ -103,7 +103,7 @@ namespace RenneRia
             ReinitializePort(comPort);
             SendCommandToPort("Acquire");
             SendToPort(new { ButtonState = "Off" }, "HBM");
-            CommandBridge.CommandReceived10 += ReceiveCommand;
+            CommandBridge.HobbsOff += ReceiveCommand;
             CommandBridge.CommandReceived35 += ReceiveCommand2;
             CommandBridge.RegisterDatarefEvent(75, HobbsFunctionAsync); //*Hobbs time
             CommandBridge.RegisterDatarefEvent(44, GamePauseUpdate); //Game pause
@@ -125,7 +125,7 @@ namespace RenneRia
 
         private void OnDeviceDisconnected()
         {
-            CommandBridge.CommandReceived10 -= ReceiveCommand;
+            CommandBridge.HobbsOff -= ReceiveCommand;
             CommandBridge.HobbsFunction -= SetHobbsFunction;
             CommandBridge.UnregisterDatarefEvent(75, HobbsFunctionAsync); //*Hobbs time
             CommandBridge.UnregisterDatarefEvent(44, GamePauseUpdate); //Game pause

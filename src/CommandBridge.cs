@@ -44,7 +44,7 @@ namespace RenneRia
         public static event Action<string, int>? CommandReceived7;
         public static event Action<string>? CommandReceived8;
         public static event Action<float>? CommandReceived9;
-        public static event Action<string>? CommandReceived10;
+        public static event Action<string>? HobbsOff;
         public static event Action<float>? CommandReceived11;
         public static event Action<string,float>? CommandReceived12;
         public static event Action<float>? CommandReceived13;
@@ -149,9 +149,9 @@ namespace RenneRia
         {
             CommandReceived9?.Invoke(data);
         }
-        public static void SendCommand10(string data)
+        public static void HobbsOffSend(string data)
         {
-            CommandReceived10?.Invoke(data);
+            HobbsOff?.Invoke(data);
         }
         public static void SendCommand11(float data)
         {

@@ -719,7 +719,7 @@ namespace RenneRia
         private void MainWindow_Closed(object sender, EventArgs e)
         {
             CRUD_Settings.ExportSettingsToJson(null);
-            CommandBridge.SendCommand10("Off");
+            CommandBridge.HobbsOffSend("Off");
             CommandsManager.Instance.SendCommand("StopEngine");
             // Cancel listener
             _deviceListenerToken?.Cancel();
