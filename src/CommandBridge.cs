@@ -46,7 +46,7 @@ namespace RenneRia
         public static event Action<float>? CommandReceived9;
         public static event Action<string>? HobbsOff;
         public static event Action<float>? CommandReceived11;
-        public static event Action<string,float>? CommandReceived12;
+        public static event Action<string,float>? PanelLightLevel;
         public static event Action<float>? CommandReceived13;
         public static event Action<float>? CommandReceived14;
         public static event Action<float>? CommandReceived15;
@@ -157,9 +157,9 @@ namespace RenneRia
         {
             CommandReceived11?.Invoke(data);
         }
-        public static void SendCommand12(string data1, float data)
+        public static void PanelLightLevelSend(string data1, float data)
         {
-            CommandReceived12?.Invoke(data1,data);
+            PanelLightLevel?.Invoke(data1,data);
         }
         public static void SendCommand13(float data)
         {

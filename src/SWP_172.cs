@@ -90,7 +90,7 @@ namespace RenneRia
             CommandBridge.RegisterDatarefEvent(CommandBridge.DatarefType.GameTimer, TimeUpdate);
             CommandBridge.RegisterDatarefEvent(CommandBridge.DatarefType.CrashValue, CrashBatchUpdate);
             CommandBridge.RegisterDatarefEvent(CommandBridge.DatarefType.GamePaused, GamePauseUpdate);
-            CommandBridge.CommandReceived12 += MaxLights;
+            CommandBridge.PanelLightLevel += MaxLights;
             CommandBridge.CommandReceived34 += ReceiveCommand;
             CommandBridge.AcquireControllerState += SendCommandToPort;
             // Sets the warning light and flip switch outputs to zero before the saved brightness
@@ -132,7 +132,7 @@ namespace RenneRia
             CommandBridge.UnregisterDatarefEvent(CommandBridge.DatarefType.GameTimer, TimeUpdate);
             CommandBridge.UnregisterDatarefEvent(CommandBridge.DatarefType.CrashValue, CrashBatchUpdate);
             CommandBridge.UnregisterDatarefEvent(CommandBridge.DatarefType.GamePaused, GamePauseUpdate);
-            CommandBridge.CommandReceived12 -= MaxLights;
+            CommandBridge.PanelLightLevel -= MaxLights;
             CommandBridge.CommandReceived34 -= ReceiveCommand;
             CommandBridge.AcquireControllerState -= SendCommandToPort;
             SendToPort(new { AnnunciatorBoard = 0 }, "SWP");

@@ -411,19 +411,19 @@ namespace RenneRia
         {
             // Sliders push live values (0–100) on every change; the first argument selects the
             // channel: 1 SWCB, 2 standby, 3 pedestal, 4 avionics.
-            CommandBridge.SendCommand12("1", (float)e.NewValue);
+            CommandBridge.PanelLightLevelSend("1", (float)e.NewValue);
         }
         private void STBYValueChange(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            CommandBridge.SendCommand12("2", (float)e.NewValue);
+            CommandBridge.PanelLightLevelSend("2", (float)e.NewValue);
         }
         private void PedestalValueChange(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            CommandBridge.SendCommand12("3", (float)e.NewValue);
+            CommandBridge.PanelLightLevelSend("3", (float)e.NewValue);
         }
         private void AvionicsValueChange(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            CommandBridge.SendCommand12("4", (float)e.NewValue);
+            CommandBridge.PanelLightLevelSend("4", (float)e.NewValue);
         }
     }
 }
