@@ -60,7 +60,7 @@ namespace RenneRia
         public static event Action<float>? CommandReceived23;
         public static event Action<float>? CommandReceived24;
         public static event Action<float>? CommandReceived25;
-        public static event Action<string,float>? CommandReceived26;
+        public static event Action<string,float>? RudderYawSetting;
         public static event Action<string,string>? LogMessage;
         public static event Action<string>? CommandReceived28;
         public static event Action<string>? CommandReceived29;
@@ -213,9 +213,9 @@ namespace RenneRia
         {
             CommandReceived25?.Invoke(data);
         }
-        public static void SendCommand26(string name, float data)
+        public static void RudderYawSettingSend(string name, float data)
         {
-            CommandReceived26?.Invoke(name, data);
+            RudderYawSetting?.Invoke(name, data);
         }
         public static void LogMessageSend(string name, string Data)
         {

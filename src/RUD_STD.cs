@@ -123,7 +123,7 @@ namespace RenneRia
             CommandBridge.RegisterDatarefEvent(57, RudderHeight);
             CommandBridge.RegisterDatarefEvent(58, RudderYaw);
             CommandBridge.CommandReceived22 += ReceiveCommand;
-            CommandBridge.CommandReceived26 += ReceiveCommand2;
+            CommandBridge.RudderYawSetting += ReceiveCommand2;
             SetDataRefManager.Instance.SetDataRefValue("OverrideToe", 1);
             CommandBridge.RudderHCReceive += RudderHC;
             CommandBridge.RudderUI += UIStatus;
@@ -138,7 +138,7 @@ namespace RenneRia
             CommandBridge.UnregisterDatarefEvent(57, RudderHeight);
             CommandBridge.UnregisterDatarefEvent(58, RudderYaw);
             CommandBridge.CommandReceived22 -= ReceiveCommand;
-            CommandBridge.CommandReceived26 -= ReceiveCommand2;
+            CommandBridge.RudderYawSetting -= ReceiveCommand2;
             CommandBridge.RudderHCReceive -= RudderHC;
             CommandBridge.SwapToeBrakes -= ToeSwap;
             CommandBridge.RudderUI -= UIStatus;
@@ -194,7 +194,7 @@ namespace RenneRia
                     Settings.Default.YawCenter = DriftValue; // INPUT For graphs 36.1 / 36.3
                 }
                 Settings.Default.Save();
-                CommandBridge.SendCommand26("TrimClick", 0);
+                CommandBridge.RudderYawSettingSend("TrimClick", 0);
             }
         }
 
