@@ -63,7 +63,7 @@ namespace RenneRia
         public static event Action<string,float>? RudderYawSetting;
         public static event Action<string,string>? LogMessage;
         public static event Action<string>? CommandReceived28;
-        public static event Action<string>? CommandReceived29;
+        public static event Action<string>? YokePushToTalk;
         public static event Action<int>? CommandReceived30;
         public static event Action<int>? CommandReceived31;
         public static event Action<int>? CommandReceived32;
@@ -225,9 +225,9 @@ namespace RenneRia
         {
             CommandReceived28?.Invoke(name);
         }
-        public static void SendCommand29(string name)
+        public static void YokePushToTalkSend(string name)
         {
-            CommandReceived29?.Invoke(name);
+            YokePushToTalk?.Invoke(name);
         }
         public static void SendCommand30(int name)
         {

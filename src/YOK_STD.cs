@@ -500,7 +500,7 @@ namespace RenneRia
             }
             if (direction1 == "PushtoTalk" && direction2 == "On")
             {
-                CommandBridge.SendCommand29("On");
+                CommandBridge.YokePushToTalkSend("On");
                 CommandBridge.SkipPanelCheckBoxSend("Skip");
                 _piping.OnButtonDown("PushtoTalk", "sim/operation/contact_atc");
                 

@@ -225,7 +225,7 @@ namespace RenneRia.ClassSettings
             CommandBridge.AvionicsBusOffCountChanged += OnAvionicsBusOffCountChanged;
             CommandBridge.MasterSwitchOnCountChanged += OnMasterSwitchOnCountChanged;
             CommandBridge.ChecklistCommand += OnChecklistCommand;
-            CommandBridge.CommandReceived29 += YokeButton;
+            CommandBridge.YokePushToTalk += YokeButton;
             BuildBordersMap(ChecklistPanel);
 
             SkipBtn.Visibility = DaldatroProperties.PanelSkipEnabled
@@ -246,7 +246,7 @@ namespace RenneRia.ClassSettings
             CommandBridge.AvionicsBusOffCountChanged -= OnAvionicsBusOffCountChanged;
             CommandBridge.MasterSwitchOnCountChanged -= OnMasterSwitchOnCountChanged;
             CommandBridge.ChecklistCommand -= OnChecklistCommand;
-            CommandBridge.CommandReceived29 -= YokeButton;
+            CommandBridge.YokePushToTalk -= YokeButton;
             base.OnClosed(e);
         }
 
