@@ -65,7 +65,7 @@ namespace RenneRia
         public static event Action<string>? CommandReceived28;
         public static event Action<string>? YokePushToTalk;
         public static event Action<int>? CommandReceived30;
-        public static event Action<int>? CommandReceived31;
+        public static event Action<int>? YokeCenterCapture;
         public static event Action<int>? CommandReceived32;
         public static event Action<string, int>? YokeCalibrationValue;
         public static event Action<string, int>? RudderCalibrationValue;
@@ -233,9 +233,9 @@ namespace RenneRia
         {
             CommandReceived30?.Invoke(name);
         }
-        public static void SendCommand31(int name)
+        public static void YokeCenterCaptureSend(int name)
         {
-            CommandReceived31?.Invoke(name);
+            YokeCenterCapture?.Invoke(name);
         }
         /// <summary>
         /// CommandReceived32 has no matching send method in this class, so it is never raised from

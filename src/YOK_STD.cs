@@ -107,7 +107,7 @@ namespace RenneRia
             YokeData.PitchMin = mapValue(YokeData.PitchMin, 0, 100, 0, -1);
             YokeData.PitchCenter = mapValue(YokeData.PitchCenter, 0, 100, -1, 1);
 
-            CommandBridge.CommandReceived31 += ReceiveCommand8;
+            CommandBridge.YokeCenterCapture += ReceiveCommand8;
             CommandBridge.RegisterDatarefEvent(47, TimeUpdate);
             CommandBridge.RegisterDatarefEvent(73, PitchUpdate);
             CommandBridge.RegisterDatarefEvent(74, RollUpdate);
@@ -118,7 +118,7 @@ namespace RenneRia
 
         private void OnDeviceDisconnected()
         {
-            CommandBridge.CommandReceived31 -= ReceiveCommand8;
+            CommandBridge.YokeCenterCapture -= ReceiveCommand8;
             CommandBridge.UnregisterDatarefEvent(47, TimeUpdate);
             CommandBridge.UnregisterDatarefEvent(73, PitchUpdate);
             CommandBridge.UnregisterDatarefEvent(74, RollUpdate);
@@ -173,7 +173,7 @@ namespace RenneRia
 
         /// <summary>
         /// Command 1 saves the simulator's current roll and pitch as the center settings, then
-        /// sends 0 back on channel 31.
+        /// sends 0 back on YokeCenterCapture.
         /// </summary>
         public void ReceiveCommand8(int command)
         {
@@ -182,7 +182,7 @@ namespace RenneRia
                  RenneRia.Properties.Settings.Default.RollCenter = mapValue(YokeData.XplaneRoll, -1, 1, 0, 100);
                  RenneRia.Properties.Settings.Default.PitchCenter = mapValue(YokeData.XplanePitch, -1, 1, 0, 100);
                  RenneRia.Properties.Settings.Default.Save();
-                 CommandBridge.SendCommand31(0);
+                 CommandBridge.YokeCenterCaptureSend(0);
             }
             else
             {
