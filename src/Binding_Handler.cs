@@ -1069,7 +1069,7 @@ namespace RenneRia
             }
             if (direction1 == "ATT")
             {
-                CommandBridge.SendCommand36(1);
+                CommandBridge.MIPInstrumentsToggleSend(1);
             }
             if (direction1 == "SPD")
             {

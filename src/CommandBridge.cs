@@ -73,7 +73,7 @@ namespace RenneRia
         public static event Action<int>? CommandReceived33;
         public static event Action<int>? CommandReceived34;
         public static event Action<float>? CommandReceived35;
-        public static event Action<float>? CommandReceived36;
+        public static event Action<float>? MIPInstrumentsToggle;
         public static event Action<string>? MoveGrid;
         public static event Action<int>? RudderHCReceive;
         public static event Action<int>? YokeHCReceive;
@@ -253,9 +253,9 @@ namespace RenneRia
         {
             CommandReceived35?.Invoke(name);
         }
-        public static void SendCommand36(float name)
+        public static void MIPInstrumentsToggleSend(float name)
         {
-            CommandReceived36?.Invoke(name);
+            MIPInstrumentsToggle?.Invoke(name);
         }
         public static void RudderHCSend(int name)
         {

@@ -52,7 +52,7 @@ namespace RenneRia
 
             // Any value on this channel toggles visibility. The value itself is ignored, so two
             // commands in a row cancel out.
-            CommandBridge.CommandReceived36 += HandleMessage;
+            CommandBridge.MIPInstrumentsToggle += HandleMessage;
             CommandBridge.RotateGrid += RotateInstruments;
             // This must run after InitializeComponent, because it writes to the named
             // RotateTransforms.
@@ -198,7 +198,7 @@ namespace RenneRia
 
             // Unsubscribe from the move, toggle and rotate events
             CommandBridge.MoveGrid -= MoveGrid;
-            CommandBridge.CommandReceived36 -= HandleMessage;
+            CommandBridge.MIPInstrumentsToggle -= HandleMessage;
             CommandBridge.RotateGrid -= RotateInstruments;
         }
 
