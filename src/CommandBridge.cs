@@ -544,10 +544,10 @@ namespace RenneRia
         {
             TrimSensitivty?.Invoke(Device);
         }
-        public static event Action<int>? TaC;
-        public static void TaCSend(int Device)
+        public static event Action<int>? TermsAccepted;
+        public static void TermsAcceptedSend(int Device)
         {
-            TaC?.Invoke(Device);
+            TermsAccepted?.Invoke(Device);
         }
         public static event Action<string, int>? IGPCalibrationValue;
         public static void IGPCalibrationValueSend(string controlId, int value)

@@ -29,7 +29,7 @@ namespace RenneRia
         private void BtnAccept_Click(object sender, RoutedEventArgs e)
         {
             // Sends the agreement before the window closes.
-            CommandBridge.TaCSend(1);
+            CommandBridge.TermsAcceptedSend(1);
             // Deferred so closing and opening the procedure dialog happen after the click handler
             // returns.
             Dispatcher.BeginInvoke(() =>
