@@ -521,10 +521,10 @@ namespace RenneRia
         {
             TrimActionValue?.Invoke(Device);
         }
-        public static event Action<int>? YokeSaveC;
-        public static void YokeSaveCSend(int Device)
+        public static event Action<int>? YokeCalibrationSave;
+        public static void YokeCalibrationSaveSend(int Device)
         {
-            YokeSaveC?.Invoke(Device);
+            YokeCalibrationSave?.Invoke(Device);
         }
         public static event Action<double>? TrimIndicator;
         public static void TrimIndicatorSend(double Device)

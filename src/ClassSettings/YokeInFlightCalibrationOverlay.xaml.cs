@@ -914,7 +914,7 @@ namespace RenneRia.ClassSettings
             Settings.Default.RollReverse = DeviceData.Instance.InvertedRoll;
             Settings.Default.Save();
             MessageBox.Show("Swapped Roll.", "Swap", MessageBoxButton.OK, MessageBoxImage.Information);
-            CommandBridge.YokeSaveCSend(1);
+            CommandBridge.YokeCalibrationSaveSend(1);
         }
 
         private void Swap_Pitch(object sender, RoutedEventArgs e)
@@ -924,7 +924,7 @@ namespace RenneRia.ClassSettings
             Settings.Default.PitchReverse = DeviceData.Instance.InvertedPitch;
             Settings.Default.Save();
             MessageBox.Show("Swapped Pitch.", "Swap", MessageBoxButton.OK, MessageBoxImage.Information);
-            CommandBridge.YokeSaveCSend(1);
+            CommandBridge.YokeCalibrationSaveSend(1);
         }
 
         private void Drift_Reset(object sender, RoutedEventArgs e)
@@ -934,7 +934,7 @@ namespace RenneRia.ClassSettings
             Settings.Default.RollCenter = 50f;
             Settings.Default.Save();
             MessageBox.Show("Button Pressed.", "Drift Reset", MessageBoxButton.OK, MessageBoxImage.Information);
-            CommandBridge.YokeSaveCSend(1);
+            CommandBridge.YokeCalibrationSaveSend(1);
         }
 
         private void Open_Legacy(object sender, RoutedEventArgs e)
@@ -944,7 +944,7 @@ namespace RenneRia.ClassSettings
 
         private void Save(object sender, RoutedEventArgs e)
         {
-            CommandBridge.YokeSaveCSend(1);
+            CommandBridge.YokeCalibrationSaveSend(1);
         }
 
         private void Open_Sensitivity(object sender, RoutedEventArgs e)
