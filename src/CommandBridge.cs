@@ -448,11 +448,7 @@ namespace RenneRia
             SWPCalibration?.Invoke(command);
         }
         public static event Action<string>? G1000CalibrationValue;
-        /// <summary>
-        /// Despite the 2 suffix, this raises G1000CalibrationValue, not G1000Calibration2;
-        /// G1000CalibrationSend2 below is the one that raises G1000Calibration2.
-        /// </summary>
-        public static void G1000CalibrationValueSend2(string controlId)
+        public static void G1000CalibrationValueSend(string controlId)
         {
             G1000CalibrationValue?.Invoke(controlId);
         }

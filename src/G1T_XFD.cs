@@ -269,7 +269,7 @@ namespace RenneRia
                 Button_State[1] = o["ButtonState"]?.ToString();
                 // The calibration window receives every button name, even one that no handler
                 // below consumes.
-                CommandBridge.G1000CalibrationValueSend2(Button_Name[1]); // Show button press in the calibration window
+                CommandBridge.G1000CalibrationValueSend(Button_Name[1]); // Show button press in the calibration window
 
                 // Version 1 panels are routed to the …2 handlers, and any other value to the press
                 // and release handlers.
