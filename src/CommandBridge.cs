@@ -457,10 +457,10 @@ namespace RenneRia
         {
             G1000Calibration?.Invoke(command);
         }
-        public static event Action<string>? G1000Calibration2;
-        public static void G1000CalibrationSend2(string command)
+        public static event Action<string>? PreflightCalibrationEnded;
+        public static void PreflightCalibrationEndedSend(string command)
         {
-            G1000Calibration2?.Invoke(command);
+            PreflightCalibrationEnded?.Invoke(command);
         }
         public static event Action<string,int>? BreakerCalibrationValue;
         public static void BreakerCalibrationValueSend(string controlId, int value)

@@ -89,7 +89,7 @@ namespace RenneRia
             // if the send fails.
             Properties.Settings.Default.PreflightCalibration = 1;
             Properties.Settings.Default.Save();
-            CommandBridge.G1000CalibrationSend2("CalibrationHasEnded");
+            CommandBridge.PreflightCalibrationEndedSend("CalibrationHasEnded");
             StopAllTimers();
             Close();
         }
