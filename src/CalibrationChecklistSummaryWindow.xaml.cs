@@ -705,7 +705,7 @@ namespace RenneRia
         {
             // The "Factory" command is sent before any settings change or close, on every DONE
             // click.
-            CommandBridge.CalibrationWindowSend("Factory", 1f);
+            CommandBridge.FactoryCalibrationUnlockedSend("Factory", 1f);
             // A Checklist value of 1 is reset to 0 and saved before the window is told to close.
             if (Properties.Settings.Default.Checklist == 1)
             {

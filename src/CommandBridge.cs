@@ -487,10 +487,10 @@ namespace RenneRia
         {
             ThrottleCalibrationValue?.Invoke(controlId,raw);
         }
-        public static event Action<string, float>? CalibrationWindow;
-        public static void CalibrationWindowSend(string controlId, float raw)
+        public static event Action<string, float>? FactoryCalibrationUnlocked;
+        public static void FactoryCalibrationUnlockedSend(string controlId, float raw)
         {
-            CalibrationWindow?.Invoke(controlId, raw);
+            FactoryCalibrationUnlocked?.Invoke(controlId, raw);
         }
         public static event Action<string>? ELTCalibrationValue;
         public static void ELTCalibrationValueSend(string controlId)
