@@ -103,7 +103,7 @@ namespace RenneRia
             ReinitializePort(comPort);
             SendCommandToPort("Acquire");
             SendToPort(new { ButtonState = "Off" }, "HBM");
-            CommandBridge.CommandReceived10 += ReceiveCommand;
+            CommandBridge.HobbsOff += ReceiveCommand;
             CommandBridge.CommandReceived35 += ReceiveCommand2;
             CommandBridge.RegisterDatarefEvent(75, HobbsFunctionAsync); //*Hobbs time
             CommandBridge.RegisterDatarefEvent(CommandBridge.DatarefType.GamePaused, GamePauseUpdate); //Game pause
@@ -125,7 +125,7 @@ namespace RenneRia
 
         private void OnDeviceDisconnected()
         {
-            CommandBridge.CommandReceived10 -= ReceiveCommand;
+            CommandBridge.HobbsOff -= ReceiveCommand;
             CommandBridge.HobbsFunction -= SetHobbsFunction;
             CommandBridge.UnregisterDatarefEvent(75, HobbsFunctionAsync); //*Hobbs time
             CommandBridge.UnregisterDatarefEvent(CommandBridge.DatarefType.GamePaused, GamePauseUpdate); //Game pause
@@ -401,7 +401,7 @@ namespace RenneRia
 
         /// <summary>
         /// Re-acquires the panel twice, two seconds apart. Because this is async void, errors are
-        /// caught here and reported through SendCommand27 rather than thrown.
+        /// caught here and reported through LogMessageSend rather than thrown.
         /// </summary>
         private async void ReceiveCommand(int number)
         {
@@ -414,7 +414,7 @@ namespace RenneRia
             }
             catch (Exception ex)
             {
-                CommandBridge.SendCommand27("Error", "Error saving igp settings: " + ex.Message);
+                CommandBridge.LogMessageSend("Error", "Error saving igp settings: " + ex.Message);
             }
         }
 
@@ -1069,7 +1069,7 @@ namespace RenneRia
             }
             if (buttonName == "ATT")
             {
-                CommandBridge.SendCommand36(1);
+                CommandBridge.MIPInstrumentsToggleSend(1);
             }
             if (buttonName == "SPD")
             {

@@ -35,7 +35,7 @@ namespace RenneRia
         }
 
         // Define an event that carries a string payload
-        public static event Action<string>? CommandReceived;
+        public static event Action<string>? CompassNudge;
         public static event Action<float, string>? CommandReceived2;
         public static event Action<float, string>? CommandReceived3;
         public static event Action<float, string>? CommandReceived4;
@@ -44,9 +44,9 @@ namespace RenneRia
         public static event Action<string, int>? CommandReceived7;
         public static event Action<string>? CommandReceived8;
         public static event Action<float>? CommandReceived9;
-        public static event Action<string>? CommandReceived10;
+        public static event Action<string>? HobbsOff;
         public static event Action<float>? CommandReceived11;
-        public static event Action<string,float>? CommandReceived12;
+        public static event Action<string,float>? PanelLightLevel;
         public static event Action<float>? CommandReceived13;
         public static event Action<float>? CommandReceived14;
         public static event Action<float>? CommandReceived15;
@@ -60,12 +60,12 @@ namespace RenneRia
         public static event Action<float>? CommandReceived23;
         public static event Action<float>? CommandReceived24;
         public static event Action<float>? CommandReceived25;
-        public static event Action<string,float>? CommandReceived26;
-        public static event Action<string,string>? CommandReceived27;
+        public static event Action<string,float>? RudderYawSetting;
+        public static event Action<string,string>? LogMessage;
         public static event Action<string>? CommandReceived28;
-        public static event Action<string>? CommandReceived29;
+        public static event Action<string>? YokePushToTalk;
         public static event Action<int>? CommandReceived30;
-        public static event Action<int>? CommandReceived31;
+        public static event Action<int>? YokeCenterCapture;
         public static event Action<int>? CommandReceived32;
         public static event Action<string, int>? YokeCalibrationValue;
         public static event Action<string, int>? RudderCalibrationValue;
@@ -73,7 +73,7 @@ namespace RenneRia
         public static event Action<int>? CommandReceived33;
         public static event Action<int>? CommandReceived34;
         public static event Action<float>? CommandReceived35;
-        public static event Action<float>? CommandReceived36;
+        public static event Action<float>? MIPInstrumentsToggle;
         public static event Action<string>? MoveGrid;
         public static event Action<int>? RudderHCReceive;
         public static event Action<int>? YokeHCReceive;
@@ -113,9 +113,9 @@ namespace RenneRia
         }
 
         // A static method that external code can call to publish a command
-        public static void SendCommand(string command)
+        public static void CompassNudgeSend(string command)
         {
-            CommandReceived?.Invoke(command);
+            CompassNudge?.Invoke(command);
         }
         public static void SendCommand2(float command, string data)
         {
@@ -149,17 +149,17 @@ namespace RenneRia
         {
             CommandReceived9?.Invoke(data);
         }
-        public static void SendCommand10(string data)
+        public static void HobbsOffSend(string data)
         {
-            CommandReceived10?.Invoke(data);
+            HobbsOff?.Invoke(data);
         }
         public static void SendCommand11(float data)
         {
             CommandReceived11?.Invoke(data);
         }
-        public static void SendCommand12(string data1, float data)
+        public static void PanelLightLevelSend(string data1, float data)
         {
-            CommandReceived12?.Invoke(data1,data);
+            PanelLightLevel?.Invoke(data1,data);
         }
         public static void SendCommand13(float data)
         {
@@ -213,29 +213,29 @@ namespace RenneRia
         {
             CommandReceived25?.Invoke(data);
         }
-        public static void SendCommand26(string name, float data)
+        public static void RudderYawSettingSend(string name, float data)
         {
-            CommandReceived26?.Invoke(name, data);
+            RudderYawSetting?.Invoke(name, data);
         }
-        public static void SendCommand27(string name, string Data)
+        public static void LogMessageSend(string name, string Data)
         {
-            CommandReceived27?.Invoke(name, Data);
+            LogMessage?.Invoke(name, Data);
         }
         public static void SendCommand28(string name)
         {
             CommandReceived28?.Invoke(name);
         }
-        public static void SendCommand29(string name)
+        public static void YokePushToTalkSend(string name)
         {
-            CommandReceived29?.Invoke(name);
+            YokePushToTalk?.Invoke(name);
         }
         public static void SendCommand30(int name)
         {
             CommandReceived30?.Invoke(name);
         }
-        public static void SendCommand31(int name)
+        public static void YokeCenterCaptureSend(int name)
         {
-            CommandReceived31?.Invoke(name);
+            YokeCenterCapture?.Invoke(name);
         }
         /// <summary>
         /// CommandReceived32 has no matching send method in this class, so it is never raised from
@@ -253,9 +253,9 @@ namespace RenneRia
         {
             CommandReceived35?.Invoke(name);
         }
-        public static void SendCommand36(float name)
+        public static void MIPInstrumentsToggleSend(float name)
         {
-            CommandReceived36?.Invoke(name);
+            MIPInstrumentsToggle?.Invoke(name);
         }
         public static void RudderHCSend(int name)
         {
@@ -273,8 +273,8 @@ namespace RenneRia
         {
             // value.ToString() uses the current culture, so the logged text may use a comma as the
             // decimal separator on some systems.
-            SendCommand27($"SetDataref called with index: {index}", value.ToString());
-            // Runs after the log event on line 242, so log subscribers see the call even when no
+            LogMessageSend($"SetDataref called with index: {index}", value.ToString());
+            // Runs after the log event above, so log subscribers see the call even when no
             // value subscriber is registered. The index is not range-checked here: a negative
             // index or one at or past DatarefCount throws IndexOutOfRangeException instead of
             // being ignored, unlike the register methods.
@@ -448,11 +448,7 @@ namespace RenneRia
             SWPCalibration?.Invoke(command);
         }
         public static event Action<string>? G1000CalibrationValue;
-        /// <summary>
-        /// Despite the 2 suffix, this raises G1000CalibrationValue, not G1000Calibration2;
-        /// G1000CalibrationSend2 below is the one that raises G1000Calibration2.
-        /// </summary>
-        public static void G1000CalibrationValueSend2(string controlId)
+        public static void G1000CalibrationValueSend(string controlId)
         {
             G1000CalibrationValue?.Invoke(controlId);
         }
@@ -461,10 +457,10 @@ namespace RenneRia
         {
             G1000Calibration?.Invoke(command);
         }
-        public static event Action<string>? G1000Calibration2;
-        public static void G1000CalibrationSend2(string command)
+        public static event Action<string>? PreflightCalibrationEnded;
+        public static void PreflightCalibrationEndedSend(string command)
         {
-            G1000Calibration2?.Invoke(command);
+            PreflightCalibrationEnded?.Invoke(command);
         }
         public static event Action<string,int>? BreakerCalibrationValue;
         public static void BreakerCalibrationValueSend(string controlId, int value)
@@ -491,10 +487,10 @@ namespace RenneRia
         {
             ThrottleCalibrationValue?.Invoke(controlId,raw);
         }
-        public static event Action<string, float>? CalibrationWindow;
-        public static void CalibrationWindowSend(string controlId, float raw)
+        public static event Action<string, float>? FactoryCalibrationUnlocked;
+        public static void FactoryCalibrationUnlockedSend(string controlId, float raw)
         {
-            CalibrationWindow?.Invoke(controlId, raw);
+            FactoryCalibrationUnlocked?.Invoke(controlId, raw);
         }
         public static event Action<string>? ELTCalibrationValue;
         public static void ELTCalibrationValueSend(string controlId)
@@ -521,10 +517,10 @@ namespace RenneRia
         {
             TrimActionValue?.Invoke(Device);
         }
-        public static event Action<int>? YokeSaveC;
-        public static void YokeSaveCSend(int Device)
+        public static event Action<int>? YokeCalibrationSave;
+        public static void YokeCalibrationSaveSend(int Device)
         {
-            YokeSaveC?.Invoke(Device);
+            YokeCalibrationSave?.Invoke(Device);
         }
         public static event Action<double>? TrimIndicator;
         public static void TrimIndicatorSend(double Device)
@@ -544,10 +540,10 @@ namespace RenneRia
         {
             TrimSensitivty?.Invoke(Device);
         }
-        public static event Action<int>? TaC;
-        public static void TaCSend(int Device)
+        public static event Action<int>? TermsAccepted;
+        public static void TermsAcceptedSend(int Device)
         {
-            TaC?.Invoke(Device);
+            TermsAccepted?.Invoke(Device);
         }
         public static event Action<string, int>? IGPCalibrationValue;
         public static void IGPCalibrationValueSend(string controlId, int value)

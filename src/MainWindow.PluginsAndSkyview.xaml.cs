@@ -39,11 +39,11 @@ namespace RenneRia
 
         private void CompassLeft(object sender, RoutedEventArgs e)
         {
-            CommandBridge.SendCommand("Left");
+            CommandBridge.CompassNudgeSend("Left");
         }
         private void CompassRight(object sender, RoutedEventArgs e)
         {
-            CommandBridge.SendCommand("Right");
+            CommandBridge.CompassNudgeSend("Right");
         }
         #endregion
         #region (InstallPlugin/Remove Plugin)
@@ -197,7 +197,7 @@ namespace RenneRia
 
             // The result goes to the log page through the "Error" command name, whether or not
             // either installer was present.
-            CommandBridge.SendCommand27("Error", "Visual C++ Redistributables have been installed");
+            CommandBridge.LogMessageSend("Error", "Visual C++ Redistributables have been installed");
         }
         /// <summary>
         /// Closes every X-Plane process and waits for each one to exit, so the plugin file is no

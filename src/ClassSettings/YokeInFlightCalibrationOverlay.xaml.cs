@@ -860,12 +860,12 @@ namespace RenneRia.ClassSettings
             Settings.Default.Save();
 
 
-            CommandBridge.SendCommand27("Error", $"RollSliderA {Settings.Default.RollSliderA}");
-            CommandBridge.SendCommand27("Error", $"RollSliderB {Settings.Default.RollSliderB}");
-            CommandBridge.SendCommand27("Error", $"RollC {Settings.Default.RollC}");
-            CommandBridge.SendCommand27("Error", $"PitchSliderA {Settings.Default.PitchSliderA}");
-            CommandBridge.SendCommand27("Error", $"PitchSliderB {Settings.Default.PitchSliderB}");
-            CommandBridge.SendCommand27("Error", $"PitchC {Settings.Default.PitchC}");
+            CommandBridge.LogMessageSend("Error", $"RollSliderA {Settings.Default.RollSliderA}");
+            CommandBridge.LogMessageSend("Error", $"RollSliderB {Settings.Default.RollSliderB}");
+            CommandBridge.LogMessageSend("Error", $"RollC {Settings.Default.RollC}");
+            CommandBridge.LogMessageSend("Error", $"PitchSliderA {Settings.Default.PitchSliderA}");
+            CommandBridge.LogMessageSend("Error", $"PitchSliderB {Settings.Default.PitchSliderB}");
+            CommandBridge.LogMessageSend("Error", $"PitchC {Settings.Default.PitchC}");
         }
 
         private double MinValue(double a, double b) => a < b ? a : b;
@@ -914,7 +914,7 @@ namespace RenneRia.ClassSettings
             Settings.Default.RollReverse = DeviceData.Instance.InvertedRoll;
             Settings.Default.Save();
             MessageBox.Show("Swapped Roll.", "Swap", MessageBoxButton.OK, MessageBoxImage.Information);
-            CommandBridge.YokeSaveCSend(1);
+            CommandBridge.YokeCalibrationSaveSend(1);
         }
 
         private void Swap_Pitch(object sender, RoutedEventArgs e)
@@ -924,7 +924,7 @@ namespace RenneRia.ClassSettings
             Settings.Default.PitchReverse = DeviceData.Instance.InvertedPitch;
             Settings.Default.Save();
             MessageBox.Show("Swapped Pitch.", "Swap", MessageBoxButton.OK, MessageBoxImage.Information);
-            CommandBridge.YokeSaveCSend(1);
+            CommandBridge.YokeCalibrationSaveSend(1);
         }
 
         private void Drift_Reset(object sender, RoutedEventArgs e)
@@ -934,7 +934,7 @@ namespace RenneRia.ClassSettings
             Settings.Default.RollCenter = 50f;
             Settings.Default.Save();
             MessageBox.Show("Button Pressed.", "Drift Reset", MessageBoxButton.OK, MessageBoxImage.Information);
-            CommandBridge.YokeSaveCSend(1);
+            CommandBridge.YokeCalibrationSaveSend(1);
         }
 
         private void Open_Legacy(object sender, RoutedEventArgs e)
@@ -944,7 +944,7 @@ namespace RenneRia.ClassSettings
 
         private void Save(object sender, RoutedEventArgs e)
         {
-            CommandBridge.YokeSaveCSend(1);
+            CommandBridge.YokeCalibrationSaveSend(1);
         }
 
         private void Open_Sensitivity(object sender, RoutedEventArgs e)
