@@ -158,11 +158,10 @@ namespace RenneRia
             if (_targetScreen == null)
                 _targetScreen = System.Windows.Forms.Screen.FromHandle(
                     new WindowInteropHelper(this).Handle);
-            var w = _targetScreen.WorkingArea;
-            var dpi = VisualTreeHelper.GetDpi(this);
+            var w = OverlayManager.WorkingAreaInDips(this, _targetScreen);
             double margin = 14;
-            double left = w.Right / dpi.DpiScaleX - this.Width - margin;
-            double top = w.Top / dpi.DpiScaleY + margin;
+            double left = w.Right - this.Width - margin;
+            double top = w.Top + margin;
             this.Left = left;
             this.Top = top;
         }

@@ -87,10 +87,9 @@ namespace RenneRia
             // Width and Height here are the 760 x 680 set in XAML, because layout has not run yet.
             // On a 1920 x 1040 working area at origin 0 this gives Left = (1920 - 760) / 2 = 580
             // and Top = (1040 - 680) / 2 = 180.
-            var bounds      = target.WorkingArea;
-            var dpi         = VisualTreeHelper.GetDpi(this);
-            this.Left       = bounds.Left / dpi.DpiScaleX + (bounds.Width / dpi.DpiScaleX  - this.Width)  / 2.0;
-            this.Top        = bounds.Top / dpi.DpiScaleY  + (bounds.Height / dpi.DpiScaleY - this.Height) / 2.0;
+            var bounds      = OverlayManager.WorkingAreaInDips(this, target);
+            this.Left       = bounds.Left + (bounds.Width  - this.Width)  / 2.0;
+            this.Top        = bounds.Top  + (bounds.Height - this.Height) / 2.0;
         }
 
         // ── Window loaded — populate everything ───────────────────────────────

@@ -246,11 +246,10 @@ namespace RenneRia
                 var hwnd = new WindowInteropHelper(this).Handle;
                 _targetScreen = Screen.FromHandle(hwnd);
             }
-            var area = _targetScreen.WorkingArea;
-            var dpi = VisualTreeHelper.GetDpi(this);
+            var area = OverlayManager.WorkingAreaInDips(this, _targetScreen);
             const double margin = 14;
-            double x = area.Right / dpi.DpiScaleX - Width - margin;
-            double y = area.Top / dpi.DpiScaleY + margin;
+            double x = area.Right - Width - margin;
+            double y = area.Top + margin;
             Left = x;
             Top = y;
         }

@@ -57,14 +57,13 @@ namespace RenneRia
             var screen = System.Windows.Forms.Screen.FromHandle(
                 new WindowInteropHelper(this).Handle);
 
-            var work = screen.WorkingArea;
-            var dpi = VisualTreeHelper.GetDpi(this);
+            var work = OverlayManager.WorkingAreaInDips(this, screen);
 
             double baseW = 340;   // width of your design
             double baseH = 760;   // height of your design
 
-            double scaleX = work.Width / dpi.DpiScaleX / 1920.0;
-            double scaleY = work.Height / dpi.DpiScaleY / 1080.0;
+            double scaleX = work.Width / 1920.0;
+            double scaleY = work.Height / 1080.0;
             // The smaller axis wins so the 340x760 design keeps its aspect ratio; a 2560x1400 work
             // area gives min(1.333, 1.296) = 1.296.
             double scale = Math.Min(scaleX, scaleY);
@@ -99,14 +98,13 @@ namespace RenneRia
             // The cached screen stays fixed, so dragging the window to another monitor rescales it
             // (ScalingUI) but never re-pins it there.
             var screen = _targetScreen; // 🔥 ALWAYS SAME SCREEN
-            var work = screen.WorkingArea;
-            var dpi = VisualTreeHelper.GetDpi(this);
+            var work = OverlayManager.WorkingAreaInDips(this, screen);
 
             double margin = 14;
 
             // Position top-right
-            double left = work.Right / dpi.DpiScaleX - this.Width - margin;
-            double top = work.Top / dpi.DpiScaleY + margin;
+            double left = work.Right - this.Width - margin;
+            double top = work.Top + margin;
 
             Left = left;
             Top = top;

@@ -188,5 +188,16 @@ namespace RenneRia
 
             return _currentScale;
         }
+
+        /// <summary>
+        /// A screen's working area in device-independent units. WorkingArea is in physical pixels,
+        /// while a window's Left, Top, Width and Height are not.
+        /// </summary>
+        public static Rect WorkingAreaInDips(System.Windows.Media.Visual visual, System.Windows.Forms.Screen screen)
+        {
+            var dpi = System.Windows.Media.VisualTreeHelper.GetDpi(visual);
+            var area = screen.WorkingArea;
+            return new Rect(area.Left / dpi.DpiScaleX, area.Top / dpi.DpiScaleY, area.Width / dpi.DpiScaleX, area.Height / dpi.DpiScaleY);
+        }
     }
 }

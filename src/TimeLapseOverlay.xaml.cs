@@ -44,16 +44,14 @@ namespace RenneRia
                     new System.Windows.Interop.WindowInteropHelper(this).Handle);
             }
 
-            var bounds = _targetScreen.WorkingArea;
+            var bounds = OverlayManager.WorkingAreaInDips(this, _targetScreen);
 
-            // WorkingArea is in physical pixels; convert to device-independent units.
-            var dpi = System.Windows.Media.VisualTreeHelper.GetDpi(this);
 
             const double margin = 14;
             // Pins the overlay to the top-right of the working area, e.g. right edge 1920, width
             // 230, margin 14 gives left 1676.
-            double left = bounds.Right / dpi.DpiScaleX - Width - margin;
-            double top = bounds.Top / dpi.DpiScaleY + margin;
+            double left = bounds.Right - Width - margin;
+            double top = bounds.Top + margin;
 
             Left = left;
             Top = top;

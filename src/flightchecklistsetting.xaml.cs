@@ -89,13 +89,12 @@ namespace RenneRia
             if (_targetScreen == null)
                 _targetScreen = System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper(this).Handle);
 
-            var wa = _targetScreen.WorkingArea;
-            var dpi = VisualTreeHelper.GetDpi(this);
+            var wa = OverlayManager.WorkingAreaInDips(this, _targetScreen);
             double margin = 14;
             // Places the panel 14 px in from the right and top edges of the working area. For
             // example, a 1920-wide work area gives Left = 1920 − 380 − 14 = 1526.
-            double left   = wa.Right / dpi.DpiScaleX  - this.Width  - margin;
-            double top    = wa.Top / dpi.DpiScaleY    + margin;
+            double left   = wa.Right  - this.Width  - margin;
+            double top    = wa.Top    + margin;
             this.Left = left;
             this.Top  = top;
         }

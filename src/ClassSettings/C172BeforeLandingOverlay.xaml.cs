@@ -148,12 +148,11 @@ namespace RenneRia.ClassSettings
             if (_targetScreen == null)
                 _targetScreen = System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper(this).Handle);
 
-            var wa = _targetScreen.WorkingArea;
-            var dpi = VisualTreeHelper.GetDpi(this);
+            var wa = OverlayManager.WorkingAreaInDips(this, _targetScreen);
             const double margin = 14;
 
-            double x = wa.Right / dpi.DpiScaleX - this.Width - margin;
-            double y = wa.Top / dpi.DpiScaleY + margin;
+            double x = wa.Right - this.Width - margin;
+            double y = wa.Top + margin;
             this.Left = x;
             this.Top = y;
         }

@@ -137,13 +137,12 @@ namespace RenneRia.ClassSettings
             if (_targetScreen == null)
                 _targetScreen = Screen.FromHandle(new WindowInteropHelper(this).Handle);
 
-            var workArea = _targetScreen.WorkingArea;
-            var dpi = System.Windows.Media.VisualTreeHelper.GetDpi(this);
+            var workArea = OverlayManager.WorkingAreaInDips(this, _targetScreen);
             double margin = 14;
             // Anchors the window to the top-right corner of the work area with a 14 px gap; e.g. a
             // 1920 px wide work area and Width 340 gives Left = 1566.
-            double left = workArea.Right / dpi.DpiScaleX - Width - margin;
-            double top = workArea.Top / dpi.DpiScaleY + margin;
+            double left = workArea.Right - Width - margin;
+            double top = workArea.Top + margin;
 
             Left = left;
             Top = top;

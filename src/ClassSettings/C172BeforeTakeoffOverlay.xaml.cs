@@ -147,14 +147,12 @@ namespace RenneRia.ClassSettings
                 _targetScreen = Forms.Screen.FromHandle(
                     new WindowInteropHelper(this).Handle);
 
-            var area = _targetScreen.WorkingArea;
-            // WorkingArea is in physical pixels, while Left and Top are device-independent units.
-            var dpi = VisualTreeHelper.GetDpi(this);
+            var area = OverlayManager.WorkingAreaInDips(this, _targetScreen);
             const double margin = 14;
             // Anchors the panel to the top-right of the working area. With Width 340 and a
             // 1920-wide area at x 0, Left is 1920 - 340 - 14 = 1566.
-            double x = area.Right / dpi.DpiScaleX - Width - margin;
-            double y = area.Top / dpi.DpiScaleY + margin;
+            double x = area.Right - Width - margin;
+            double y = area.Top + margin;
             Left = x;
             Top = y;
         }

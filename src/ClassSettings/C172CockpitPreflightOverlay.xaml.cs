@@ -181,14 +181,13 @@ namespace RenneRia.ClassSettings
                 _targetScreen = WinFormsScreen.FromHandle(interopHelper.Handle);
             }
 
-            var workingArea = _targetScreen.WorkingArea;
-            var dpi = VisualTreeHelper.GetDpi(this);
+            var workingArea = OverlayManager.WorkingAreaInDips(this, _targetScreen);
 
             const double margin = 14;
             // Pins the window to the top-right of the working area, 14 px in. For example, a 1920
             // px wide area and Width 360 give Left = 1920 - 360 - 14 = 1546.
-            double left = workingArea.Right / dpi.DpiScaleX - this.Width - margin;
-            double top = workingArea.Top / dpi.DpiScaleY + margin;
+            double left = workingArea.Right - this.Width - margin;
+            double top = workingArea.Top + margin;
 
             this.Left = left;
             this.Top = top;

@@ -155,12 +155,12 @@ public partial class C172EnrouteClimbCruiseOverlay : Window
         // resolves the screen again but does not call this method a second time.
         _targetScreen ??= System.Windows.Forms.Screen.FromHandle(
             new System.Windows.Interop.WindowInteropHelper(this).Handle);
-        var dpi = VisualTreeHelper.GetDpi(this);
+        var workArea = OverlayManager.WorkingAreaInDips(this, _targetScreen);
         double margin = 14;
         // This places the window's top-right corner 14 px inside the working area. With Width 340
         // and a right edge of 1920, Left is 1566.
-        double x = _targetScreen.WorkingArea.Right / dpi.DpiScaleX - Width - margin;
-        double y = _targetScreen.WorkingArea.Top / dpi.DpiScaleY + margin;
+        double x = workArea.Right - Width - margin;
+        double y = workArea.Top + margin;
         Left = x;
         Top = y;
     }

@@ -149,14 +149,13 @@ namespace RenneRia.ClassSettings
             if (_targetScreen == null)
                 _targetScreen = System.Windows.Forms.Screen.FromHandle(new System.Windows.Interop.WindowInteropHelper(this).Handle);
 
-            var workingArea = _targetScreen.WorkingArea;
+            var workingArea = OverlayManager.WorkingAreaInDips(this, _targetScreen);
             double margin = 14;
-            var dpi = VisualTreeHelper.GetDpi(this);
 
             // With Width 440 and margin 14, the left edge sits 454 units in from the working
             // area's right edge, so the panel hugs the top-right corner.
-            double leftPos = workingArea.Right / dpi.DpiScaleX - Width - margin;
-            double topPos = workingArea.Top / dpi.DpiScaleY + margin;
+            double leftPos = workingArea.Right - Width - margin;
+            double topPos = workingArea.Top + margin;
 
             Left = leftPos;
             Top = topPos;

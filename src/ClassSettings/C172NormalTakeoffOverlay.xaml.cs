@@ -166,11 +166,10 @@ namespace RenneRia.ClassSettings
             // to the top-right of the work area. For example, a right edge of 1920 with Width 340
             // gives Left = 1566.
             _targetScreen ??= Screen.FromHandle(new WindowInteropHelper(this).Handle);
-            var workArea = _targetScreen.WorkingArea;
-            var dpi = VisualTreeHelper.GetDpi(this);
+            var workArea = OverlayManager.WorkingAreaInDips(this, _targetScreen);
             const double margin = 14;
-            double left = workArea.Right / dpi.DpiScaleX - Width - margin;
-            double top  = workArea.Top / dpi.DpiScaleY + margin;
+            double left = workArea.Right - Width - margin;
+            double top  = workArea.Top + margin;
             Left = left;
             Top  = top;
         }

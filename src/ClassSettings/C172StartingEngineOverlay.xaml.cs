@@ -134,15 +134,14 @@ namespace RenneRia.ClassSettings
             if (_targetScreen == null)
                 _targetScreen = WinForms.Screen.FromHandle(new WindowInteropHelper(this).Handle);
 
-            Drawing.Rectangle wa = _targetScreen.WorkingArea;
-            var dpi = VisualTreeHelper.GetDpi(this);
+            var wa = OverlayManager.WorkingAreaInDips(this, _targetScreen);
 
             double rightMargin = 14; // gap from the right edge
             double topMargin = 14; // gap from the top edge
 
             // Anchors the panel to the top-right of the working area, which excludes the taskbar.
-            double left = wa.Right / dpi.DpiScaleX - this.Width - rightMargin;
-            double top = wa.Top / dpi.DpiScaleY + topMargin;
+            double left = wa.Right - this.Width - rightMargin;
+            double top = wa.Top + topMargin;
 
             this.Left = left;
             this.Top = top;

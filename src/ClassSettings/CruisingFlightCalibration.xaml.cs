@@ -78,14 +78,13 @@ namespace RenneRia.ClassSettings
             }
 
             // 2. Get the working area of the chosen screen
-            var area = screen!.WorkingArea;
-            var dpi = VisualTreeHelper.GetDpi(this);
+            var area = OverlayManager.WorkingAreaInDips(this, screen!);
 
             // 3. Position at bottom-right with margin
-            Left = area.Right / dpi.DpiScaleX - Width - 20;
+            Left = area.Right - Width - 20;
             // Width and Height are the XAML values (360 × 600). With a working-area right edge of
             // 1920, Left = 1920 - 360 - 20 = 1540.
-            Top = area.Bottom / dpi.DpiScaleY - Height - 20;
+            Top = area.Bottom - Height - 20;
         }
 
         protected override void OnClosed(EventArgs e)

@@ -41,11 +41,10 @@ public partial class FailureNotificationOverlay : Window
         foreach (var s in Screen.AllScreens)
             if (!s.Primary) { screen = s; break; }
         
-        var wa = screen.WorkingArea;
-        var dpi = VisualTreeHelper.GetDpi(this);
+        var wa = OverlayManager.WorkingAreaInDips(this, screen);
 
-        Left = wa.Right / dpi.DpiScaleX - Width - 14;
-        Top = wa.Top / dpi.DpiScaleY + 14;;
+        Left = wa.Right - Width - 14;
+        Top = wa.Top + 14;;
     }
 
     /// <summary>

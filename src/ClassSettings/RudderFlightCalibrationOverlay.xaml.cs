@@ -111,13 +111,12 @@ namespace RenneRia.ClassSettings
                 _targetScreen = System.Windows.Forms.Screen.FromHandle(
                     new System.Windows.Interop.WindowInteropHelper(this).Handle);
 
-            var wa = _targetScreen.WorkingArea;
-            var dpi = VisualTreeHelper.GetDpi(this);
+            var wa = OverlayManager.WorkingAreaInDips(this, _targetScreen);
             const double margin = 14;
             // Places the window at the top-right of the working area. With a right edge at 1920
             // and Width 420, Left is 1920 − 420 − 14 = 1486.
-            Left = wa.Right / dpi.DpiScaleX - Width - margin;
-            Top = wa.Top / dpi.DpiScaleY + margin;
+            Left = wa.Right - Width - margin;
+            Top = wa.Top + margin;
         }
 
 

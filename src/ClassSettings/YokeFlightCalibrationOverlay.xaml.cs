@@ -78,11 +78,10 @@ namespace RenneRia.ClassSettings
             if (_targetScreen == null)
                 _targetScreen = System.Windows.Forms.Screen.FromHandle(new System.Windows.Interop.WindowInteropHelper(this).Handle);
 
-            var workArea = _targetScreen.WorkingArea;
-            var dpi = VisualTreeHelper.GetDpi(this);
+            var workArea = OverlayManager.WorkingAreaInDips(this, _targetScreen);
             const double margin = 14;
-            double x = workArea.Right / dpi.DpiScaleX - Width - margin;
-            double y = workArea.Top / dpi.DpiScaleY + margin;
+            double x = workArea.Right - Width - margin;
+            double y = workArea.Top + margin;
 
             Left = x;
             Top = y;
