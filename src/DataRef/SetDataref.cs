@@ -126,14 +126,7 @@ public class SetDataref
                 // The index is the position of this entry in the dictionary, taken when it was
                 // subscribed.
                 index = slot;
-                // The buffer is written only for a non-negative index, so a -1 result never
-                // touches the array.
-                if (index >= 0)
-                {
-                    values[index] = value;
-                }
-                // Runs outside the index check, so the bridge also receives -1 whenever no match
-                // was found.
+                values[index] = value;
                 CommandBridge.SetDataref(index, value);
             });
         }
