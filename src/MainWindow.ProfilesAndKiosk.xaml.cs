@@ -10,6 +10,7 @@ using System.IO;
 using System.IO.Ports;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Security.Cryptography;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -384,7 +385,10 @@ namespace RenneRia
             // Clear captured values
             RegistrationPasswordInput.Clear();
             Settings.Default.TailNumberProfile = tailNumber;
-            Settings.Default.PasswordProfile = password;
+            // Only a salted hash is kept: "salt:hash", both Base64, PBKDF2-SHA256.
+            byte[] salt = RandomNumberGenerator.GetBytes(16);
+            byte[] hash = Rfc2898DeriveBytes.Pbkdf2(password, salt, 100000, HashAlgorithmName.SHA256, 32);
+            Settings.Default.PasswordProfile = Convert.ToBase64String(salt) + ":" + Convert.ToBase64String(hash);
             Settings.Default.Save();
         }
 
