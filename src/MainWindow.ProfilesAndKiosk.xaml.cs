@@ -704,14 +704,18 @@ namespace RenneRia
         //Kiosk - On/Off/Go Button//
         private void KioskModeOn(object sender, RoutedEventArgs e)
         {
-            // Stop explorer.exe
-            Process.Start(new ProcessStartInfo
+            // Stop explorer.exe. A declined elevation prompt throws and leaves it running.
+            try
             {
-                FileName = "cmd.exe",
-                Arguments = "/c taskkill /f /im explorer.exe",
-                Verb = "runas",  // Request elevation
-                UseShellExecute = true
-            });
+                Process.Start(new ProcessStartInfo
+                {
+                    FileName = "cmd.exe",
+                    Arguments = "/c taskkill /f /im explorer.exe",
+                    Verb = "runas",  // Request elevation
+                    UseShellExecute = true
+                });
+            }
+            catch (System.ComponentModel.Win32Exception) { }
         }
 
         private void KioskModeOff(object sender, RoutedEventArgs e)
