@@ -167,8 +167,8 @@ namespace RenneRia.ClassSettings
                 .Where(t => !string.IsNullOrEmpty(t))
                 .ToList();
 
-            // Restore from the static copies. OnClosed calls Reset, which clears them too, so a
-            // new window opened after this one closed starts from zero.
+            // Restore from the static copies. OnClosed keeps them, so a new window opened after
+            // this one closed carries on where it left off.
             _currentIndex = _savedCurrentIndex;
 
             foreach (string tag in _savedStampedItems)
