@@ -110,6 +110,7 @@ namespace RenneRia
             // The slider snaps to whole ticks from 1 to 10, so the cast loses nothing. For
             // example, 3.0 becomes 3.
             _angleStep = (int)e.NewValue;
+            DeviceSettings.DeviceData.Instance.CompassMultiplier = _angleStep;
             StepValueLabel.Text = _angleStep.ToString();
         }
 
