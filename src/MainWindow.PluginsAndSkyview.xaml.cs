@@ -75,13 +75,13 @@ namespace RenneRia
                     return;
                 }
 
-                // The installers run and X-Plane closes before any file is touched, so the copy
-                // cannot hit a running simulator that has the old .xpl loaded.
-                await InstallVCRedistributablesAsync();
-                await CloseXPlaneIfRunningAsync();
-
                 try
                 {
+                    // The installers run and X-Plane closes before any file is touched, so the copy
+                    // cannot hit a running simulator that has the old .xpl loaded.
+                    await InstallVCRedistributablesAsync();
+                    await CloseXPlaneIfRunningAsync();
+
                     foreach (var pluginFolder in pluginFolders)
                     {
                         // Any existing DesktopPilot folder is deleted recursively, so files from
