@@ -579,7 +579,7 @@ namespace RenneRia
             {
                 dismissTimer.Stop();
                 // Skipped if DISMISS already hid the overlay.
-                if (SuccessOverlay.Opacity > 0)
+                if (SuccessOverlay.IsHitTestVisible)
                 {
                     SuccessOverlay.Opacity = 0;
                     SuccessOverlay.IsHitTestVisible = false;
