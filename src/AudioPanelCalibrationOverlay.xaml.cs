@@ -42,9 +42,16 @@ namespace RenneRia
             _previousOverlay = previousOverlay;
 
             // Every SourceId starts unconfirmed. The key set is fixed here and only values change
-            // later.
-            foreach (var (srcId, _, _) in AllControls)
+            // later. Each indicator StackPanel holds its ring Border (Border > Grid > Ellipse)
+            // and then its label.
+            foreach (var (srcId, _, dotName) in AllControls)
+            {
                 _activated[srcId] = false;
+                var indicator = (System.Windows.Controls.StackPanel)FindName(dotName);
+                _rings[srcId] = (System.Windows.Controls.Border)indicator.Children[0];
+                _dots[srcId] = (System.Windows.Shapes.Ellipse)((System.Windows.Controls.Grid)_rings[srcId].Child).Children[0];
+                _labels[srcId] = (System.Windows.Controls.TextBlock)indicator.Children[1];
+            }
             NextBtn.IsEnabled = true;
         }
 
