@@ -429,8 +429,7 @@ namespace RenneRia.ClassSettings
             {
                 _nextNavigated = true;                 // guard against double nav
                 NextBtn.IsEnabled = false;             // lock the button
-                new C172BeforeStartingEngineOverlay().Show();
-                Close();
+                NextButton_Click(null, null);
             }
 
 
