@@ -293,22 +293,22 @@ namespace RenneRia
                     Properties.Settings.Default.SPIHeight = (int)selectedScreen.Bounds.Height;
                     break;
                 case "M1":
-                    Properties.Settings.Default.SPIDisplayName = selectedScreen.DeviceName;
+                    Properties.Settings.Default.Monitor1DisplayName = selectedScreen.DeviceName;
                     Properties.Settings.Default.Monitor1Width = (int)selectedScreen.Bounds.Width;
                     Properties.Settings.Default.Monitor1Height = (int)selectedScreen.Bounds.Height;
                     break;
                 case "M2":
-                    Properties.Settings.Default.SPIDisplayName = selectedScreen.DeviceName;
+                    Properties.Settings.Default.Monitor2DisplayName = selectedScreen.DeviceName;
                     Properties.Settings.Default.Monitor2Width = (int)selectedScreen.Bounds.Width;
                     Properties.Settings.Default.Monitor2Height = (int)selectedScreen.Bounds.Height;
                     break;
                 case "M3":
-                    Properties.Settings.Default.SPIDisplayName = selectedScreen.DeviceName;
+                    Properties.Settings.Default.Monitor3DisplayName = selectedScreen.DeviceName;
                     Properties.Settings.Default.Monitor3Width = (int)selectedScreen.Bounds.Width;
                     Properties.Settings.Default.Monitor3Height = (int)selectedScreen.Bounds.Height;
                     break;
                 case "M4":
-                    Properties.Settings.Default.SPIDisplayName = selectedScreen.DeviceName;
+                    Properties.Settings.Default.Monitor4DisplayName = selectedScreen.DeviceName;
                     Properties.Settings.Default.Monitor4Width = (int)selectedScreen.Bounds.Width;
                     Properties.Settings.Default.Monitor4Height = (int)selectedScreen.Bounds.Height;
                     break;

@@ -442,6 +442,14 @@ namespace RenneRia.Properties
         }
 
         [UserScopedSetting]
+        [DefaultSettingValue("")]
+        public string Monitor1DisplayName
+        {
+            get => (string)this["Monitor1DisplayName"];
+            set => this["Monitor1DisplayName"] = value;
+        }
+
+        [UserScopedSetting]
         [DefaultSettingValue("0")]
         public int Monitor1Height
         {
@@ -463,6 +471,14 @@ namespace RenneRia.Properties
         {
             get => (int)this["Monitor2DisplayIndex"];
             set => this["Monitor2DisplayIndex"] = value;
+        }
+
+        [UserScopedSetting]
+        [DefaultSettingValue("")]
+        public string Monitor2DisplayName
+        {
+            get => (string)this["Monitor2DisplayName"];
+            set => this["Monitor2DisplayName"] = value;
         }
 
         [UserScopedSetting]
@@ -490,6 +506,14 @@ namespace RenneRia.Properties
         }
 
         [UserScopedSetting]
+        [DefaultSettingValue("")]
+        public string Monitor3DisplayName
+        {
+            get => (string)this["Monitor3DisplayName"];
+            set => this["Monitor3DisplayName"] = value;
+        }
+
+        [UserScopedSetting]
         [DefaultSettingValue("0")]
         public int Monitor3Height
         {
@@ -511,6 +535,14 @@ namespace RenneRia.Properties
         {
             get => (int)this["Monitor4DisplayIndex"];
             set => this["Monitor4DisplayIndex"] = value;
+        }
+
+        [UserScopedSetting]
+        [DefaultSettingValue("")]
+        public string Monitor4DisplayName
+        {
+            get => (string)this["Monitor4DisplayName"];
+            set => this["Monitor4DisplayName"] = value;
         }
 
         [UserScopedSetting]
