@@ -311,11 +311,7 @@ namespace RenneRia
         }
         public Device GetDeviceByName(string Name)
         {
-            if (_devices.ContainsKey(Name))
-            {
-                return _devices[Name];
-            }
-            return null;
+            return _devices.Values.FirstOrDefault(d => d.Name == Name);
         }
         /// <summary>
         /// For example, "USB Serial Device (COM7)" gives "COM7". The result is null if "(COM" is
