@@ -14,8 +14,8 @@ namespace RenneRia
     public partial class FactoryCalibration : Window
     {
         /// <summary>
-        /// Only the "User Profiles" key is written in this class; its value is the list returned by
-        /// ProfileSettings.GetProfiles.
+        /// The "User Profiles" key holds the list returned by ProfileSettings.GetProfiles; a tail
+        /// number loaded later is a further key for that same list.
         /// </summary>
         private readonly Dictionary<string, List<string>> _tailProfiles = new();
         private string _currentTailNumber;
@@ -60,8 +60,7 @@ namespace RenneRia
 
         private void RefreshProfileList()
         {
-            // LoadProfile_Click sets the key from the tail number box, so it may not be in the
-            // dictionary; the list is then shown empty.
+            // Only before the window has loaded is there no key; the list is then shown empty.
             if (_currentTailNumber == null || !_tailProfiles.ContainsKey(_currentTailNumber))
             {
                 ProfileListPanel.Children.Clear();
@@ -217,6 +216,7 @@ namespace RenneRia
             }
             try
             {
+                _tailProfiles.TryAdd(tail, _tailProfiles[_currentTailNumber]);
                 _currentTailNumber = tail;
                 _activeProfile = profile;
                 // The active profile is persisted before the import, so if the import throws, the
